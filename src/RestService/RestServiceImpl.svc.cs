@@ -1,0 +1,551 @@
+using System;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Web;
+using System.Data;
+using System.Data.SqlClient;
+using System.ServiceModel.Channels;
+using System.Net;
+using System.IO;
+
+namespace RestService
+{
+	public partial class RestServiceImpl : IRestServiceImpl
+	{
+		[WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "SENDASSIGNMENTDATA")]
+		public Sucessfully SENDASSIGNMENTDATA(PictureData imageData)
+		{
+
+			IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
+			WebHeaderCollection headerCollection = request.Headers;
+
+
+			if (imageData.SchoolId.Length == 10)
+			{
+				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + imageData.SchoolId + "')";
+				DataTable dt = IUD.FetchToDataBase();
+				if (dt.Rows.Count > 0)
+				{
+					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
+				}
+			}
+
+
+			int FleyBit = 0;
+			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = N'" + imageData.SchoolId + "')";
+			DataTable dtFleyBit = IUD.FetchToDataBase();
+			if (dtFleyBit.Rows.Count > 0)
+			{
+				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
+				{
+					FleyBit = 1;
+				}
+				else {
+					FleyBit = 0;
+				}
+			}
+
+
+			string Version = "";
+			string UserId = "";
+			string PhoneNo = "";
+			string Password = "";
+			string UserAgent = "";
+
+			try
+			{
+				imageData.HWDate = DateTime.ParseExact(imageData.HWDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).ToString("yyyy-MM-dd");
+				Version = headerCollection["VERSION"];
+				UserId = headerCollection["USER_ID"];
+				PhoneNo = headerCollection["PHONE_NO"];
+				Password = headerCollection["PASSWORD"];
+				UserAgent = headerCollection["User-Agent"];
+
+			}
+			catch (Exception ex)
+			{
+
+			}
+
+			finally
+			{
+
+			}
+			var properties = OperationContext.Current.IncomingMessageProperties;
+			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
+			int headerCount = property.Headers.Count;
+			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			Sucessfully a = new Sucessfully();
+
+			try
+			{
+				
+
+				DataTable dt = new DataTable();
+				int i = 0;
+
+
+
+				if (imageData.Section.ToString() == "0" && !imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				{
+					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID = '" + imageData.ClassID + "')";
+					DataTable dtSectionWise = IUD.FetchToDataBase();
+					int j = 0;
+					while (j < dtSectionWise.Rows.Count)
+					{
+						
+
+						j = j + 1;
+					}
+
+				}
+				else if (imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				{
+					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
+					for (int RS = 0; RS < SectionList.Length; RS++)
+					{
+						IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
+									 "('" + imageData.SchoolId + "','" + imageData.ClassID + "','" + SectionList[RS].ToString() + "','" + imageData.Subject + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
+						 i = IUD.Insert();
+
+					}
+
+				}
+				else if (imageData.ClassID.ToString().Contains("::"))
+				{
+					string[] ClassList = imageData.ClassID.Replace("::", ",").Split(',');
+					for (int RS = 0; RS < ClassList.Length; RS++)
+					{
+						if (RS == 0)
+							imageData.ClassID = "'" + ClassList[RS].ToString() + "'";
+						else
+							imageData.ClassID = imageData.ClassID + ",'" + ClassList[RS].ToString() + "'";
+					}
+					string[] SectionList = imageData.Section.Replace("::", ",").Split(',');
+					for (int RS = 0; RS < SectionList.Length; RS++)
+					{
+						if (RS == 0)
+							imageData.Section = SectionList[RS].ToString();
+						else
+							imageData.Section = imageData.Section + "," + SectionList[RS].ToString();
+					}
+
+					IUD.Query =
+				@"SELECT DISTINCT Student.MCSID, Section.SectionID, SubjectInfo.SubjectId, SubjectInfo.Sub_Code FROM MasterClass INNER JOIN
+                         Master_Class_Stream ON MasterClass.Class_Code = Master_Class_Stream.Class_Code INNER JOIN
+                         MasterStream ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code INNER JOIN
+                         tbl_college INNER JOIN
+                         Student ON tbl_college.ClgId = Student.ClgId INNER JOIN
+                         Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID ON Master_Class_Stream.Class_Stre_Code = Student.MCSID INNER JOIN
+                         SubjectInfo ON Student.MCSID = SubjectInfo.MCSID AND Student.ClgId = SubjectInfo.ClgId
+                         WHERE  (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID IN (" + imageData.ClassID + ")) AND (SubjectInfo.Sub_Code = '" + imageData.Subject + "')";
+					if (imageData.Section != "0")
+					{
+						IUD.Query = IUD.Query + " AND (Section.SectionID IN (" + imageData.Section + ")) ";
+					}
+
+					DataTable dtMCSID = IUD.FetchToDataBase();
+
+					for (int RS = 0; RS < dtMCSID.Rows.Count; RS++)
+					{
+						IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
+									 "('" + imageData.SchoolId + "','" + dtMCSID.Rows[RS]["MCSID"].ToString() + "','" + dtMCSID.Rows[RS]["SectionID"].ToString() + "','" + dtMCSID.Rows[RS]["SubjectId"].ToString() + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
+						i = IUD.Insert();
+
+					}
+				}
+				else
+				{
+					IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
+				  "('" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
+					i = IUD.Insert();
+				}
+
+				if (i != 0)
+				{
+
+					ImageResize();
+
+					String sql = "SELECT TOP (1) H_W_ID, SchoolId, ClassID, Subject, Type, Text, BaseImage, HWDate, RectimeStam FROM HomeWork_Class_DateWise ORDER BY H_W_ID DESC";
+					SqlDataAdapter da = new SqlDataAdapter(sql, con);
+					con.Open();
+					da.Fill(dt);
+					con.Close();
+					for (int j = 0; j < dt.Rows.Count; j++)
+					{
+						if (i == 1)
+						{
+							a.Status = "Success";
+							a.Message = "Update Successfully";
+							a.Id = dt.Rows[0]["H_W_ID"].ToString();
+						}
+
+					}
+				}
+				else {
+					a.Status = "Faild";
+					a.Message = "";
+					a.Id = "";
+				}
+				
+			}
+			catch (Exception e)
+			{
+				a.Status = "Faild";
+				a.Message = e.Message.ToString();
+				a.Id = "";
+			}
+
+			finally
+			{
+
+			}
+			return a;
+		}
+
+
+		[WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "SENDASSIGNMENTDATABYFORMDATA")]
+		public Sucessfully SENDASSIGNMENTDATABYFORMDATA(PictureData imageData)
+		{
+
+			IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
+			WebHeaderCollection headerCollection = request.Headers;
+
+
+			if (imageData.SchoolId.Length == 10)
+			{
+				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + imageData.SchoolId + "')";
+				DataTable dt = IUD.FetchToDataBase();
+				if (dt.Rows.Count > 0)
+				{
+					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
+				}
+			}
+
+
+			int FleyBit = 0;
+			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = N'" + imageData.SchoolId + "')";
+			DataTable dtFleyBit = IUD.FetchToDataBase();
+			if (dtFleyBit.Rows.Count > 0)
+			{
+				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
+				{
+					FleyBit = 1;
+				}
+				else
+				{
+					FleyBit = 0;
+				}
+			}
+
+
+			string Version = "";
+			string UserId = "";
+			string PhoneNo = "";
+			string Password = "";
+			string UserAgent = "";
+			try
+			{
+				Version = headerCollection["VERSION"];
+				UserId = headerCollection["USER_ID"];
+				PhoneNo = headerCollection["PHONE_NO"];
+				Password = headerCollection["PASSWORD"];
+				UserAgent = headerCollection["User-Agent"];
+
+			}
+			catch (Exception ex)
+			{
+
+			}
+			finally
+			{
+				
+			}
+			var properties = OperationContext.Current.IncomingMessageProperties;
+			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
+			int headerCount = property.Headers.Count;
+			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			Sucessfully a = new Sucessfully();
+
+			try
+			{
+
+				
+
+				DataTable dt = new DataTable();
+				int i = 0;
+
+				if (imageData.Section.ToString() == "0")
+				{
+					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID = '" + imageData.ClassID + "')";
+					DataTable dtSectionWise = IUD.FetchToDataBase();
+					int j = 0;
+					while (j < dtSectionWise.Rows.Count)
+					{
+						j = j + 1;
+					}
+
+				}
+				else if (imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				{
+					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
+					int j = 0;
+					while (j < SectionList.Length)
+					{
+						j = j + 1;
+					}
+
+				}
+
+
+				if (i != 0)
+				{
+
+					ImageResize();
+
+					String sql = "SELECT TOP (1) H_W_ID, SchoolId, ClassID, Subject, Type, Text, BaseImage, HWDate, RectimeStam FROM HomeWork_Class_DateWise ORDER BY H_W_ID DESC";
+					SqlDataAdapter da = new SqlDataAdapter(sql, con);
+					con.Open();
+					da.Fill(dt);
+					con.Close();
+					for (int j = 0; j < dt.Rows.Count; j++)
+					{
+						if (i == 1)
+						{
+							a.Status = "Success";
+							a.Message = "Update Successfully";
+							a.Id = dt.Rows[0]["H_W_ID"].ToString();
+						}
+
+					}
+				}
+				else
+				{
+					a.Status = "Faild";
+					a.Message = "";
+					a.Id = "";
+				}
+				
+			}
+			catch (Exception e)
+			{
+				a.Status = "Faild";
+				a.Message = e.Message.ToString();
+				a.Id = "";
+			}
+
+			finally
+			{
+
+			}
+			return a;
+
+		}
+
+		protected void ImageResize()
+		{
+			String B64 = "";
+
+			IUD.Query = @"SELECT H_W_ID FROM HomeWork_Class_DateWise Where (HFleg = 0) Order By H_W_ID DESC";
+			DataTable Rows = IUD.FetchToDataBase();
+			for (int i = 0; i < Rows.Rows.Count; i++)
+			{
+				IUD.Query = @"SELECT BaseImage, H_W_ID FROM HomeWork_Class_DateWise Where (H_W_ID=" + Rows.Rows[i]["H_W_ID"].ToString() + ") ";
+				DataTable DRows = IUD.FetchToDataBase();
+
+				B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+
+				if (!String.IsNullOrEmpty(B64) && DRows.Rows.Count>0 && DRows.Rows[0]["BaseImage"].ToString() != "True")
+                {
+					
+					if (!String.IsNullOrEmpty(B64))
+					{
+						byte[] bytes = Convert.FromBase64String(B64);
+						string filePath = @"C:\Solnora Com\eduindialogin\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
+						File.WriteAllBytes(filePath, bytes);
+					}
+					IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+					IUD.Update();
+					
+				}
+				else
+				{
+					IUD.Query = @"UPDATE HomeWork_Class_DateWise SET HFleg = '1' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+					IUD.Update();
+				}
+
+			}
+		}
+		
+		
+
+		[WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "SENDASSIGNMENTDATABYSTUDENT")]
+		public Sucessfully SENDASSIGNMENTDATABYSTUDENT(PictureData imageData)
+		{
+			
+			IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
+			WebHeaderCollection headerCollection = request.Headers;
+
+			String Version = "";
+			String UserId = "";
+			String PhoneNo = "";
+			String Password = "";
+			String UserAgent = "";
+
+
+			try
+			{
+				Version = headerCollection["VERSION"];
+				UserId = headerCollection["USER_ID"];
+				PhoneNo = headerCollection["PHONE_NO"];
+				Password = headerCollection["PASSWORD"];
+				UserAgent = headerCollection["User-Agent"];
+
+
+			}
+			catch(Exception e)
+			{ 
+			}
+			finally
+			{
+				
+			}
+
+			var properties = OperationContext.Current.IncomingMessageProperties;
+			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
+			int headerCount = property.Headers.Count;
+			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			Sucessfully a = new Sucessfully();
+			
+			try
+			{
+				if (imageData.Text.Replace("'", "@123") != string.Empty || !String.IsNullOrEmpty(imageData.Base64))
+				{
+					
+					
+					DataTable dt = new DataTable();
+					int i = 0;
+
+					if (imageData.H_W_ID.Contains("V"))
+						IUD.Query = "INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
+								 "(" + imageData.H_W_ID.Replace("V", "") + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "');  " +
+								 @"UPDATE UploadVideoByAppSubmitByStudents SET SchoolId = UploadVideoByApp.SchoolId, ClassID = UploadVideoByApp.ClassID, Section = UploadVideoByApp.Section, Subject = UploadVideoByApp.Subject FROM UploadVideoByApp INNER JOIN UploadVideoByAppSubmitByStudents ON UploadVideoByApp.VH_W_ID = UploadVideoByAppSubmitByStudents.VH_W_ID
+								WHERE (UploadVideoByAppSubmitByStudents.StuRet_H_W_ID = " + imageData.H_W_ID + "); ";
+					else
+						IUD.Query = "INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
+								 "(" + imageData.H_W_ID + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "'); " +
+								 @"UPDATE HomeWorkSbmitStudentsWise SET SchoolId = HomeWork_Class_DateWise.SchoolId, ClassID = HomeWork_Class_DateWise.ClassID, Section = HomeWork_Class_DateWise.Section, Subject = HomeWork_Class_DateWise.Subject FROM HomeWork_Class_DateWise INNER JOIN HomeWorkSbmitStudentsWise ON HomeWork_Class_DateWise.H_W_ID = HomeWorkSbmitStudentsWise.H_W_ID
+								where HomeWorkSbmitStudentsWise.H_W_ID = " + imageData.H_W_ID + "; ";
+
+					
+					
+						i = IUD.Insert();
+
+					if (i > 0)
+					{
+
+						ImageResizeStudents();
+
+						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY H_W_ID DESC";
+						if (imageData.H_W_ID.Contains("V"))
+							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY VH_W_ID DESC";
+						SqlDataAdapter da = new SqlDataAdapter(sql, con);
+						con.Open();
+						da.Fill(dt);
+						con.Close();
+						for (int j = 0; j < dt.Rows.Count; j++)
+						{
+							
+							if (i > 1)
+							{
+								a.Status = "Success";
+								a.Message = "Update Successfully";
+								a.Id = dt.Rows[0]["StuRet_H_W_ID"].ToString();
+							}
+
+						}
+					}
+					else
+					{
+						a.Status = "Faild";
+						a.Message = "";
+						a.Id = "";
+					}
+				}
+				else
+				{
+					a.Status = "Faild";
+					a.Message = "";
+					a.Id = "";
+				}
+			}
+			catch (Exception e)
+			{
+				a.Status = "Faild";
+				a.Message = e.Message.ToString();
+				a.Id = "";
+			}
+
+			finally
+			{
+
+			}
+
+			return a;
+			
+		}
+
+
+		protected void ImageResizeStudents()
+		{
+			String B64 = null;
+			String TB64 = null;
+			int UpDate = 1;
+
+			IUD.Query = @"SELECT StuRet_H_W_ID FROM HomeWorkSbmitStudentsWise Where (HFleg = 0) Order By StuRet_H_W_ID DESC";
+			DataTable Rows = IUD.FetchToDataBase();
+			for (int i = 0; i < Rows.Rows.Count; i++)
+			{
+				try{
+
+					IUD.Query = @"SELECT BaseImage,Tech_BaseImage, StuRet_H_W_ID FROM HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID=" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ") ";
+					DataTable DRows = IUD.FetchToDataBase();
+
+					B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+					TB64 = DRows.Rows[0]["Tech_BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+					if (!String.IsNullOrEmpty(B64))
+					{
+						byte[] bytes = Convert.FromBase64String(B64);
+						string filePath = @"C:\Solnora Com\eduindialogin\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ".jpg";
+						File.WriteAllBytes(filePath, bytes);
+						B64 = "True";
+						UpDate = 1;
+					}
+					if (!String.IsNullOrEmpty(TB64))
+					{
+						byte[] bytes = Convert.FromBase64String(TB64);
+						string filePath = @"C:\Solnora Com\eduindialogin\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+						File.WriteAllBytes(filePath, bytes);
+						TB64 = "True";
+						UpDate = 2;
+					}
+					IUD.Query = @"UPDATE HomeWorkSbmitStudentsWise SET BaseImage = '" + B64 + "', Tech_BaseImage='"+ TB64 + "', HFleg=" + UpDate.ToString() + " WHERE (StuRet_H_W_ID = " + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ")";
+					IUD.Update();
+
+				}
+				catch (Exception ex) { }
+				finally { }
+
+
+
+			}
+		}
+
+
+
+	}
+}
