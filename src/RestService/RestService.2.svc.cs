@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.ServiceModel.Web;
 using System.IO;
-using RestService.DataContract;
 using System.Data;
 
 using System.Data.SqlClient;

@@ -12,11 +12,6 @@ namespace RestService
 {
     public partial class RestServiceImpl : IRestServiceImpl
     {
-        private static string SqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         #region MarksUpdateSubjectWise Get Data
 
         [WebInvoke(Method = "GET",

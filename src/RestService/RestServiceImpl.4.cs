@@ -483,11 +483,6 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
             return FS.ToArray();
         }
 
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? "" : value.Replace("'", "''");
-        }
-
         #endregion
 
 

@@ -13,11 +13,6 @@ namespace RestService
 {
     public partial class RestServiceImpl : IRestServiceImpl
     {
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         private static string ToSqlNumber(object value)
         {
             long number;

@@ -138,6 +138,8 @@ namespace RestService
         }
 
 
+        StudentRpt ds;
+
         protected int BindImage(string fee_StudentId, string fee_ClassID, string fee_txtBal, string fee_txtDepAmt, string fee_txtAdjAmt, string Remark, string PaymentType)
         {
             int ret = 0;
