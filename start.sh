@@ -14,7 +14,7 @@ ROOT=$PWD RUN=$PWD/run SITE=$PWD/run/site
 
 stop() {
   for pid in "$RUN"/*.pid; do
-    [ -e "$pid" ] && { kill "$(cat "$pid")" 2>/dev/null || true; rm -f "$pid"; }
+    if [ -e "$pid" ]; then kill "$(cat "$pid")" 2>/dev/null || true; rm -f "$pid"; fi
   done
 }
 wait_port() {
@@ -24,8 +24,8 @@ wait_port() {
 
 mkdir -p "$RUN"
 stop
-[ "${1:-}" = stop ] && exit 0
-[ -n "${NO_BUILD:-}" ] || dotnet build Backend.sln --nologo -v q
+if [ "${1:-}" = stop ]; then exit 0; fi
+if [ -z "${NO_BUILD:-}" ]; then dotnet build Backend.sln --nologo -v q; fi
 
 rm -rf "$SITE" "$RUN/sms.jsonl"
 mkdir -p "$SITE/bin"
