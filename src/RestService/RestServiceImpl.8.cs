@@ -28,7 +28,7 @@ namespace RestService
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare, UriTemplate = "SchoolLogin/UserName={UserName},Pass={Pass}")]
         public A_LOGIN[] SchoolLogin(string UserName, string Pass)
         {
-            DataTable Dt = FetchWithParameters("SELECT Clg_Name, Clg_Logo FROM tbl_college WHERE ClgId=@UserName AND Clg_Pass=@Pass", QueryParameter("@UserName", UserName), QueryParameter("@Pass", Pass));
+            DataTable Dt = FetchWithParameters("SELECT Clg_Name, Clg_Logo FROM tbl_college WHERE CAST(ClgId AS varchar(20))=@UserName AND Clg_Pass=@Pass", QueryParameter("@UserName", UserName), QueryParameter("@Pass", Pass));
             if (Dt.Rows.Count == 0)
                 Dt = FetchWithParameters("SELECT tbl_college.Clg_Name, tbl_college.Clg_Logo FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE Employee.UserName=@UserName AND Employee.Password=@Pass", QueryParameter("@UserName", UserName), QueryParameter("@Pass", Pass));
             return LoginResult(Dt);
@@ -63,7 +63,7 @@ namespace RestService
             try
             {
                 string Role = (CPL.USER_TYPE ?? "").ToUpper();
-                string Query = Role == "SCHOOL" ? "SELECT ClgId, ClgId AS UserId, Clg_Pass AS UserPassword, ClgId AS LoginId, clg_mobile AS Mobile FROM tbl_college WHERE ClgId=@UserId AND Clg_Pass=@Password"
+                string Query = Role == "SCHOOL" ? "SELECT ClgId, ClgId AS UserId, Clg_Pass AS UserPassword, ClgId AS LoginId, clg_mobile AS Mobile FROM tbl_college WHERE CAST(ClgId AS varchar(20))=@UserId AND Clg_Pass=@Password"
                     : Role == "PARENT" ? "SELECT ClgId, UserName AS UserId, Password AS UserPassword, UserName AS LoginId, UserName AS Mobile FROM tblLogin WHERE UserName=@UserId AND Password=@Password AND Active='A'"
                     : "SELECT ClgId, UserName AS UserId, Password AS UserPassword, StaffID AS LoginId, MobileNo AS Mobile FROM Employee WHERE UserName=@UserId AND Password=@Password";
                 DataTable Dt = FetchWithParameters(Query, QueryParameter("@UserId", CPL.USER_ID), QueryParameter("@Password", CPL.PASSWORD));
