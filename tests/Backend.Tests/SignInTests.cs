@@ -225,6 +225,13 @@ public class SignInTests
         Assert.Equal("प्रिय अभिभावक आपका मोबाइल 9810000012 तथा पासवर्ड ******** है |", log["Message"]);
         Assert.Equal("Send", log["Status"]);
         Assert.Equal(112, Convert.ToInt32(log["clgid"]));
+
+        // A user who signed up in the app (MobileDirectUser) gets the password the same way.
+        ServiceFixture.Sql("INSERT INTO MobileDirectUser (STUDENT_NAME, MOBILE_USERID, PASSWORD, CLGID) VALUES ('Nia', '9810000013', 'd13', 112)");
+        Assert.Equal("Sucess", (string)ServiceFixture.Post("ForgetPassword/Mob=9810000013", "")["Status"]);
+        sms = ServiceFixture.Sms().Skip(before + 1).Single();
+        Assert.Equal("9810000013", (string)sms["number"]);
+        Assert.Equal("प्रिय अभिभावक आपका मोबाइल 9810000013 तथा पासवर्ड d13 है |ABCXYZ", (string)sms["text"]);
     }
 
     [Fact]
