@@ -92,7 +92,7 @@ FROM            HomeWorkSbmitStudentsWise INNER JOIN
 
                 objA_GetAllUploadVideo_Pdf_Audio.Ext = "JPG";
                 objA_GetAllUploadVideo_Pdf_Audio.Title = dataTable.Rows[i]["Text"].ToString().Trim();
-                objA_GetAllUploadVideo_Pdf_Audio.LinkUrl = dataTable.Rows[i]["Text"].ToString().Trim();
+                objA_GetAllUploadVideo_Pdf_Audio.LinkUrl = dataTable.Rows[i]["LinkUrl"].ToString().Trim();
                 if (!string.IsNullOrEmpty(dataTable.Rows[i]["BaseImage"].ToString()))
                 {
                     try
@@ -146,7 +146,8 @@ FROM            MasterClass INNER JOIN
                 { "@FDate", Convert.ToDateTime(FDate).ToString("dd-MMM-yyyy") },
                 { "@ToDate", Convert.ToDateTime(ToDate).ToString("dd-MMM-yyyy") },
                 { "@ClassID", ClassID },
-                { "@Subject", Subject }
+                { "@Subject", Subject },
+                { "@StaffId", StaffId }
             };
 
 
@@ -154,7 +155,7 @@ FROM            MasterClass INNER JOIN
             if (StaffId.Length == 10)
             {
 
-                strSql = strSql + "  AND (UploadVideoByApp.USER_ID=@StaffId) ";
+                IUD.Query = IUD.Query + "  AND (UploadVideoByApp.USER_ID=@StaffId) ";
 
             }
 
