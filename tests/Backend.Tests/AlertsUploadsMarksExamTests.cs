@@ -27,8 +27,6 @@ public class AlertsUploadsMarksExamTests
                 students[i], clgId, mcsid, clgId + i % 2, "SC" + (students.Length - i), (i + 1).ToString(), "Student " + (char)('Z' - i), "98600000" + (students[i] % 100).ToString("00"));
     }
 
-    static JToken Wrapped(JToken answer, string name) { return answer is JObject && answer[name + "Result"] != null ? answer[name + "Result"] : answer; }
-
     // Job 12: alerts and messages
 
     [Fact]
@@ -110,7 +108,7 @@ public class AlertsUploadsMarksExamTests
 
         var answer = VideoUpload("9860000010", "610::611", "mp4", file);
         Assert.Equal(200, answer.Key);
-        Assert.True((bool)Wrapped(JToken.Parse(answer.Value), "PostVideoUpload"));
+        Assert.True((bool)JToken.Parse(answer.Value)["PostVideoUploadResult"]);
         DataTable rows = ServiceFixture.Sql("SELECT SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, USER_ID, Visibility FROM UploadVideoByApp WHERE ClassID = 'C610' ORDER BY Section");
         Assert.Equal(2, rows.Rows.Count);
         Assert.Equal("611", rows.Rows[0]["SchoolId"]);
@@ -129,7 +127,7 @@ public class AlertsUploadsMarksExamTests
 
         // A file extension that is no plain file name is refused and nothing is written.
         answer = VideoUpload("611", "610", "x/y", file);
-        Assert.False((bool)Wrapped(JToken.Parse(answer.Value), "PostVideoUpload"));
+        Assert.False((bool)JToken.Parse(answer.Value)["PostVideoUploadResult"]);
         Assert.Equal(4, ServiceFixture.Sql("SELECT 1 FROM UploadVideoByApp WHERE ClassID = 'C610'").Rows.Count);
     }
 
@@ -181,6 +179,12 @@ public class AlertsUploadsMarksExamTests
         // Section 0: the class's sections that have students.
         Assert.Equal("Success", (string)post(new { SchoolId = "621", ClassID = "C620", Section = "0", Subject = "620", HWDate = "2026-03-06", StaffID = "620", StartTime = "08:00", EndTime = "09:00", Hyperlink = "", Text = "Geometry" })["Status"]);
         Assert.Equal(2, ServiceFixture.Sql("SELECT 1 FROM OnlineLiveStream WHERE Title = 'Geometry'").Rows.Count);
+
+        // Several classes ("::"): each class's sections with students, the subject given by its code.
+        ServiceFixture.Sql("INSERT INTO Master_Class_Stream (Class_Stre_Code, Class_Code, Stre_Code) VALUES ('C625', 620, 620); INSERT INTO Section (SectionID, SectionName, MCSID, ClgId) VALUES (625, 'A', 'C625', 620); INSERT INTO SubjectInfo (SubjectId, Sub_Code, SubjectName, MCSID, ClgId) VALUES (625, 'S620', 'Maths', 'C625', 620); INSERT INTO Student (StudentId, ClgId, MCSID, Section, Student_name) VALUES (625, 620, 'C625', 625, 'Student C')");
+        Assert.Equal("Success", (string)post(new { SchoolId = "621", ClassID = "C620::C625", Section = "0", Subject = "S620", HWDate = "2026-03-07", StaffID = "620", StartTime = "08:00", EndTime = "09:00", Hyperlink = "", Text = "Both" })["Status"]);
+        rows = ServiceFixture.Sql("SELECT ClassID, Section, Subject FROM OnlineLiveStream WHERE Title = 'Both' ORDER BY Section");
+        Assert.Equal(new[] { "C620/620/620", "C620/621/620", "C625/625/625" }, rows.Rows.Cast<DataRow>().Select(r => r[0] + "/" + r[1] + "/" + r[2]));
 
         JArray classes = (JArray)ServiceFixture.Get("GetStudentWiseLiveStream/SchoolId=621,StudentId=621,Date=2026-03-05");
         Assert.Single(classes);
@@ -252,6 +256,16 @@ public class AlertsUploadsMarksExamTests
         Assert.Equal(41, Convert.ToInt32(rows.Rows[0]["OBTANMARKS1"]));
         Assert.Equal("C1", rows.Rows[0]["GRADE1"]);
         Assert.Equal(2, ServiceFixture.Sql("SELECT 1 FROM MARKS2 WHERE CLGID = 630").Rows.Count);
+
+        // A new mark (MAUTOID 0) of another term fills that term's columns of the student's row.
+        JObject term2 = Mark(z, 45, 0, 0, 0);
+        term2["TermId"] = "2"; term2["Max_Obt"] = 50; term2["Max_Pra"] = 0; term2["Max_Act"] = 0; term2["Max_Orl"] = 0;
+        ServiceFixture.Post("PostSubjectWiseMarks", new JObject { ["SchoolId"] = "630", ["SubjectWiseStudentList"] = new JArray(term2) });
+        rows = ServiceFixture.Sql("SELECT OBTANMARKS1, OBTANMARKS2, GRADE2 FROM MARKS2 WHERE CLGID = 630 AND StudentId = 630");
+        Assert.Equal(1, rows.Rows.Count);
+        Assert.Equal(28, Convert.ToInt32(rows.Rows[0]["OBTANMARKS1"]));
+        Assert.Equal(45, Convert.ToInt32(rows.Rows[0]["OBTANMARKS2"]));
+        Assert.Equal("A2", rows.Rows[0]["GRADE2"]);
     }
 
     [Fact]
