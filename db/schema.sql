@@ -100,11 +100,12 @@ CREATE TABLE Diary (DID int IDENTITY(1,1) PRIMARY KEY, SchoolId int, ClassCode v
  Publish_Status tinyint DEFAULT 0, Active_Status tinyint DEFAULT 1, Created_By int, Created_Date datetime DEFAULT GETDATE(),
  Updated_By int, Updated_Date datetime)
 
--- Online exams: one exam per school, class, subject and term, its questions, and each student's
+-- Online exams: one exam per school, class, subject and term, its questions numbered 1, 2, ... in
+-- the order StudentTestQuestions lists them (the QuestionId an answer names), and each student's
 -- answers (FinalSave closes the exam for the student)
 CREATE TABLE OnlineExam (ExamId int IDENTITY(1,1) PRIMARY KEY, ClgId int, MCSID varchar(50), SubjectId int, Term varchar(20),
  ExamDate date, StartTime varchar(20), EndTime varchar(20), TotalMarks int)
-CREATE TABLE OnlineExamQuestion (QuestionId int IDENTITY(1,1) PRIMARY KEY, ClgId int, SubjectId int, Term varchar(20),
+CREATE TABLE OnlineExamQuestion (QuestionId int, ClgId int, SubjectId int, Term varchar(20),
  Question nvarchar(max), OptA nvarchar(500), OptB nvarchar(500), OptC nvarchar(500), OptD nvarchar(500), Marks int)
 CREATE TABLE OnlineExamAnswer (StudentId int, ClgId int, SubjectId int, Term varchar(20), QuestionId int, Answer varchar(10),
  FinalSave bit, EntryDate datetime)

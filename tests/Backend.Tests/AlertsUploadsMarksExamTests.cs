@@ -293,7 +293,7 @@ public class AlertsUploadsMarksExamTests
         School(650, "651", "C650", 650, "S650", 650);
         ServiceFixture.Sql("INSERT INTO SubjectInfo (SubjectId, Sub_Code, SubjectName, MCSID, ClgId) VALUES (651, 'S651', 'Science', 'C650', 650)");
         ServiceFixture.Sql("INSERT INTO OnlineExam (ClgId, MCSID, SubjectId, Term, ExamDate, StartTime, EndTime, TotalMarks) VALUES (650, 'C650', 651, '1', '2026-03-06', '10:00', '11:00', 20), (650, 'C650', 650, '1', '2026-03-05', '10:00', '11:00', 10), (650, 'C650', 650, '2', '2026-04-05', '10:00', '11:00', 10), (650, 'C699', 650, '1', '2026-03-05', '09:00', '10:00', 10)");
-        ServiceFixture.Sql("INSERT INTO OnlineExamQuestion (ClgId, SubjectId, Term, Question, OptA, OptB, OptC, OptD, Marks) VALUES (650, 650, '1', '2+2?', '3', '4', '5', '6', 5), (650, 650, '1', '3*3?', '6', '8', '9', '12', 5), (650, 650, '2', 'Other term', '', '', '', '', 1)");
+        ServiceFixture.Sql("INSERT INTO OnlineExamQuestion (QuestionId, ClgId, SubjectId, Term, Question, OptA, OptB, OptC, OptD, Marks) VALUES (2, 650, 650, '1', '3*3?', '6', '8', '9', '12', 5), (1, 650, 650, '1', '2+2?', '3', '4', '5', '6', 5), (1, 650, 650, '2', 'Other term', '', '', '', '', 1)");
 
         JArray subjects = (JArray)ServiceFixture.Post("StudentSubjectShow", new { StudentId = "650", ClgId = "650", Term = "1" });
         Assert.Equal(new[] { "Maths", "Science" }, subjects.Select(s => (string)s["Subject"]));
