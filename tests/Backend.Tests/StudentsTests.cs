@@ -49,6 +49,8 @@ public class StudentsTests
             AddStudent(202, 201, "201", 201, "1", "Amit", "9820000010", 202);
             AddStudent(203, 201, "202", 203, "3", "Chetan", "9820000012", 201);
             AddStudent(204, 201, "201", 202, "4", "Dev", "9820000012", 201);
+            // The picture STUDENTINFO shows for a student without a photo of its own.
+            File.WriteAllBytes(Path.Combine(ServiceFixture.Site, @"C:\Solnora Com\EduIndiaService\img", "Photo.jpg"), Convert.FromBase64String(Picture));
             seeded = true;
         }
     }
@@ -150,8 +152,6 @@ public class StudentsTests
     public void StudentsOfAMobileAndTheirInformation()
     {
         Seed();
-        string photo = Path.Combine(ServiceFixture.Site, @"C:\Solnora Com\EduIndiaService\img", "Photo.jpg");
-        if (!File.Exists(photo)) File.WriteAllBytes(photo, Convert.FromBase64String(Picture));
 
         var all = ServiceFixture.Get("GETALLSTUDENTS/Mob=9820000010");
         Assert.Equal(new[] { "Amit", "Bina" }, Values(all, "Stu_Name"));
@@ -171,7 +171,7 @@ public class StudentsTests
         Assert.Equal("A", (string)info["Section"]);
         Assert.Equal("Rampur", (string)info["Village"]);
         Assert.Equal("201", (string)info["College"]);
-        Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(photo)), (string)info["Photo"]);
+        Assert.Equal(Picture, (string)info["Photo"]);
         var other = ServiceFixture.Get("STUDENTINFO/ClgId=201,StudentId=203").Single();
         Assert.Equal("", (string)other["Hostel"]);
         Assert.Equal("IX-Science", (string)other["Class"]);
@@ -274,6 +274,7 @@ public class StudentsTests
         DataRow row = ServiceFixture.Sql("SELECT Photo, Photo_url FROM Student WHERE StudentId = 212").Rows[0];
         Assert.Equal("/StudentPhoto/212.jpg", row["Photo_url"]);
         Assert.Equal(Convert.FromBase64String(Picture), (byte[])row["Photo"]);
+        Assert.Equal("/StudentPhoto/212.jpg", (string)ServiceFixture.Get("GetStudentList/SchoolId=202,Mobile=9820000024").Single()["StudentImage"]);
 
         // STUDENTINFO answers the stored photo as a thumbnail of at most 150 x 150 (here 150 x 100, PNG).
         byte[] thumb = Convert.FromBase64String((string)ServiceFixture.Get("STUDENTINFO/ClgId=202,StudentId=212").Single()["Photo"]);
@@ -284,6 +285,10 @@ public class StudentsTests
         var bad = ServiceFixture.Post("PostStudentPhoto", new { SchoolId = "202", StudentId = "212", StudentImage = Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) });
         Assert.Equal("Failed", (string)bad["Status"]);
         Assert.Equal(Convert.FromBase64String(Picture), (byte[])ServiceFixture.Sql("SELECT Photo FROM Student WHERE StudentId = 212").Rows[0][0]);
+
+        // A stored photo that is no picture shows as the default picture.
+        ServiceFixture.Sql("UPDATE Student SET Photo = @p0 WHERE StudentId = 212", new byte[] { 1, 2, 3, 4 });
+        Assert.Equal(Picture, (string)ServiceFixture.Get("STUDENTINFO/ClgId=202,StudentId=212").Single()["Photo"]);
     }
 
     [Fact]
