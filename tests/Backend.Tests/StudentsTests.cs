@@ -8,7 +8,7 @@ using Xunit;
 
 /// <summary>
 /// Jobs 4 (school directory) and 5 (students) through the running service. Schools 201 (code 251)
-/// and 202 (code 252), classes 201 (X-None) and 202 (IX-Science), sections 201-203, staff 201-203,
+/// and 202 (code 252), classes 201 (X-None) and 202 (IX-Science), sections 201-203, staff 201-204,
 /// students 201-204 of school 201 (those a test changes are put in school 202), mobiles 98200000xx.
 /// </summary>
 [Collection("Service")]
