@@ -31,7 +31,7 @@ rm -rf "$SITE" "$RUN/sms.jsonl"
 mkdir -p "$SITE/bin"
 cp src/RestServiceImpl.svc src/Web.config "$SITE/"
 cp src/bin/Debug/net48/*.dll "$SITE/bin/"
-(cd "$SITE" && mkdir -p StudentPhoto StudentDocuments 'C:/FinalFile/WellaToService/UploadFile' \
+(cd "$SITE" && mkdir -p StudentPhoto StudentDocuments TeacherAttendancePhoto 'C:/FinalFile/WellaToService/UploadFile' \
   'C:\Solnora Com\eduindialogin\UploadVideoByApp' 'C:\Solnora Com\eduindialogin\Homework' \
   'C:\Solnora Com\eduindialogin\HomeworkCheckStudents' 'C:\Solnora Com\EduIndiaService\img' \
   'C:\WebSites\SchoolHubPortal\Homework' 'C:\WebSites\SchoolHubPortal\HomeworkCheckStudents' \

@@ -1,0 +1,215 @@
+using System;
+using System.Data;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// Jobs 6 (student attendance) and 7 (teacher attendance) through the running service. Each test
+/// uses its own school (ClgId 300-399); students, staff, classes and departments take the same id.
+/// </summary>
+[Collection("Service")]
+public class AttendanceTests
+{
+    /// <summary>A school with class and section "clg", a teacher clg allowed to see them, a
+    /// department clg and the given students (id, roll no, name, mobile).</summary>
+    static void School(int clg, params object[][] students)
+    {
+        ServiceFixture.Sql("INSERT INTO tbl_college (ClgId, Clg_Code, Clg_Name, shortname) VALUES (@p0, @p1, @p2, @p3)", clg, "S" + clg, "School " + clg, "SCH" + clg);
+        ServiceFixture.Sql("INSERT INTO MasterClass (Class_Code, Class_Name) VALUES (@p0, 'Fifth')", clg);
+        ServiceFixture.Sql("INSERT INTO MasterStream (Stre_Code, Stre_Name) VALUES (@p0, 'General')", clg);
+        ServiceFixture.Sql("INSERT INTO Master_Class_Stream (Class_Stre_Code, Class_Code, Stre_Code) VALUES (@p0, @p1, @p1)", clg.ToString(), clg);
+        ServiceFixture.Sql("INSERT INTO MOBILE_APP_CLASS_SECTION_PERMISSION (ClgId, LoginId, LoginRole, MCSID, SectionID) VALUES (@p0, @p0, 'TEACHER', @p1, @p0)", clg, clg.ToString());
+        ServiceFixture.Sql("INSERT INTO Department (DepartmentID, DepartmentName, ClgId) VALUES (@p0, 'TEACHER', @p0)", clg);
+        foreach (object[] s in students)
+            ServiceFixture.Sql("INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Student_name, Fathers_Name, Contact_No, DeActivate, LogBy) VALUES (@p0, @p1, @p2, @p1, @p3, @p4, @p5, 'Father', @p6, 'P', 'admin')",
+                s[0], clg, clg.ToString(), "SC" + s[0], s[1], s[2], s[3]);
+    }
+
+    static void Staff(int clg, int staffId, string name)
+    {
+        ServiceFixture.Sql("INSERT INTO Employee (StaffID, ClgId, StaffName, FatherName, MobileNo, Department) VALUES (@p0, @p1, @p2, 'Father', '9830000099', @p1)", staffId, clg, name);
+    }
+
+    static JObject Obj(JToken t) { return (JObject)t; }
+
+    // ---- Job 6: student attendance ----
+
+    [Fact]
+    public void StudentMonthListsEveryDayWithItsStatusOrH()
+    {
+        School(300, new object[] { 30001, "1", "Asha", "9830000001" });
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('300', 30001, 300, '2024-02-05 09:10:00', 'P', 'Morning'), ('300', 30001, 300, '2024-02-06 09:10:00', 'A', 'Morning')");
+
+        JArray days = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=30001");
+
+        Assert.Equal(29, days.Count);
+        Assert.Equal("2024-02-01", (string)days[0]["AttendanceDate"]);
+        Assert.Equal("H", (string)days[0]["Type"]);
+        Assert.Equal("P", (string)days[4]["Type"]);
+        Assert.Equal("A", (string)days[5]["Type"]);
+        Assert.Equal("2024-02-29", (string)days[28]["AttendanceDate"]);
+        Assert.Equal("29", (string)days[28]["SNo"]);
+
+        JArray unknown = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=39999");
+        Assert.True(unknown.All(d => (string)d["Type"] == "H"));
+    }
+
+    [Fact]
+    public void StudentMarksHimselfPresentOnceADay()
+    {
+        School(301, new object[] { 30101, "1", "Bina", "9830000002" });
+
+        JToken first = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "30101" });
+        JToken second = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "30101" });
+
+        Assert.Equal("Success", (string)first["Status"]);
+        Assert.Equal("Attendace Update Successfully", (string)second["Message"]);
+        DataTable rows = ServiceFixture.Sql("SELECT Class, Date, AttendanceDate, Status, ClgId, LogBy, LogType, type FROM Attendance WHERE StudentId = 30101");
+        Assert.Equal(1, rows.Rows.Count);
+        Assert.Equal("300".Replace("300", "301"), rows.Rows[0]["Class"]);
+        Assert.Equal(DateTime.Today, rows.Rows[0]["Date"]);
+        Assert.Equal("P", rows.Rows[0]["Status"]);
+        Assert.Equal("admin", rows.Rows[0]["LogBy"]);
+        Assert.Equal("Morning", rows.Rows[0]["type"]);
+
+        JToken unknown = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "39999" });
+        Assert.Equal(JTokenType.Null, unknown["Status"].Type);
+    }
+
+    [Fact]
+    public void TeacherPostsClassAttendanceAndParentsGetSms()
+    {
+        School(302, new object[] { 30201, "1", "Chetan", "9830000003" }, new object[] { 30202, "2", "Divya", "9830000004" });
+        ServiceFixture.Sql("INSERT INTO SMSSendActive (SMSCODE, Status, ClgID) VALUES (102, 1, 302)");
+        int before = ServiceFixture.Sms().Count;
+
+        JToken answer = ServiceFixture.Post("PostAttendance", new
+        {
+            SchoolId = "302", AttendanceDate = "05/03/2024 09:15:00", Type = "Morning", SMSLanguage = "English", SMSTo = "BOTH", NotificationTo = "",
+            AttendanceData = new[]
+            {
+                new { ClassId = "302", ClassName = "Fifth", StudentId = "30201", StudentName = "Chetan", Mobile = "9830000003", IsPresent = true, Type = "P" },
+                new { ClassId = "302", ClassName = "Fifth", StudentId = "30202", StudentName = "Divya", Mobile = "9830000004", IsPresent = false, Type = "A" },
+            }
+        });
+
+        Assert.Equal("Sucess", (string)answer["Status"]);
+        DataTable rows = ServiceFixture.Sql("SELECT StudentId, Status, AttendanceDate, ClgId, type FROM Attendance WHERE ClgId = 302 ORDER BY StudentId");
+        Assert.Equal(2, rows.Rows.Count);
+        Assert.Equal("P", rows.Rows[0]["Status"]);
+        Assert.Equal("A", rows.Rows[1]["Status"]);
+        Assert.Equal(new DateTime(2024, 3, 5, 9, 15, 0), rows.Rows[1]["AttendanceDate"]);
+        var sms = ServiceFixture.Sms().Skip(before).ToList();
+        Assert.Equal(2, sms.Count);
+        Assert.Contains(sms, m => (string)m["number"] == "9830000004" && ((string)m["text"]).Contains("Divya of Class Fifth is absent today. EVLETOR-SCH302"));
+        Assert.Contains(sms, m => (string)m["number"] == "9830000003" && ((string)m["text"]).Contains("is Present today"));
+        Assert.Equal(2, ServiceFixture.Sql("SELECT * FROM SmsSend WHERE clgid = 302 AND Type = 'AttendanceSendSMS'").Rows.Count);
+
+        JToken list = ServiceFixture.Get("GetAttendance/SchoolId=302,LoginId=302,LoginRole=TEACHER,ClassID=302,Section=302,AttendanceDate=20240305,Type=Morning,OrderBy=Roll");
+        JArray data = (JArray)list["AttendanceData"];
+        Assert.Equal(2, data.Count);
+        Assert.Equal("Chetan (09:15)", (string)data[0]["StudentName"]);
+        Assert.True((bool)data[0]["IsPresent"]);
+        Assert.False((bool)data[1]["IsPresent"]);
+        Assert.Equal("A", (string)data[1]["Type"]);
+
+        JToken bad = ServiceFixture.Post("PostAttendance", new { SchoolId = "302", AttendanceDate = "2024-03-05", Type = "Morning", AttendanceData = new object[0] });
+        Assert.Equal("Faild", (string)bad["Status"]);
+    }
+
+    [Fact]
+    public void RegisterCountsTheMonthPerStudent()
+    {
+        School(303, new object[] { 30301, "2", "Esha", "9830000005" }, new object[] { 30302, "1", "Farid", "9830000006" });
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('303', 30301, 303, '2024-03-01 09:00:00', 'P', 'Morning'), ('303', 30301, 303, '2024-03-04 09:00:00', 'A', 'Morning'), ('303', 30302, 303, '2024-03-04 09:00:00', 'L', 'Morning'), ('303', 30302, 303, '2024-04-01 09:00:00', 'P', 'Morning')");
+
+        string text = (string)ServiceFixture.Get("GetAttendanceRegisterStudent/SchoolId=303,ClassID=303,Section=0,AttendanceDate=20240315,UserId=303");
+        JArray rows = JArray.Parse(text);
+
+        Assert.Equal(2, rows.Count);
+        Assert.Equal("Farid", (string)rows[0]["Student_name"]);
+        Assert.Equal("L", (string)rows[0]["D4"]);
+        Assert.Equal(0, (int)rows[0]["Present"]);
+        Assert.Equal("P", (string)rows[1]["D1"]);
+        Assert.Equal("A", (string)rows[1]["D4"]);
+        Assert.Equal(1, (int)rows[1]["Present"]);
+        Assert.Equal(1, (int)rows[1]["Absent"]);
+
+        string bad = (string)ServiceFixture.Get("GetAttendanceRegisterStudent/SchoolId=303,ClassID=303,Section=0,AttendanceDate=20240315,UserId=abc");
+        Assert.StartsWith("Failed to convert parameter value", bad);
+    }
+
+    // ---- Job 7: teacher attendance ----
+
+    [Fact]
+    public void SchoolPostsTeacherAttendanceAndReadsItBack()
+    {
+        School(310);
+        Staff(310, 31001, "Gita");
+        Staff(310, 31002, "Hari");
+        string today = DateTime.Today.ToString("dd/MM/yyyy") + " 10:00:00";
+
+        JToken answer = ServiceFixture.Post("PostTeacherAttendance", new
+        {
+            SchoolId = "310", AttendanceDate = today,
+            AttendanceData = new[]
+            {
+                new { DepartmentId = "310", TeacherId = "31001", IsPresent = true, Type = "P" },
+                new { DepartmentId = "310", TeacherId = "31002", IsPresent = false, Type = "A" },
+            }
+        });
+
+        Assert.Equal("Sucess", (string)answer["Status"]);
+        DataTable rows = ServiceFixture.Sql("SELECT Staffid, Deptid, AtDate, Status, LogBy, Logtype, type FROM EmpAttandance WHERE ClgId = 310 ORDER BY Staffid");
+        Assert.Equal(2, rows.Rows.Count);
+        Assert.Equal("P", rows.Rows[0]["Status"]);
+        Assert.Equal("A", rows.Rows[1]["Status"]);
+        Assert.Equal(DateTime.Today, rows.Rows[0]["AtDate"]);
+        Assert.Equal("S310", rows.Rows[0]["LogBy"]);
+
+        JToken list = ServiceFixture.Get("GetTeacherAttendance/SchoolId=310,LoginId=310,LoginRole=SCHOOL,DepartmentID=310,AttendanceDate=" + DateTime.Today.ToString("yyyyMMdd") + ",OrderBy=Name");
+        JArray data = (JArray)list["AttendanceData"];
+        Assert.Equal(2, data.Count);
+        Assert.StartsWith("Gita (", (string)data[0]["TeacherName"]);
+        Assert.True((bool)data[0]["IsPresent"]);
+        Assert.Equal("P", (string)data[0]["Type"]);
+        Assert.Equal("Hari", (string)data[1]["TeacherName"]);
+        Assert.False((bool)data[1]["IsPresent"]);
+        Assert.Equal("A", (string)data[1]["Type"]);
+
+        JToken bad = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "310", AttendanceDate = "yesterday", AttendanceData = new object[0] });
+        Assert.Equal("Faild", (string)bad["Status"]);
+    }
+
+    [Fact]
+    public void TeacherMarksHimselfWithPhotoAndReadsHisRange()
+    {
+        School(311);
+        Staff(311, 31101, "Indu");
+        string photo = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
+
+        JToken answer = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "31101", SchoolId = "311", photo_url = photo, latitude = "22.71", longitude = "75.85", distance = "12" });
+        JToken again = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "31101", SchoolId = "311", photo_url = photo });
+
+        Assert.Equal("Attendacne Marked Successfully", (string)answer["Message"]);
+        Assert.Equal("Todays Attendacne Already Marked", (string)again["Message"]);
+        DataTable rows = ServiceFixture.Sql("SELECT photo_url, Deptid, AtDate, Status, Logtype, latitude, longitude, distance FROM EmpAttandance WHERE ClgId = 311");
+        Assert.Equal(1, rows.Rows.Count);
+        string url = (string)rows.Rows[0]["photo_url"];
+        Assert.StartsWith("/TeacherAttendancePhoto/31101_", url);
+        Assert.True(System.IO.File.Exists(ServiceFixture.Site + url));
+        Assert.Equal(311, rows.Rows[0]["Deptid"]);
+        Assert.Equal("22.71", rows.Rows[0]["latitude"]);
+        Assert.Equal("12", rows.Rows[0]["distance"]);
+
+        string from = DateTime.Today.AddDays(-3).ToString("yyyyMMdd"), to = DateTime.Today.ToString("yyyyMMdd");
+        JToken self = ServiceFixture.Get("GetTeacherAttendanceSelf/SchoolId=311,LoginId=31101,AttendanceDateFrom=" + from + ",AttendanceDateTo=" + to);
+        JArray data = (JArray)self["AttendanceData"];
+        Assert.Single(data);
+        Assert.True((bool)data[0]["IsPresent"]);
+        Assert.Equal(url, (string)data[0]["photo_url"]);
+        Assert.Equal("75.85", (string)data[0]["longitude"]);
+        Assert.Equal("School 311", (string)self["SchoolName"]);
+    }
+}
