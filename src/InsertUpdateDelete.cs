@@ -387,10 +387,10 @@ public class InsertUpdateDelete
     {
         try
         {
-            // Ondate is always the server time from GETDATE(), while AtDate comes from the caller.
-            // AttendanceDate is accepted but not used.
+            // Ondate is always the server time from GETDATE(), while AtDate is the caller's
+            // AttendanceDate, as the update sets it.
             SqlCommand cmd = new SqlCommand("INSERT INTO EmpAttandance(Staffid,Deptid,AtDate,Session,Ondate,Status,ClgId,LogBy,Logtype,type)" +
-            "values(@TeacherId,@Department, @Date,@Session, GETDATE(), @Status, @ClgId, @LogBy, @LogType, @type)", con);
+            "values(@TeacherId,@Department, @AttendanceDate,@Session, GETDATE(), @Status, @ClgId, @LogBy, @LogType, @type)", con);
             if (con.State == ConnectionState.Open)
             {
                 con.Close();
@@ -405,6 +405,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@Session", session);
             cmd.Parameters.AddWithValue("@TeacherId", TeacherId);
             cmd.Parameters.AddWithValue("@Date", Date);
+            cmd.Parameters.AddWithValue("@AttendanceDate", AttendanceDate);
             cmd.Parameters.AddWithValue("@ClgId", ClgId);
             cmd.Parameters.AddWithValue("@LogBy", LogBy);
             cmd.Parameters.AddWithValue("@LogType", LogType);

@@ -72,6 +72,10 @@ namespace Host
             if (type == null)
                 throw new TypeLoadException("Service type '" + service + "' not found in " + site + "/bin");
             host = new ServiceHost(type, new Uri(address));
+            // webHttp has no session, so .NET's default PerSession makes a new instance for each call;
+            // Mono keeps one instance for the whole channel, which then serves every request.
+            var instancing = host.Description.Behaviors.Find<ServiceBehaviorAttribute>();
+            if (instancing.InstanceContextMode == InstanceContextMode.PerSession) instancing.InstanceContextMode = InstanceContextMode.PerCall;
             foreach (ServiceEndpoint endpoint in host.Description.Endpoints)
                 WebBridge.Apply(endpoint);
             host.Open();

@@ -31,8 +31,6 @@ public class AttendanceTests
         ServiceFixture.Sql("INSERT INTO Employee (StaffID, ClgId, StaffName, FatherName, MobileNo, Department) VALUES (@p0, @p1, @p2, 'Father', '9830000099', @p1)", staffId, clg, name);
     }
 
-    static JObject Obj(JToken t) { return (JObject)t; }
-
     // ---- Job 6: student attendance ----
 
     [Fact]
@@ -67,7 +65,7 @@ public class AttendanceTests
         Assert.Equal("Attendace Update Successfully", (string)second["Message"]);
         DataTable rows = ServiceFixture.Sql("SELECT Class, Date, AttendanceDate, Status, ClgId, LogBy, LogType, type FROM Attendance WHERE StudentId = 30101");
         Assert.Equal(1, rows.Rows.Count);
-        Assert.Equal("300".Replace("300", "301"), rows.Rows[0]["Class"]);
+        Assert.Equal("301", rows.Rows[0]["Class"]);
         Assert.Equal(DateTime.Today, rows.Rows[0]["Date"]);
         Assert.Equal("P", rows.Rows[0]["Status"]);
         Assert.Equal("admin", rows.Rows[0]["LogBy"]);
@@ -116,6 +114,66 @@ public class AttendanceTests
 
         JToken bad = ServiceFixture.Post("PostAttendance", new { SchoolId = "302", AttendanceDate = "2024-03-05", Type = "Morning", AttendanceData = new object[0] });
         Assert.Equal("Faild", (string)bad["Status"]);
+    }
+
+    [Fact]
+    public void HindiSmsGoesOnlyToAbsentParentsWithoutTheApp()
+    {
+        School(304, new object[] { 30401, "1", "Gopal", "9830000007" }, new object[] { 30402, "2", "Hema", "9830000008" }, new object[] { 30403, "3", "Isha", "9830000009" });
+        ServiceFixture.Sql("INSERT INTO SMSSendActive (SMSCODE, Status, ClgID) VALUES (102, 1, 304)");
+        ServiceFixture.Sql("INSERT INTO tblLogin (UserName, Password, ClgId, FcmKey) VALUES ('9830000008', 'x', 304, 'fcm-304')");
+        int before = ServiceFixture.Sms().Count;
+
+        JToken answer = ServiceFixture.Post("PostAttendance", new
+        {
+            SchoolId = "304", AttendanceDate = "07/03/2024 13:05:00", Type = "Evening", SMSLanguage = "Hindi", SMSTo = "ABSENT", NotificationTo = "",
+            AttendanceData = new[]
+            {
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "30401", StudentName = "Gopal", Mobile = "9830000007", IsPresent = false, Type = "A" },
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "30402", StudentName = "Hema", Mobile = "9830000008", IsPresent = false, Type = "L" },
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "30403", StudentName = "Isha", Mobile = "9830000009", IsPresent = true, Type = "" },
+            }
+        });
+
+        Assert.Equal("Update Sucessfully!", (string)answer["Message"]);
+        DataTable evening = ServiceFixture.Sql("SELECT StudentId, Status, Date, Time, LogBy FROM Attendance WHERE ClgId = 304 AND type = 'Evening' ORDER BY StudentId");
+        Assert.Equal(new[] { "A", "L", "P" }, evening.Rows.Cast<DataRow>().Select(r => (string)r["Status"]).ToArray());
+        Assert.Equal(DateTime.Today, evening.Rows[0]["Date"]);
+        Assert.Equal("01:05 PM", evening.Rows[0]["Time"]);
+        Assert.Equal("S304", evening.Rows[0]["LogBy"]);
+        var sms = ServiceFixture.Sms().Skip(before).ToList();
+        Assert.Single(sms);
+        Assert.Equal("9830000007", (string)sms[0]["number"]);
+        Assert.Equal("प्रिय अभिभावक, आपका बच्चा Gopal कक्षा - Fifth आज " + DateTime.Now.ToString("dd-MMM-yyyy") + " को स्कूल में उपस्थित नहीं है | Regards-SCH304", (string)sms[0]["text"]);
+        DataTable notified = ServiceFixture.Sql("SELECT StudentId, Contact_No, MCSID FROM Notifications WHERE ClgId = 304");
+        Assert.Equal(1, notified.Rows.Count);
+        Assert.Equal(30402, notified.Rows[0]["StudentId"]);
+        Assert.Equal("9830000007", ServiceFixture.Sql("SELECT MobileNo FROM SmsSend WHERE clgid = 304").Rows.Cast<DataRow>().Single()["MobileNo"]);
+    }
+
+    [Fact]
+    public void AttendanceListKeepsToTheTeachersSectionsAndActiveStudents()
+    {
+        School(305, new object[] { 30501, "2", "Zubin", "9830000010" }, new object[] { 30502, "1", "Anu", "9830000011" }, new object[] { 30503, "3", "Left", "9830000012" });
+        ServiceFixture.Sql("INSERT INTO MyVillage (VillAutoID, VillName) VALUES (305, 'Rampur')");
+        ServiceFixture.Sql("UPDATE Student SET VillAutoID = 305 WHERE StudentId = 30501");
+        ServiceFixture.Sql("UPDATE Student SET DeActivate = 'A' WHERE StudentId = 30503");
+        ServiceFixture.Sql("INSERT INTO Student (StudentId, ClgId, MCSID, Section, Roll_No, Student_name, DeActivate) VALUES (30504, 305, '305', 306, '4', 'Other', 'P')");
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('305', 30501, 305, '2024-03-05 08:40:00', 'L', 'Morning'), ('305', 30502, 305, '2024-03-05 08:45:00', 'P', 'Evening')");
+
+        JToken byName = ServiceFixture.Get("GetAttendance/SchoolId=305,LoginId=305,LoginRole=TEACHER,ClassID=305,Section=305,AttendanceDate=20240305,Type=Morning,OrderBy=Name");
+        JToken other = ServiceFixture.Get("GetAttendance/SchoolId=305,LoginId=399,LoginRole=TEACHER,ClassID=305,Section=305,AttendanceDate=20240305,Type=Morning,OrderBy=Name");
+
+        JArray data = (JArray)byName["AttendanceData"];
+        Assert.Equal(new[] { "Anu", "Zubin" }, data.Select(d => (string)d["StudentName"]).ToArray());
+        Assert.True((bool)data[0]["IsPresent"]);
+        Assert.Equal("P", (string)data[0]["Type"]);
+        Assert.False((bool)data[1]["IsPresent"]);
+        Assert.Equal("L", (string)data[1]["Type"]);
+        Assert.Equal("Rampur", (string)data[1]["Village"]);
+        Assert.Equal("School 305", (string)byName["SchoolName"]);
+        Assert.Equal("2024-03-05 00:00:00", (string)byName["AttendanceDate"]);
+        Assert.Empty((JArray)other["AttendanceData"]);
     }
 
     [Fact]
@@ -183,6 +241,26 @@ public class AttendanceTests
     }
 
     [Fact]
+    public void TeacherAttendanceForAnotherDayStaysOnThatDayAndRepeatsChangeNothing()
+    {
+        School(312);
+        Staff(312, 31201, "Jaya");
+        object body = new { SchoolId = "312", AttendanceDate = "05/03/2024 10:00:00", AttendanceData = new[] { new { DepartmentId = "312", TeacherId = "31201", IsPresent = false, Type = "L" } } };
+
+        JToken first = ServiceFixture.Post("PostTeacherAttendance", body);
+        JToken repeat = ServiceFixture.Post("PostTeacherAttendance", body);
+
+        Assert.Equal("Sucess", (string)first["Status"]);
+        Assert.Equal(JTokenType.Null, repeat["Status"].Type);
+        DataTable rows = ServiceFixture.Sql("SELECT AtDate, Status FROM EmpAttandance WHERE ClgId = 312");
+        Assert.Equal(1, rows.Rows.Count);
+        Assert.Equal(new DateTime(2024, 3, 5), rows.Rows[0]["AtDate"]);
+        JArray data = (JArray)ServiceFixture.Get("GetTeacherAttendance/SchoolId=312,LoginId=312,LoginRole=SCHOOL,DepartmentID=312,AttendanceDate=20240305,OrderBy=Name")["AttendanceData"];
+        Assert.Equal("L", (string)data.Single()["Type"]);
+        Assert.False((bool)data.Single()["IsPresent"]);
+    }
+
+    [Fact]
     public void TeacherMarksHimselfWithPhotoAndReadsHisRange()
     {
         School(311);
@@ -203,11 +281,14 @@ public class AttendanceTests
         Assert.Equal("22.71", rows.Rows[0]["latitude"]);
         Assert.Equal("12", rows.Rows[0]["distance"]);
 
+        ServiceFixture.Sql("INSERT INTO EmpAttandance (Staffid, Deptid, AtDate, Ondate, Status, ClgId) VALUES (31101, 311, @p0, @p0, 'A', 311), (31101, 311, @p1, @p1, 'A', 311)", DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-10));
         string from = DateTime.Today.AddDays(-3).ToString("yyyyMMdd"), to = DateTime.Today.ToString("yyyyMMdd");
         JToken self = ServiceFixture.Get("GetTeacherAttendanceSelf/SchoolId=311,LoginId=31101,AttendanceDateFrom=" + from + ",AttendanceDateTo=" + to);
         JArray data = (JArray)self["AttendanceData"];
-        Assert.Single(data);
+        Assert.Equal(2, data.Count);
         Assert.True((bool)data[0]["IsPresent"]);
+        Assert.False((bool)data[1]["IsPresent"]);
+        Assert.Equal(DateTime.Today.AddDays(-2).ToString("dd-MMM-yyyy hh:mm tt"), (string)data[1]["AttendanceDate"]);
         Assert.Equal(url, (string)data[0]["photo_url"]);
         Assert.Equal("75.85", (string)data[0]["longitude"]);
         Assert.Equal("School 311", (string)self["SchoolName"]);
