@@ -6,7 +6,8 @@ using Xunit;
 
 /// <summary>
 /// Jobs 6 (student attendance) and 7 (teacher attendance) through the running service. Each test
-/// uses its own school (ClgId 300-399); students, staff, classes and departments take the same id.
+/// uses its own school (ClgId 300-312), whose id is also its class, section and department;
+/// students are 320-332, staff 360-363.
 /// </summary>
 [Collection("Service")]
 public class AttendanceTests
@@ -36,10 +37,10 @@ public class AttendanceTests
     [Fact]
     public void StudentMonthListsEveryDayWithItsStatusOrH()
     {
-        School(300, new object[] { 30001, "1", "Asha", "9830000001" });
-        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('300', 30001, 300, '2024-02-05 09:10:00', 'P', 'Morning'), ('300', 30001, 300, '2024-02-06 09:10:00', 'A', 'Morning')");
+        School(300, new object[] { 320, "1", "Asha", "9830000001" });
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('300', 320, 300, '2024-02-05 09:10:00', 'P', 'Morning'), ('300', 320, 300, '2024-02-06 09:10:00', 'A', 'Morning')");
 
-        JArray days = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=30001");
+        JArray days = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=320");
 
         Assert.Equal(29, days.Count);
         Assert.Equal("2024-02-01", (string)days[0]["AttendanceDate"]);
@@ -49,21 +50,21 @@ public class AttendanceTests
         Assert.Equal("2024-02-29", (string)days[28]["AttendanceDate"]);
         Assert.Equal("29", (string)days[28]["SNo"]);
 
-        JArray unknown = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=39999");
+        JArray unknown = (JArray)ServiceFixture.Get("GETALLSTUDENTATTENDANCE/SchoolId=300,Year=2024,Month=2,StudentId=399");
         Assert.True(unknown.All(d => (string)d["Type"] == "H"));
     }
 
     [Fact]
     public void StudentMarksHimselfPresentOnceADay()
     {
-        School(301, new object[] { 30101, "1", "Bina", "9830000002" });
+        School(301, new object[] { 321, "1", "Bina", "9830000002" });
 
-        JToken first = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "30101" });
-        JToken second = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "30101" });
+        JToken first = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "321" });
+        JToken second = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "321" });
 
         Assert.Equal("Success", (string)first["Status"]);
         Assert.Equal("Attendace Update Successfully", (string)second["Message"]);
-        DataTable rows = ServiceFixture.Sql("SELECT Class, Date, AttendanceDate, Status, ClgId, LogBy, LogType, type FROM Attendance WHERE StudentId = 30101");
+        DataTable rows = ServiceFixture.Sql("SELECT Class, Date, AttendanceDate, Status, ClgId, LogBy, LogType, type FROM Attendance WHERE StudentId = 321");
         Assert.Equal(1, rows.Rows.Count);
         Assert.Equal("301", rows.Rows[0]["Class"]);
         Assert.Equal(DateTime.Today, rows.Rows[0]["Date"]);
@@ -71,14 +72,14 @@ public class AttendanceTests
         Assert.Equal("admin", rows.Rows[0]["LogBy"]);
         Assert.Equal("Morning", rows.Rows[0]["type"]);
 
-        JToken unknown = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "39999" });
+        JToken unknown = ServiceFixture.Post("Post_Stu_ATTENDANCE", new { StudentId = "399" });
         Assert.Equal(JTokenType.Null, unknown["Status"].Type);
     }
 
     [Fact]
     public void TeacherPostsClassAttendanceAndParentsGetSms()
     {
-        School(302, new object[] { 30201, "1", "Chetan", "9830000003" }, new object[] { 30202, "2", "Divya", "9830000004" });
+        School(302, new object[] { 322, "1", "Chetan", "9830000003" }, new object[] { 323, "2", "Divya", "9830000004" });
         ServiceFixture.Sql("INSERT INTO SMSSendActive (SMSCODE, Status, ClgID) VALUES (102, 1, 302)");
         int before = ServiceFixture.Sms().Count;
 
@@ -87,8 +88,8 @@ public class AttendanceTests
             SchoolId = "302", AttendanceDate = "05/03/2024 09:15:00", Type = "Morning", SMSLanguage = "English", SMSTo = "BOTH", NotificationTo = "",
             AttendanceData = new[]
             {
-                new { ClassId = "302", ClassName = "Fifth", StudentId = "30201", StudentName = "Chetan", Mobile = "9830000003", IsPresent = true, Type = "P" },
-                new { ClassId = "302", ClassName = "Fifth", StudentId = "30202", StudentName = "Divya", Mobile = "9830000004", IsPresent = false, Type = "A" },
+                new { ClassId = "302", ClassName = "Fifth", StudentId = "322", StudentName = "Chetan", Mobile = "9830000003", IsPresent = true, Type = "P" },
+                new { ClassId = "302", ClassName = "Fifth", StudentId = "323", StudentName = "Divya", Mobile = "9830000004", IsPresent = false, Type = "A" },
             }
         });
 
@@ -119,7 +120,7 @@ public class AttendanceTests
     [Fact]
     public void HindiSmsGoesOnlyToAbsentParentsWithoutTheApp()
     {
-        School(304, new object[] { 30401, "1", "Gopal", "9830000007" }, new object[] { 30402, "2", "Hema", "9830000008" }, new object[] { 30403, "3", "Isha", "9830000009" });
+        School(304, new object[] { 326, "1", "Gopal", "9830000007" }, new object[] { 327, "2", "Hema", "9830000008" }, new object[] { 328, "3", "Isha", "9830000009" });
         ServiceFixture.Sql("INSERT INTO SMSSendActive (SMSCODE, Status, ClgID) VALUES (102, 1, 304)");
         ServiceFixture.Sql("INSERT INTO tblLogin (UserName, Password, ClgId, FcmKey) VALUES ('9830000008', 'x', 304, 'fcm-304')");
         int before = ServiceFixture.Sms().Count;
@@ -129,9 +130,9 @@ public class AttendanceTests
             SchoolId = "304", AttendanceDate = "07/03/2024 13:05:00", Type = "Evening", SMSLanguage = "Hindi", SMSTo = "ABSENT", NotificationTo = "",
             AttendanceData = new[]
             {
-                new { ClassId = "304", ClassName = "Fifth", StudentId = "30401", StudentName = "Gopal", Mobile = "9830000007", IsPresent = false, Type = "A" },
-                new { ClassId = "304", ClassName = "Fifth", StudentId = "30402", StudentName = "Hema", Mobile = "9830000008", IsPresent = false, Type = "L" },
-                new { ClassId = "304", ClassName = "Fifth", StudentId = "30403", StudentName = "Isha", Mobile = "9830000009", IsPresent = true, Type = "" },
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "326", StudentName = "Gopal", Mobile = "9830000007", IsPresent = false, Type = "A" },
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "327", StudentName = "Hema", Mobile = "9830000008", IsPresent = false, Type = "L" },
+                new { ClassId = "304", ClassName = "Fifth", StudentId = "328", StudentName = "Isha", Mobile = "9830000009", IsPresent = true, Type = "" },
             }
         });
 
@@ -147,19 +148,19 @@ public class AttendanceTests
         Assert.Equal("प्रिय अभिभावक, आपका बच्चा Gopal कक्षा - Fifth आज " + DateTime.Now.ToString("dd-MMM-yyyy") + " को स्कूल में उपस्थित नहीं है | Regards-SCH304", (string)sms[0]["text"]);
         DataTable notified = ServiceFixture.Sql("SELECT StudentId, Contact_No, MCSID FROM Notifications WHERE ClgId = 304");
         Assert.Equal(1, notified.Rows.Count);
-        Assert.Equal(30402, notified.Rows[0]["StudentId"]);
+        Assert.Equal(327, notified.Rows[0]["StudentId"]);
         Assert.Equal("9830000007", ServiceFixture.Sql("SELECT MobileNo FROM SmsSend WHERE clgid = 304").Rows.Cast<DataRow>().Single()["MobileNo"]);
     }
 
     [Fact]
     public void AttendanceListKeepsToTheTeachersSectionsAndActiveStudents()
     {
-        School(305, new object[] { 30501, "2", "Zubin", "9830000010" }, new object[] { 30502, "1", "Anu", "9830000011" }, new object[] { 30503, "3", "Left", "9830000012" });
+        School(305, new object[] { 329, "2", "Zubin", "9830000010" }, new object[] { 330, "1", "Anu", "9830000011" }, new object[] { 331, "3", "Left", "9830000012" });
         ServiceFixture.Sql("INSERT INTO MyVillage (VillAutoID, VillName) VALUES (305, 'Rampur')");
-        ServiceFixture.Sql("UPDATE Student SET VillAutoID = 305 WHERE StudentId = 30501");
-        ServiceFixture.Sql("UPDATE Student SET DeActivate = 'A' WHERE StudentId = 30503");
-        ServiceFixture.Sql("INSERT INTO Student (StudentId, ClgId, MCSID, Section, Roll_No, Student_name, DeActivate) VALUES (30504, 305, '305', 306, '4', 'Other', 'P')");
-        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('305', 30501, 305, '2024-03-05 08:40:00', 'L', 'Morning'), ('305', 30502, 305, '2024-03-05 08:45:00', 'P', 'Evening')");
+        ServiceFixture.Sql("UPDATE Student SET VillAutoID = 305 WHERE StudentId = 329");
+        ServiceFixture.Sql("UPDATE Student SET DeActivate = 'A' WHERE StudentId = 331");
+        ServiceFixture.Sql("INSERT INTO Student (StudentId, ClgId, MCSID, Section, Roll_No, Student_name, DeActivate) VALUES (332, 305, '305', 306, '4', 'Other', 'P')");
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('305', 329, 305, '2024-03-05 08:40:00', 'L', 'Morning'), ('305', 330, 305, '2024-03-05 08:45:00', 'P', 'Evening')");
 
         JToken byName = ServiceFixture.Get("GetAttendance/SchoolId=305,LoginId=305,LoginRole=TEACHER,ClassID=305,Section=305,AttendanceDate=20240305,Type=Morning,OrderBy=Name");
         JToken other = ServiceFixture.Get("GetAttendance/SchoolId=305,LoginId=399,LoginRole=TEACHER,ClassID=305,Section=305,AttendanceDate=20240305,Type=Morning,OrderBy=Name");
@@ -179,8 +180,8 @@ public class AttendanceTests
     [Fact]
     public void RegisterCountsTheMonthPerStudent()
     {
-        School(303, new object[] { 30301, "2", "Esha", "9830000005" }, new object[] { 30302, "1", "Farid", "9830000006" });
-        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('303', 30301, 303, '2024-03-01 09:00:00', 'P', 'Morning'), ('303', 30301, 303, '2024-03-04 09:00:00', 'A', 'Morning'), ('303', 30302, 303, '2024-03-04 09:00:00', 'L', 'Morning'), ('303', 30302, 303, '2024-04-01 09:00:00', 'P', 'Morning')");
+        School(303, new object[] { 324, "2", "Esha", "9830000005" }, new object[] { 325, "1", "Farid", "9830000006" });
+        ServiceFixture.Sql("INSERT INTO Attendance (Class, StudentId, ClgId, AttendanceDate, Status, type) VALUES ('303', 324, 303, '2024-03-01 09:00:00', 'P', 'Morning'), ('303', 324, 303, '2024-03-04 09:00:00', 'A', 'Morning'), ('303', 325, 303, '2024-03-04 09:00:00', 'L', 'Morning'), ('303', 325, 303, '2024-04-01 09:00:00', 'P', 'Morning')");
 
         string text = (string)ServiceFixture.Get("GetAttendanceRegisterStudent/SchoolId=303,ClassID=303,Section=0,AttendanceDate=20240315,UserId=303");
         JArray rows = JArray.Parse(text);
@@ -204,8 +205,8 @@ public class AttendanceTests
     public void SchoolPostsTeacherAttendanceAndReadsItBack()
     {
         School(310);
-        Staff(310, 31001, "Gita");
-        Staff(310, 31002, "Hari");
+        Staff(310, 360, "Gita");
+        Staff(310, 361, "Hari");
         string today = DateTime.Today.ToString("dd/MM/yyyy") + " 10:00:00";
 
         JToken answer = ServiceFixture.Post("PostTeacherAttendance", new
@@ -213,8 +214,8 @@ public class AttendanceTests
             SchoolId = "310", AttendanceDate = today,
             AttendanceData = new[]
             {
-                new { DepartmentId = "310", TeacherId = "31001", IsPresent = true, Type = "P" },
-                new { DepartmentId = "310", TeacherId = "31002", IsPresent = false, Type = "A" },
+                new { DepartmentId = "310", TeacherId = "360", IsPresent = true, Type = "P" },
+                new { DepartmentId = "310", TeacherId = "361", IsPresent = false, Type = "A" },
             }
         });
 
@@ -244,8 +245,8 @@ public class AttendanceTests
     public void TeacherAttendanceForAnotherDayStaysOnThatDayAndRepeatsChangeNothing()
     {
         School(312);
-        Staff(312, 31201, "Jaya");
-        object body = new { SchoolId = "312", AttendanceDate = "05/03/2024 10:00:00", AttendanceData = new[] { new { DepartmentId = "312", TeacherId = "31201", IsPresent = false, Type = "L" } } };
+        Staff(312, 363, "Jaya");
+        object body = new { SchoolId = "312", AttendanceDate = "05/03/2024 10:00:00", AttendanceData = new[] { new { DepartmentId = "312", TeacherId = "363", IsPresent = false, Type = "L" } } };
 
         JToken first = ServiceFixture.Post("PostTeacherAttendance", body);
         JToken repeat = ServiceFixture.Post("PostTeacherAttendance", body);
@@ -264,26 +265,26 @@ public class AttendanceTests
     public void TeacherMarksHimselfWithPhotoAndReadsHisRange()
     {
         School(311);
-        Staff(311, 31101, "Indu");
+        Staff(311, 362, "Indu");
         string photo = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==";
 
-        JToken answer = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "31101", SchoolId = "311", photo_url = photo, latitude = "22.71", longitude = "75.85", distance = "12" });
-        JToken again = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "31101", SchoolId = "311", photo_url = photo });
+        JToken answer = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "362", SchoolId = "311", photo_url = photo, latitude = "22.71", longitude = "75.85", distance = "12" });
+        JToken again = ServiceFixture.Post("PostTeacherAttendanceSelf", new { TeacherId = "362", SchoolId = "311", photo_url = photo });
 
         Assert.Equal("Attendacne Marked Successfully", (string)answer["Message"]);
         Assert.Equal("Todays Attendacne Already Marked", (string)again["Message"]);
         DataTable rows = ServiceFixture.Sql("SELECT photo_url, Deptid, AtDate, Status, Logtype, latitude, longitude, distance FROM EmpAttandance WHERE ClgId = 311");
         Assert.Equal(1, rows.Rows.Count);
         string url = (string)rows.Rows[0]["photo_url"];
-        Assert.StartsWith("/TeacherAttendancePhoto/31101_", url);
+        Assert.StartsWith("/TeacherAttendancePhoto/362_", url);
         Assert.True(System.IO.File.Exists(ServiceFixture.Site + url));
         Assert.Equal(311, rows.Rows[0]["Deptid"]);
         Assert.Equal("22.71", rows.Rows[0]["latitude"]);
         Assert.Equal("12", rows.Rows[0]["distance"]);
 
-        ServiceFixture.Sql("INSERT INTO EmpAttandance (Staffid, Deptid, AtDate, Ondate, Status, ClgId) VALUES (31101, 311, @p0, @p0, 'A', 311), (31101, 311, @p1, @p1, 'A', 311)", DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-10));
+        ServiceFixture.Sql("INSERT INTO EmpAttandance (Staffid, Deptid, AtDate, Ondate, Status, ClgId) VALUES (362, 311, @p0, @p0, 'A', 311), (362, 311, @p1, @p1, 'A', 311)", DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-10));
         string from = DateTime.Today.AddDays(-3).ToString("yyyyMMdd"), to = DateTime.Today.ToString("yyyyMMdd");
-        JToken self = ServiceFixture.Get("GetTeacherAttendanceSelf/SchoolId=311,LoginId=31101,AttendanceDateFrom=" + from + ",AttendanceDateTo=" + to);
+        JToken self = ServiceFixture.Get("GetTeacherAttendanceSelf/SchoolId=311,LoginId=362,AttendanceDateFrom=" + from + ",AttendanceDateTo=" + to);
         JArray data = (JArray)self["AttendanceData"];
         Assert.Equal(2, data.Count);
         Assert.True((bool)data[0]["IsPresent"]);
