@@ -337,7 +337,7 @@ namespace RestService
                                 {
                                     if (dtSMSCode.Rows[0]["Status"].ToString().ToUpper() == "TRUE")//Check sms is enable for this type student
                                     {
-                                        if (UpdateNotification(ClgId, mcsid, FeeDepositMob.StudentId, Contact_No, URLSms) == false)//Update Notification
+                                        if (UpdateNotification(ClgId, mcsid, FeeDepositMob.StudentId, Contact_No, message) == false)//Update Notification
                                         {
                                             SMS sms = new SMS(URLSms);
                                             //Insert SMS Record

@@ -94,7 +94,7 @@ namespace RestService
                                     {
                                         if (dtsend.Rows[0]["Status"].ToString().ToUpper() == "TRUE")
                                         {                                            
-                                            if (!UpdateNotification(clgid, mcsid, FeeDepositMob.StudentId, mobile, sms)) //send sms if notification not saved
+                                            if (!UpdateNotification(clgid, mcsid, FeeDepositMob.StudentId, mobile, msg)) //send sms if notification not saved
                                             {
                                                 SMS objsms = new SMS(sms);
                                                 IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + sms.Replace("'", "''") + "','Send','" + clgid + "')";                                                
