@@ -187,6 +187,7 @@ static class Conv
             bool date = src?.Kind == Kind.Date || (style >= 0 && Canonical.IsMatch(s));
             return date && Canonical.IsMatch(s) ? FormatDateStyle(ParseDate(s), style, src?.Name == "DATE") : s;
         }
+        if (v is long l && src?.Kind == Kind.Dec) v = (double)l; // SQLite keeps a whole decimal as an integer
         if (v is double f)
             return src?.Kind == Kind.Dec ? f.ToString("F" + src.Scale, Inv) : f.ToString(Inv);
         return v is byte[] b ? Encoding.Latin1.GetString(b) : Convert.ToString(v, Inv);
