@@ -227,8 +227,11 @@ public class FeesTests
             Rows("SELECT ClgId, MCSID, Contact_No, message FROM Notifications WHERE StudentId = 551").Single());
         Assert.Empty(SmsTo(551));
 
-        Assert.Equal("Success", (string)ServiceFixture.Post("FeeDepositByMob", Deposit(557, 556, "300", "0", 1))["Status"]);
-        Assert.Equal("557|300.00|0.00|700.00", Rows("SELECT FDID, FREC_AMT, F_ADJ, FBAL_AMT FROM FEE_DETAILS_STUDENTS WHERE StudentId = 557").Single());
+        Assert.Equal("Success", (string)ServiceFixture.Post("FeeDepositByMob", Deposit(557, 556, "120000", "1", 1))["Status"]);
+        string words = Rows("SELECT AMTINWORD FROM FEE_DepositMaster WHERE CLGID = 556").Single();
+        Assert.Equal("ONE LAKES TWENTY THOUSAND AND ONE RUPEES ONLY/-", words);
+        Assert.Equal(new RestService.RestServiceImpl().ConvertNumbertoWords(120001) + " RUPEES ONLY/-", words);
+        Assert.Equal("557|999.00|1.00|0.00", Rows("SELECT FDID, FREC_AMT, F_ADJ, FBAL_AMT FROM FEE_DETAILS_STUDENTS WHERE StudentId = 557").Single());
         Assert.Empty(SmsTo(557));
         Assert.Empty(Rows("SELECT * FROM SmsSend WHERE clgid IN (550, 556)"));
     }
