@@ -434,7 +434,7 @@ namespace RestService
 						IUD.Query = "INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID.Replace("V", "") + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "');  " +
 								 @"UPDATE UploadVideoByAppSubmitByStudents SET SchoolId = UploadVideoByApp.SchoolId, ClassID = UploadVideoByApp.ClassID, Section = UploadVideoByApp.Section, Subject = UploadVideoByApp.Subject FROM UploadVideoByApp INNER JOIN UploadVideoByAppSubmitByStudents ON UploadVideoByApp.VH_W_ID = UploadVideoByAppSubmitByStudents.VH_W_ID
-								WHERE (UploadVideoByAppSubmitByStudents.StuRet_H_W_ID = " + imageData.H_W_ID + "); ";
+								WHERE (UploadVideoByAppSubmitByStudents.VH_W_ID = " + imageData.H_W_ID.Replace("V", "") + "); ";
 					else
 						IUD.Query = "INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "'); " +
@@ -460,7 +460,7 @@ namespace RestService
 						for (int j = 0; j < dt.Rows.Count; j++)
 						{
 							
-							if (i > 1)
+							if (i > 0)
 							{
 								a.Status = "Success";
 								a.Message = "Update Successfully";

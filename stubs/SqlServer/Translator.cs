@@ -297,6 +297,7 @@ sealed class Translator(Dictionary<string, Table> tables, Func<string, TType> va
             case QualifiedJoin j:
                 var left = TableRef(j.FirstTableReference);
                 var right = TableRef(j.SecondTableReference);
+                if (j.SecondTableReference is JoinTableReference) right = "(" + right + ")"; // T-SQL's A JOIN B JOIN C ON .. ON ..
                 var kind = j.QualifiedJoinType switch
                 {
                     QualifiedJoinType.Inner => " INNER JOIN ", QualifiedJoinType.LeftOuter => " LEFT JOIN ",

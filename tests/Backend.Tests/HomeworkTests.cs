@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+/// <summary>
+/// Jobs 8 (homework), 9 (assignments) and 10 (diary) through the running service. School 400
+/// (code "400", homework visible at once) and school 401 (code "401", no by-pass row); classes
+/// "401" (sections 411, 412) and "402" (section 413); subject code M400 (ids 421 in 401, 422 in
+/// 402) and E400 (423 in 401); students 441 (401/411), 442 (401/412), 443 (402/413).
+/// </summary>
+[Collection("Service")]
+public class HomeworkTests
+{
+    const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
+    const string Solnora = @"C:\Solnora Com\eduindialogin\";
+    const string Portal = @"C:\WebSites\SchoolHubPortal\";
+    static readonly byte[] NoDoc = { 1, 2, 3 };
+
+    static HomeworkTests()
+    {
+        ServiceFixture.Sql(@"INSERT INTO tbl_college (ClgId, Clg_Code, Clg_Name) VALUES (400, '400', 'School 400'), (401, '401', 'School 401');
+INSERT INTO MobileByHomeWork (ClgId, HWByPass, VHWByPass) VALUES (400, 1, 1);
+INSERT INTO Employee (StaffID, ClgId, StaffName, UserName, Password) VALUES (400, 400, 'Teacher 400', '9840000001', 'pw');
+INSERT INTO MasterClass (Class_Code, Class_Name) VALUES (401, 'VI'), (402, 'VII');
+INSERT INTO MasterStream (Stre_Code, Stre_Name) VALUES (400, 'GEN');
+INSERT INTO Master_Class_Stream (Class_Stre_Code, Class_Code, Stre_Code) VALUES ('401', 401, 400), ('402', 402, 400);
+INSERT INTO Section (SectionID, SectionName, MCSID, ClgId) VALUES (411, 'A', '401', 400), (412, 'B', '401', 400), (413, 'A', '402', 400);
+INSERT INTO SubjectInfo (SubjectId, Sub_Code, SubjectName, MCSID, ClgId) VALUES (421, 'M400', 'Maths', '401', 400),
+ (422, 'M400', 'Maths', '402', 400), (423, 'E400', 'English', '401', 400);
+INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Student_name, Fathers_Name) VALUES
+ (441, 400, '401', 411, 'SC441', '1', 'Asha', 'Ram'), (442, 400, '401', 412, 'SC442', '2', 'Bina', 'Shyam'),
+ (443, 400, '402', 413, 'SC443', '3', 'Chetan', 'Mohan')");
+        File.WriteAllBytes(Site(@"C:\WebSites\SchoolHubApi\img/NoDoc.png"), NoDoc);
+    }
+
+    static string Site(string path) { return Path.Combine(ServiceFixture.Site, path); }
+
+    static JToken PostWithHeaders(string path, object body)
+    {
+        var headers = new Dictionary<string, string> { { "USER_ID", "9840000001" }, { "VERSION", "2.1" }, { "PASSWORD", "pw" }, { "PHONE_NO", "9840000001" } };
+        var answer = ServiceFixture.Send("POST", path, Encoding.UTF8.GetBytes(JToken.FromObject(body).ToString()), "application/json", headers);
+        Assert.True(answer.Key == 200, path + " answered " + answer.Key + ": " + answer.Value);
+        return JToken.Parse(answer.Value);
+    }
+
+    static DataTable Homework(string date)
+    {
+        return ServiceFixture.Sql("SELECT * FROM HomeWork_Class_DateWise WHERE HWDate = @p0 ORDER BY H_W_ID", date);
+    }
+
+    static object Send(string school, string cls, string section, string subject, string date, string text = "Read ch'1", string image = Png)
+    {
+        return new { SchoolId = school, ClassID = cls, Section = section, Subject = subject, Type = "Image", Text = text, Hyperlink = "http://x/1", Base64 = image, HWDate = date };
+    }
+
+    // ---- Job 8: homework ----
+
+    [Fact]
+    public void SendAssignmentDataFansOutOverSectionsAndWritesTheImages()
+    {
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411::412", "421", "05/01/2026"));
+
+        DataTable rows = Homework("2026-01-05");
+        Assert.Equal(2, rows.Rows.Count);
+        Assert.Equal("Success", (string)answer["Status"]);
+        Assert.Equal(rows.Rows[1]["H_W_ID"].ToString(), (string)answer["Id"]);
+        Assert.Equal(new[] { 411, 412 }, rows.Rows.Cast<DataRow>().Select(r => (int)r["Section"]));
+        foreach (DataRow row in rows.Rows)
+        {
+            Assert.Equal("400", row["SchoolId"]);
+            Assert.Equal(421, row["Subject"]);
+            Assert.Equal("Read ch@1231", row["Text"]);
+            Assert.Equal(true, row["Visible"]);
+            Assert.Equal("True", row["BaseImage"]);
+            Assert.Equal(2, row["HFleg"]);
+            Assert.Equal("9840000001", row["USER_ID"]);
+            Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Solnora + "Homework/" + row["H_W_ID"] + ".jpg")));
+        }
+    }
+
+    [Fact]
+    public void SendAssignmentDataFansOutOverClassesBySubjectCode()
+    {
+        // A teacher's mobile number stands for the school; classes "401::402" with section 0 take
+        // every section that has students, each with its own subject id for the code.
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("9840000001", "401::402", "0", "M400", "06/01/2026", "Sums", null));
+        Assert.Equal("Success", (string)answer["Status"]);
+        DataTable rows = Homework("2026-01-06");
+        Assert.Equal(new[] { "401/411/421", "401/412/421", "402/413/422" },
+            rows.Rows.Cast<DataRow>().Select(r => r["ClassID"] + "/" + r["Section"] + "/" + r["Subject"]).OrderBy(s => s));
+        Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal("400", r["SchoolId"]));
+        Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal(1, r["HFleg"]));
+
+        // A list of sections keeps only those; school 401 has no by-pass, so its homework is hidden.
+        PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401::402", "412::413", "M400", "07/01/2026", "Sums"));
+        Assert.Equal(new[] { 412, 413 }, Homework("2026-01-07").Rows.Cast<DataRow>().Select(r => (int)r["Section"]).OrderBy(s => s));
+        PostWithHeaders("SENDASSIGNMENTDATA", Send("401", "401", "411", "421", "08/01/2026"));
+        Assert.Equal(false, Homework("2026-01-08").Rows[0]["Visible"]);
+
+        // A class without students gives nothing to insert.
+        JToken none = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "499::498", "0", "M400", "09/01/2026"));
+        Assert.Equal("Faild", (string)none["Status"]);
+        Assert.Equal(0, Homework("2026-01-09").Rows.Count);
+    }
+
+    [Fact]
+    public void SendAssignmentDataWithoutTextFails()
+    {
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411", "421", "10/01/2026", null));
+        Assert.Equal("Faild", (string)answer["Status"]);
+        Assert.Equal(0, Homework("2026-01-10").Rows.Count);
+    }
+
+    static int InsertHomework(string date, int section, int subject, string image = "True")
+    {
+        return (int)ServiceFixture.Sql(@"INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID, Section, Subject, Type, Text, LinkUrl, BaseImage, HWDate, Visible, HFleg)
+VALUES ('400', '401', @p0, @p1, 'Image', 'It@123s due', 'http://x/2', @p2, @p3, 1, 2); SELECT MAX(H_W_ID) AS Id FROM HomeWork_Class_DateWise", section, subject, image, date).Rows[0]["Id"];
+    }
+
+    [Fact]
+    public void GetAssignmentDataReadsTheHomeworkAndItsImage()
+    {
+        int id = InsertHomework("2026-02-01", 411, 421);
+        File.WriteAllBytes(Site(Portal + "Homework/" + id + ".jpg"), new byte[] { 0xfb, 0xff, 0xfe });
+        JToken hw = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=" + id);
+        Assert.Equal(id.ToString(), (string)hw["H_W_ID"]);
+        Assert.Equal("400", (string)hw["SchoolId"]);
+        Assert.Equal("411", (string)hw["Section"]);
+        Assert.Equal("It's due", (string)hw["Text"]);
+        Assert.Equal("http://x/2", (string)hw["Hyperlink"]);
+        Assert.Equal("01-Feb-2026", (string)hw["HWDate"]);
+        Assert.Equal("http://portal.schoolhub.example/Homework/" + id + ".jpg", (string)hw["Url"]);
+        Assert.Equal("-__-", (string)hw["BaseImage"]);
+
+        // Without its file the image is the NoDoc picture; a video id reads the upload.
+        int missing = InsertHomework("2026-02-01", 411, 421);
+        JToken noFile = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=" + missing);
+        Assert.Equal("http://portal.schoolhub.example/Homework/NoDoc.png", (string)noFile["Url"]);
+        Assert.Equal(Convert.ToBase64String(NoDoc), (string)noFile["BaseImage"]);
+        int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
+VALUES ('400', '401', 411, 421, '2026-02-01', 'Lesson', 'v1.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        JToken v = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=V" + video);
+        Assert.Equal("V" + video, (string)v["H_W_ID"]);
+        Assert.Equal("MP4", (string)v["Type"]);
+        Assert.Equal("Lesson", (string)v["Text"]);
+        Assert.Equal("http://portal.schoolhub.example/UploadVideoByApp/v1.mp4", (string)v["Url"]);
+    }
+
+    [Fact]
+    public void GetAssignmentDataOfAnUnknownIdIsEmpty()
+    {
+        JToken hw = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=999999");
+        Assert.Null((string)hw["H_W_ID"]);
+    }
+
+    static int Submit(int homework, int student, string text, string image = "True", int flag = 1)
+    {
+        return (int)ServiceFixture.Sql(@"INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID, StudentId, SchoolId, ClassID, Section, Subject, Text, BaseImage, HFleg)
+SELECT H_W_ID, @p0, SchoolId, ClassID, Section, Subject, @p1, @p2, @p3 FROM HomeWork_Class_DateWise WHERE H_W_ID = @p4;
+SELECT MAX(StuRet_H_W_ID) AS Id FROM HomeWorkSbmitStudentsWise", student, text, image, flag, homework).Rows[0]["Id"];
+    }
+
+    [Fact]
+    public void GetAssignmentDataAllSubjectListsTheDaysHomeworkWithStatusAndParts()
+    {
+        int maths1 = InsertHomework("2026-02-02", 411, 421);
+        int maths2 = InsertHomework("2026-02-02", 411, 421);
+        int english = InsertHomework("2026-02-02", 411, 423);
+        InsertHomework("2026-02-02", 412, 421);
+        int submitted = Submit(maths2, 441, "done");
+        int check = Submit(english, 441, "done");
+        ServiceFixture.Sql("UPDATE HomeWorkSbmitStudentsWise SET Tech_Text = 'Good', HFleg = 2 WHERE StuRet_H_W_ID = @p0", check);
+
+        JArray list = (JArray)ServiceFixture.Get("GetASSIGNMENTDATA_AllSubject/SchoolId=400,StudentId=441,Date=2026-02-02");
+        Assert.Equal(new[] { english, maths1, maths2 }.Select(i => i.ToString()), list.Select(h => (string)h["H_W_ID"]));
+        Assert.Equal(new[] { "English", "Maths PART-1", "Maths  PART-2" }, list.Select(h => (string)h["SubjectName"]));
+        Assert.Equal(new[] { "Checked", "Incomplete", "Submitted" }, list.Select(h => (string)h["Status"]));
+        Assert.Equal(new[] { true, false, false }, list.Select(h => (bool)h["IS_CHECKED"]));
+        Assert.Equal(new[] { true, false, true }, list.Select(h => (bool)h["IS_SUBMITTED"]));
+        Assert.Equal(submitted.ToString(), (string)list[2]["Homework_CheckedID"]);
+        Assert.Equal("M400", (string)list[1]["SubjectCode"]);
+        Assert.Equal("Maths PART-1", ServiceFixture.Sql("SELECT Remark FROM HomeWork_Class_DateWise WHERE H_W_ID = @p0", maths1).Rows[0]["Remark"]);
+
+        Assert.Empty((JArray)ServiceFixture.Get("GetASSIGNMENTDATA_AllSubject/SchoolId=400,StudentId=499,Date=2026-02-02"));
+    }
+
+    [Fact]
+    public void StudentSubmitsHomeworkWithTextAndImage()
+    {
+        int homework = InsertHomework("2026-02-03", 411, 421);
+        var body = new { H_W_ID = homework.ToString(), StudentId = "441", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "My answer's here", Base64 = Png };
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
+
+        DataTable rows = ServiceFixture.Sql("SELECT * FROM HomeWorkSbmitStudentsWise WHERE H_W_ID = @p0", homework);
+        Assert.Equal(1, rows.Rows.Count);
+        DataRow row = rows.Rows[0];
+        Assert.Equal("Success", (string)answer["Status"]);
+        Assert.Equal(row["StuRet_H_W_ID"].ToString(), (string)answer["Id"]);
+        Assert.Equal(441, row["StudentId"]);
+        Assert.Equal("400", row["SchoolId"]);
+        Assert.Equal("401", row["ClassID"]);
+        Assert.Equal(411, row["Section"]);
+        Assert.Equal(421, row["Subject"]);
+        Assert.Equal("My answer@123s here", row["Text"]);
+        Assert.Equal("True", row["BaseImage"]);
+        Assert.Equal(1, row["HFleg"]);
+        Assert.Equal("2.1", row["VERSION"]);
+        Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Solnora + "HomeworkCheckStudents/" + row["StuRet_H_W_ID"] + ".jpg")));
+    }
+
+    [Fact]
+    public void StudentSubmitsAVideoHomeworkAndAnEmptyOneFails()
+    {
+        int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
+VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        var body = new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" };
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
+        DataTable rows = ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video);
+        Assert.Equal(1, rows.Rows.Count);
+        Assert.Equal("Success", (string)answer["Status"]);
+        Assert.Equal(rows.Rows[0]["StuRet_H_W_ID"].ToString(), (string)answer["Id"]);
+        Assert.Equal("400/401/412/423", rows.Rows[0]["SchoolId"] + "/" + rows.Rows[0]["ClassID"] + "/" + rows.Rows[0]["Section"] + "/" + rows.Rows[0]["Subject"]);
+
+        JToken empty = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "441", Text = "" });
+        Assert.Equal("Faild", (string)empty["Status"]);
+        Assert.Equal(1, ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video).Rows.Count);
+    }
+
+    [Fact]
+    public void StudentCheckHomeworkListsSubmissionsByCheckState()
+    {
+        int homework = InsertHomework("2026-02-04", 411, 423);
+        int open = Submit(homework, 441, "a");
+        int homework2 = InsertHomework("2026-02-04", 412, 423);
+        int done = Submit(homework2, 442, "b");
+        ServiceFixture.Sql("UPDATE HomeWorkSbmitStudentsWise SET Tech_Text = 'Ok', HFleg = 2, HWDate = '2026-02-04' WHERE StuRet_H_W_ID = @p0", done);
+        ServiceFixture.Sql("UPDATE HomeWorkSbmitStudentsWise SET HWDate = '2026-02-04' WHERE StuRet_H_W_ID = @p0", open);
+
+        Func<object, JArray> ask = q => (JArray)ServiceFixture.Post("StudentCheckHomework", new[] { q });
+        JArray unchecked_ = ask(new { SchoolId = "400", ClassID = "401", Section = "0", Subject = "423", HCheck = "False", FDate = "2026-02-04", TDate = "2026-02-04" });
+        Assert.Equal(new[] { open.ToString() }, unchecked_.Select(s => (string)s["Stu_HW_Id"]));
+        Assert.Equal("Asha", (string)unchecked_[0]["Student_Name"]);
+        Assert.Equal("SC441", (string)unchecked_[0]["ScholarNo"]);
+        Assert.Equal("English", (string)unchecked_[0]["SubjectName"]);
+        Assert.Equal("04-Feb-2026", (string)unchecked_[0]["HWDate"]);
+        Assert.False((bool)unchecked_[0]["IS_CHECKED"]);
+
+        JArray checked_ = ask(new { SchoolId = "400", ClassID = "401", Section = "412", Subject = "423", HCheck = "True", FDate = "2026-02-04", TDate = "2026-02-04" });
+        Assert.Equal(new[] { done.ToString() }, checked_.Select(s => (string)s["Stu_HW_Id"]));
+        Assert.True((bool)checked_[0]["IS_CHECKED"]);
+        Assert.Empty(ask(new { SchoolId = "400", ClassID = "401", Section = "0", Subject = "423", HCheck = "False", FDate = "2026-02-05", TDate = "2026-02-06" }));
+    }
+
+    [Fact]
+    public void StudentCheckHomeworkDetailsAndResponseFollowTheTeachersCheck()
+    {
+        int homework = InsertHomework("2026-02-05", 411, 421);
+        int sub = Submit(homework, 441, "Answer");
+        File.WriteAllBytes(Site(Portal + "HomeworkCheckStudents/" + sub + ".jpg"), new byte[] { 9, 8, 7 });
+
+        JToken details = ServiceFixture.Get("StudentCheckHomeworkDetails/Stu_HW_Id=" + sub);
+        Assert.Equal(sub.ToString(), (string)details["Stu_HW_Id"]);
+        Assert.Equal("Answer", (string)details["Check_Text"]);
+        Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + ".jpg", (string)details["Check_Url"]);
+        Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), (string)details["Check_BaseImage"]);
+        Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png", (string)details["Tech_Url"]);
+        Assert.Equal(Convert.ToBase64String(NoDoc), (string)HOMEWORK(sub)["Check_BaseImage"]);
+
+        JToken answer = ServiceFixture.Post("StudentHomeworkChecked", new { Stu_HW_Id = sub.ToString(), Check_Text = "Well done", Check_BaseImage = Png });
+        Assert.Equal("Success", (string)answer["Status"]);
+        DataRow row = ServiceFixture.Sql("SELECT * FROM HomeWorkSbmitStudentsWise WHERE StuRet_H_W_ID = @p0", sub).Rows[0];
+        Assert.Equal(2, row["HFleg"]);
+        Assert.Equal("Well done", row["Tech_Text"]);
+        Assert.Equal("True", row["Tech_BaseImage"]);
+        Assert.Equal(DateTime.Today, (DateTime)row["Tech_HWDate"]);
+        Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Portal + "HomeworkCheckStudents/" + sub + "_R.jpg")));
+
+        JToken response = HOMEWORK(sub);
+        Assert.Equal("Well done", (string)response["Check_Text"]);
+        Assert.Equal(DateTime.Today.ToString("dd-MMM-yyyy"), (string)response["Check_Date"]);
+        Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + "_R.jpg", (string)response["Check_Url"]);
+        Assert.Equal(Png.Replace('+', '-').Replace('/', '_'), (string)response["Check_BaseImage"]);
+        JToken after = ServiceFixture.Get("StudentCheckHomeworkDetails/Stu_HW_Id=" + sub);
+        Assert.Equal("Well done", (string)after["Tech_Text"]);
+        Assert.Equal(Png, (string)after["Tech_BaseImage"]);
+
+        JToken bad = ServiceFixture.Post("StudentHomeworkChecked", new { Stu_HW_Id = sub.ToString(), Check_Text = "x", Check_BaseImage = "not*base64" });
+        Assert.Equal("Faild", (string)bad["Status"]);
+        Assert.Null((string)ServiceFixture.Get("StudentCheckHomeworkDetails/Stu_HW_Id=999999")["Stu_HW_Id"]);
+    }
+
+    static JToken HOMEWORK(int sub) { return ServiceFixture.Get("HOMEWORK_RESPONSE/Stu_HW_Id=" + sub); }
+}
