@@ -36,6 +36,7 @@ cp src/bin/Debug/net48/*.dll "$SITE/bin/"
   'C:\Solnora Com\eduindialogin\HomeworkCheckStudents' 'C:\Solnora Com\EduIndiaService\img' \
   'C:\WebSites\SchoolHubPortal\Homework' 'C:\WebSites\SchoolHubPortal\HomeworkCheckStudents' \
   'C:\WebSites\SchoolHubApi\img')
+(cd "$SITE" && mkdir -p HomeWorkPhoto DiaryPhoto)
 
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --schema db/schema.sql \
   >"$RUN/sqlserver.log" 2>&1 & echo $! >"$RUN/sqlserver.pid"

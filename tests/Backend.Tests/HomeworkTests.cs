@@ -295,4 +295,149 @@ VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELEC
     }
 
     static JToken HOMEWORK(int sub) { return ServiceFixture.Get("HOMEWORK_RESPONSE/Stu_HW_Id=" + sub); }
+
+    // ---- Job 9: assignments ----
+
+    static JToken Assignment(string id, string sections, string dates, string image = Png, string title = "Fractions")
+    {
+        return PostWithHeaders("CreateUpdateAssignmentData", new { HWID = id, SchoolId = "400", ClassCode = "401", SectionCode = sections, SubjectCode = "M400",
+            Assignment_Date = dates, Object_Type = "Image", Title = title, Hyperlink_Url = "http://x/3", Remark = "Page 4", UserId = "400", app_version = "2.1", Base64 = image });
+    }
+
+    static DataTable Assignments(string from, string to)
+    {
+        return ServiceFixture.Sql("SELECT * FROM HomeWork_Assignments WHERE SchoolId = 400 AND Assignment_Date BETWEEN @p0 AND @p1 ORDER BY HWID", from, to);
+    }
+
+    [Fact]
+    public void CreateAssignmentFansOutOverSectionsAndDaysThenUpdatesOne()
+    {
+        JToken answer = Assignment("0", "411,412,411", "10/03/2026|12/03/2026");
+        DataTable rows = Assignments("2026-03-10", "2026-03-12");
+        Assert.Equal(6, rows.Rows.Count);
+        Assert.Equal("Success", (string)answer["Status"]);
+        Assert.Equal(rows.Rows[5]["HWID"].ToString(), (string)answer["Id"]);
+        Assert.Equal(new[] { "411/2026-03-10", "411/2026-03-11", "411/2026-03-12", "412/2026-03-10", "412/2026-03-11", "412/2026-03-12" },
+            rows.Rows.Cast<DataRow>().Select(r => r["SectionCode"] + "/" + ((DateTime)r["Assignment_Date"]).ToString("yyyy-MM-dd")));
+        string path = (string)rows.Rows[0]["Object_Path"];
+        Assert.Matches(@"^/HomeWorkPhoto/400_401_411_M400_\d{14}\.jpg$", path);
+        Assert.Equal(new byte[] { 0xff, 0xd8 }, File.ReadAllBytes(Site(path.TrimStart('/'))).Take(2));
+        Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal(path + "/0/400/Page 4", r["Object_Path"] + "/" + r["Publish_Status"] + "/" + r["Created_By"] + "/" + r["Remark"]));
+
+        // An update of one id without a new image keeps the stored path; an unknown id fails.
+        string id = (string)answer["Id"];
+        Assert.Equal(id, (string)Assignment(id, "412", "13/03/2026|13/03/2026", null, "Decimals")["Id"]);
+        DataRow updated = ServiceFixture.Sql("SELECT * FROM HomeWork_Assignments WHERE HWID = @p0", id).Rows[0];
+        Assert.Equal("Decimals/2026-03-13/" + path, updated["Title"] + "/" + ((DateTime)updated["Assignment_Date"]).ToString("yyyy-MM-dd") + "/" + updated["Object_Path"]);
+        JToken unknown = Assignment("999999", "412", "13/03/2026|13/03/2026", null);
+        Assert.Equal("Faild", (string)unknown["Status"]);
+        Assert.Equal("Error during assignment creation", (string)unknown["Message"]);
+    }
+
+    [Fact]
+    public void CreateAssignmentWithADateOutsideTheRangeFormFails()
+    {
+        JToken answer = Assignment("0", "411", "2026-03-14", null);
+        Assert.Equal("Faild", (string)answer["Status"]);
+        Assert.Empty(Assignments("2026-03-14", "2026-03-14").Rows.Cast<DataRow>());
+    }
+
+    [Fact]
+    public void SchoolListsAndPublishesAssignmentsThatTheStudentThenSubmitsAndTheTeacherChecks()
+    {
+        Assignment("0", "411", "15/03/2026|16/03/2026", null);
+        Assignment("0", "412", "15/03/2026|15/03/2026", null);
+        int[] ids = Assignments("2026-03-15", "2026-03-16").Rows.Cast<DataRow>().Select(r => (int)r["HWID"]).ToArray();
+
+        JArray list = (JArray)ServiceFixture.Get("GetAssignmentDataForSchool/SchoolId=400,ClassID=401,Section=411,SubjectId=M400,AssignmentDate=15-03-2026%7C16-03-2026,UserId=400");
+        Assert.Equal(new[] { ids[1], ids[0] }.Select(i => i.ToString()), list.Select(a => (string)a["HWID"]));
+        Assert.Equal("VI-GEN/A/Maths/16-Mar-2026/-", list[0]["ClassName"] + "/" + list[0]["SectionName"] + "/" + list[0]["SubjectName"] + "/" + list[0]["Assignment_Date"] + "/" + list[0]["Publish_Status_Title"]);
+        Assert.Equal(3, ((JArray)ServiceFixture.Get("GetAssignmentDataForSchool/SchoolId=400,ClassID=401,Section=0,SubjectId=0,AssignmentDate=15-03-2026%7C16-03-2026,UserId=400")).Count);
+
+        // Only what is published reaches the student of that class and section.
+        Func<JArray> student = () => (JArray)ServiceFixture.Get("GetAssignmentDataForStudent/SchoolId=400,StudentId=441,AssignmentDate=2026-03-15,UserId=400");
+        Assert.Empty(student());
+        foreach (int id in ids)
+            Assert.Equal("Success", (string)PostWithHeaders("PublishAssignmentData", new { HWID = id.ToString(), SchoolId = "400", Publish_Status = "1", UserId = "400" })["Status"]);
+        Assert.Equal(400, ServiceFixture.Sql("SELECT Updated_By FROM HomeWork_Assignments WHERE HWID = @p0", ids[0]).Rows[0]["Updated_By"]);
+        JArray mine = student();
+        Assert.Equal(new[] { ids[0].ToString() }, mine.Select(a => (string)a["HWID"]));
+        Assert.Equal("0/Incomplete/Asha/PUBLISHED", mine[0]["SHWID"] + "/" + mine[0]["Status_Text"] + "/" + mine[0]["StudentName"] + "/" + mine[0]["Publish_Status_Title"]);
+
+        var submit = new { SHWID = "0", HWID = ids[0].ToString(), StudentId = "441", SchoolId = "400", Object_Type = "Image", Title = "Mine", Remark = "done", Base64 = Png };
+        Assert.Equal("Success", (string)PostWithHeaders("SubmitAssignmentDataByStudent", submit)["Status"]);
+        Assert.Equal("Success", (string)PostWithHeaders("SubmitAssignmentDataByStudent", submit)["Status"]);
+        DataTable sent = ServiceFixture.Sql("SELECT * FROM HomeWork_Assignments_Submitted WHERE HWID = @p0", ids[0]);
+        Assert.Equal(1, sent.Rows.Count);
+        string path = (string)sent.Rows[0]["Object_Path"];
+        Assert.Matches(@"^/HomeWorkPhoto/400_441_" + ids[0] + @"_\d{14}\.jpg$", path);
+        Assert.True(File.Exists(Site(path.TrimStart('/'))));
+        Assert.Equal("Submitted/Mine", student()[0]["Status_Text"] + "/" + student()[0]["Submitted_Title"]);
+
+        JArray submitted = (JArray)ServiceFixture.Get("GetAssignmentDataSubmittedByStudent/SchoolId=400,HWID=" + ids[0] + ",UserId=400");
+        Assert.Single(submitted);
+        string shwid = sent.Rows[0]["SHWID"].ToString();
+        Assert.Equal(shwid + "/441/Asha/Submitted/" + path, submitted[0]["SHWID"] + "/" + submitted[0]["StudentId"] + "/" + submitted[0]["StudentName"] + "/" + submitted[0]["Status_Text"] + "/" + submitted[0]["Submitted_Object_Path"]);
+
+        JToken check = PostWithHeaders("CheckAssignmentData", new { SHWID = shwid, HWID = ids[0].ToString(), SchoolId = "400", Checked_Status = "1", Checked_Remark = "Good", UserId = "400" });
+        Assert.Equal("Success", (string)check["Status"]);
+        Assert.Equal("Checked/Good/1", student()[0]["Status_Text"] + "/" + student()[0]["Checked_Remark"] + "/" + student()[0]["Checked_Status"]);
+        Assert.Equal("Checked", (string)((JArray)ServiceFixture.Get("GetAssignmentDataSubmittedByStudent/SchoolId=400,HWID=" + ids[0] + ",UserId=400"))[0]["Status_Text"]);
+    }
+
+    [Fact]
+    public void AssignmentCallsWithMissingOrWrongFieldsFail()
+    {
+        Assert.Equal("Faild", (string)PostWithHeaders("PublishAssignmentData", new { HWID = "abc", SchoolId = "400", Publish_Status = "1", UserId = "400" })["Status"]);
+        Assert.Equal("Faild", (string)PostWithHeaders("CheckAssignmentData", new { SHWID = "x", HWID = "1", SchoolId = "400", Checked_Status = "1", UserId = "400" })["Status"]);
+        Assert.Equal("Faild", (string)PostWithHeaders("SubmitAssignmentDataByStudent", new { SHWID = "0", HWID = "1", StudentId = "441", SchoolId = "400", Title = "No image" })["Status"]);
+        Assert.Empty((JArray)ServiceFixture.Get("GetAssignmentDataForStudent/SchoolId=400,StudentId=499,AssignmentDate=2026-03-15,UserId=400"));
+        Assert.Empty((JArray)ServiceFixture.Get("GetAssignmentDataSubmittedByStudent/SchoolId=400,HWID=999999,UserId=400"));
+        Assert.Empty((JArray)ServiceFixture.Get("GetAssignmentDataForSchool/SchoolId=499,ClassID=0,Section=0,SubjectId=0,AssignmentDate=0,UserId=400"));
+    }
+
+    // ---- Job 10: diary ----
+
+    static JToken Diary(string id, string section, string date)
+    {
+        return PostWithHeaders("CreateUpdateDiaryData", new { DID = id, SchoolId = "400", ClassCode = "401", SectionCode = section, Diary_Date = date,
+            Object_Type = "Image", Title = "Trip", Hyperlink_Url = "http://x/4", Remark = "Bring lunch", UserId = "400", app_version = "2.1", Base64 = Png });
+    }
+
+    [Fact]
+    public void SchoolWritesAndPublishesDiaryThatTheStudentThenReads()
+    {
+        JToken answer = Diary("0", "411", "2026-03-20");
+        Diary("0", "412", "2026-03-20");
+        DataTable rows = ServiceFixture.Sql("SELECT * FROM Diary WHERE SchoolId = 400 AND Diary_Date = '2026-03-20' ORDER BY DID");
+        Assert.Equal(2, rows.Rows.Count);
+        Assert.Equal("Success", (string)answer["Status"]);
+        string did = rows.Rows[0]["DID"].ToString();
+        Assert.Equal(did, (string)answer["Id"]);
+        string path = (string)rows.Rows[0]["Object_Path"];
+        Assert.Matches(@"^/DiaryPhoto/400_401_411_\d{14}\.jpg$", path);
+        Assert.True(File.Exists(Site(path.TrimStart('/'))));
+
+        JArray school = (JArray)ServiceFixture.Get("GetDiaryDataForSchool/SchoolId=400,ClassID=401,Section=411,DiaryDate=2026-03-20,UserId=400");
+        Assert.Equal(new[] { did }, school.Select(d => (string)d["DID"]));
+        Assert.Equal("VI-GEN/A/20-Mar-2026/Trip/Bring lunch/-/" + path, school[0]["ClassName"] + "/" + school[0]["SectionName"] + "/" + school[0]["Diary_Date"] + "/" + school[0]["Title"] + "/" + school[0]["Remark"] + "/" + school[0]["Publish_Status_Title"] + "/" + school[0]["Object_Path"]);
+        Assert.Equal(2, ((JArray)ServiceFixture.Get("GetDiaryDataForSchool/SchoolId=400,ClassID=401,Section=0,DiaryDate=2026-03-20,UserId=400")).Count);
+
+        Func<JArray> student = () => (JArray)ServiceFixture.Get("GetDiaryDataForStudent/SchoolId=400,StudentId=441,DiaryDate=2026-03-20,UserId=400");
+        Assert.Empty(student());
+        Assert.Equal("Success", (string)PostWithHeaders("PublishDiaryData", new { DID = did, SchoolId = "400", Publish_Status = "1", UserId = "400" })["Status"]);
+        JArray mine = student();
+        Assert.Equal(new[] { did }, mine.Select(d => (string)d["DID"]));
+        Assert.Equal("441/Asha/PUBLISHED", mine[0]["StudentId"] + "/" + mine[0]["StudentName"] + "/" + mine[0]["Publish_Status_Title"]);
+    }
+
+    [Fact]
+    public void DiaryCallsWithAnUnknownIdFail()
+    {
+        JToken unknown = Diary("999999", "411", "2026-03-21");
+        Assert.Equal("Faild", (string)unknown["Status"]);
+        Assert.Equal("Error during diary creation", (string)unknown["Message"]);
+        Assert.Equal("Faild", (string)PostWithHeaders("PublishDiaryData", new { DID = "x", SchoolId = "400", Publish_Status = "1", UserId = "400" })["Status"]);
+        Assert.Empty((JArray)ServiceFixture.Get("GetDiaryDataForStudent/SchoolId=400,StudentId=499,DiaryDate=2026-03-20,UserId=400"));
+    }
 }
