@@ -450,9 +450,9 @@ namespace RestService
 
 						ImageResizeStudents();
 
-						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY H_W_ID DESC";
+						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY StuRet_H_W_ID DESC";
 						if (imageData.H_W_ID.Contains("V"))
-							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY VH_W_ID DESC";
+							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY StuRet_H_W_ID DESC";
 						SqlDataAdapter da = new SqlDataAdapter(sql, con);
 						con.Open();
 						da.Fill(dt);

@@ -149,6 +149,13 @@ VALUES ('400', '401', 411, 421, '2026-02-01', 'Lesson', 'v1.mp4', '.mp4', 1); SE
         Assert.Equal("MP4", (string)v["Type"]);
         Assert.Equal("Lesson", (string)v["Text"]);
         Assert.Equal("http://portal.schoolhub.example/UploadVideoByApp/v1.mp4", (string)v["Url"]);
+        int live = (int)ServiceFixture.Sql(@"INSERT INTO OnlineLiveStream (SchoolId, ClassID, Section, Subject, Live_Class_Date, Title, Stram_Url)
+VALUES ('400', '401', 411, 421, '2026-02-01', 'Live maths', 'http://live/1'); SELECT MAX(Live_ID) AS Id FROM OnlineLiveStream").Rows[0]["Id"];
+        File.WriteAllBytes(Site(@"C:\WebSites\SchoolHubApi\img/LiveClass.png"), new byte[] { 4, 5 });
+        JToken l = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=L" + live);
+        Assert.Equal("L" + live + "/Live Class/Live maths/http://live/1/01-Feb-2026", l["H_W_ID"] + "/" + l["Type"] + "/" + l["Text"] + "/" + l["Hyperlink"] + "/" + l["HWDate"]);
+        Assert.Equal("http://portal.schoolhub.example/Homework/LiveClass.png", (string)l["Url"]);
+        Assert.Equal(Convert.ToBase64String(new byte[] { 4, 5 }), (string)l["BaseImage"]);
     }
 
     [Fact]
@@ -172,16 +179,18 @@ SELECT MAX(StuRet_H_W_ID) AS Id FROM HomeWorkSbmitStudentsWise", student, text, 
         int maths2 = InsertHomework("2026-02-02", 411, 421);
         int english = InsertHomework("2026-02-02", 411, 423);
         InsertHomework("2026-02-02", 412, 421);
+        int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
+VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
         int submitted = Submit(maths2, 441, "done");
         int check = Submit(english, 441, "done");
         ServiceFixture.Sql("UPDATE HomeWorkSbmitStudentsWise SET Tech_Text = 'Good', HFleg = 2 WHERE StuRet_H_W_ID = @p0", check);
 
         JArray list = (JArray)ServiceFixture.Get("GetASSIGNMENTDATA_AllSubject/SchoolId=400,StudentId=441,Date=2026-02-02");
-        Assert.Equal(new[] { english, maths1, maths2 }.Select(i => i.ToString()), list.Select(h => (string)h["H_W_ID"]));
-        Assert.Equal(new[] { "English", "Maths PART-1", "Maths  PART-2" }, list.Select(h => (string)h["SubjectName"]));
-        Assert.Equal(new[] { "Checked", "Incomplete", "Submitted" }, list.Select(h => (string)h["Status"]));
-        Assert.Equal(new[] { true, false, false }, list.Select(h => (bool)h["IS_CHECKED"]));
-        Assert.Equal(new[] { true, false, true }, list.Select(h => (bool)h["IS_SUBMITTED"]));
+        Assert.Equal(new[] { english.ToString(), maths1.ToString(), maths2.ToString(), "V" + video }, list.Select(h => (string)h["H_W_ID"]));
+        Assert.Equal(new[] { "English", "Maths PART-1", "Maths  PART-2", "English (MP3)" }, list.Select(h => (string)h["SubjectName"]));
+        Assert.Equal(new[] { "Checked", "Incomplete", "Submitted", "Incomplete" }, list.Select(h => (string)h["Status"]));
+        Assert.Equal(new[] { true, false, false, false }, list.Select(h => (bool)h["IS_CHECKED"]));
+        Assert.Equal(new[] { true, false, true, false }, list.Select(h => (bool)h["IS_SUBMITTED"]));
         Assert.Equal(submitted.ToString(), (string)list[2]["Homework_CheckedID"]);
         Assert.Equal("M400", (string)list[1]["SubjectCode"]);
         Assert.Equal("Maths PART-1", ServiceFixture.Sql("SELECT Remark FROM HomeWork_Class_DateWise WHERE H_W_ID = @p0", maths1).Rows[0]["Remark"]);
@@ -192,7 +201,9 @@ SELECT MAX(StuRet_H_W_ID) AS Id FROM HomeWorkSbmitStudentsWise", student, text, 
     [Fact]
     public void StudentSubmitsHomeworkWithTextAndImage()
     {
+        // The answer names the new submission, also when a newer homework already has one.
         int homework = InsertHomework("2026-02-03", 411, 421);
+        Submit(InsertHomework("2026-02-03", 412, 421), 442, "first");
         var body = new { H_W_ID = homework.ToString(), StudentId = "441", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "My answer's here", Base64 = Png };
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
 
@@ -218,6 +229,7 @@ SELECT MAX(StuRet_H_W_ID) AS Id FROM HomeWorkSbmitStudentsWise", student, text, 
     {
         int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
 VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        ServiceFixture.Sql("INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId) VALUES (@p0, 441)", video + 1000);
         var body = new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" };
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
         DataTable rows = ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video);
@@ -254,6 +266,14 @@ VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELEC
         Assert.Equal(new[] { done.ToString() }, checked_.Select(s => (string)s["Stu_HW_Id"]));
         Assert.True((bool)checked_[0]["IS_CHECKED"]);
         Assert.Empty(ask(new { SchoolId = "400", ClassID = "401", Section = "0", Subject = "423", HCheck = "False", FDate = "2026-02-05", TDate = "2026-02-06" }));
+
+        // Any other check state lists both kinds, with the video submissions as "V" ids.
+        int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, FileName, FileEXT, Visibility)
+VALUES ('400', '402', 413, 422, '2026-02-04', 'q.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        int videoSub = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId, SchoolId, ClassID, Section, Subject, Text, HWDate)
+VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuRet_H_W_ID) AS Id FROM UploadVideoByAppSubmitByStudents", video).Rows[0]["Id"];
+        JArray all = ask(new { SchoolId = "400", ClassID = "0", Section = "0", Subject = "0", HCheck = "All", FDate = "2026-02-04", TDate = "2026-02-04" });
+        Assert.Equal(new[] { open.ToString(), done.ToString(), "V" + videoSub }, all.Select(x => (string)x["Stu_HW_Id"]).OrderBy(x => x));
     }
 
     [Fact]
