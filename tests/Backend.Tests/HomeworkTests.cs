@@ -19,7 +19,7 @@ public class HomeworkTests
     const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
     const string Solnora = @"C:\Solnora Com\eduindialogin\";
     const string Portal = @"C:\WebSites\SchoolHubPortal\";
-    static readonly byte[] NoDoc = { 1, 2, 3 };
+    const string Img = @"C:\WebSites\SchoolHubApi\img/";
 
     static HomeworkTests()
     {
@@ -35,10 +35,15 @@ INSERT INTO SubjectInfo (SubjectId, Sub_Code, SubjectName, MCSID, ClgId) VALUES 
 INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Student_name, Fathers_Name) VALUES
  (441, 400, '401', 411, 'SC441', '1', 'Asha', 'Ram'), (442, 400, '401', 412, 'SC442', '2', 'Bina', 'Shyam'),
  (443, 400, '402', 413, 'SC443', '3', 'Chetan', 'Mohan')");
-        File.WriteAllBytes(Site(@"C:\WebSites\SchoolHubApi\img/NoDoc.png"), NoDoc);
+        foreach (string picture in new[] { "NoDoc.png", "LiveClass.png" })
+            if (!File.Exists(Site(Img + picture)))
+                File.WriteAllBytes(Site(Img + picture), Encoding.ASCII.GetBytes(picture));
     }
 
     static string Site(string path) { return Path.Combine(ServiceFixture.Site, path); }
+
+    /// <summary>A picture of the site as the service sends it.</summary>
+    static string Picture(string name) { return Convert.ToBase64String(File.ReadAllBytes(Site(Img + name))); }
 
     static JToken PostWithHeaders(string path, object body)
     {
@@ -141,7 +146,7 @@ VALUES ('400', '401', @p0, @p1, 'Image', 'It@123s due', 'http://x/2', @p2, @p3, 
         int missing = InsertHomework("2026-02-01", 411, 421);
         JToken noFile = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=" + missing);
         Assert.Equal("http://portal.schoolhub.example/Homework/NoDoc.png", (string)noFile["Url"]);
-        Assert.Equal(Convert.ToBase64String(NoDoc), (string)noFile["BaseImage"]);
+        Assert.Equal(Picture("NoDoc.png"), (string)noFile["BaseImage"]);
         int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
 VALUES ('400', '401', 411, 421, '2026-02-01', 'Lesson', 'v1.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
         JToken v = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=V" + video);
@@ -151,11 +156,10 @@ VALUES ('400', '401', 411, 421, '2026-02-01', 'Lesson', 'v1.mp4', '.mp4', 1); SE
         Assert.Equal("http://portal.schoolhub.example/UploadVideoByApp/v1.mp4", (string)v["Url"]);
         int live = (int)ServiceFixture.Sql(@"INSERT INTO OnlineLiveStream (SchoolId, ClassID, Section, Subject, Live_Class_Date, Title, Stram_Url)
 VALUES ('400', '401', 411, 421, '2026-02-01', 'Live maths', 'http://live/1'); SELECT MAX(Live_ID) AS Id FROM OnlineLiveStream").Rows[0]["Id"];
-        File.WriteAllBytes(Site(@"C:\WebSites\SchoolHubApi\img/LiveClass.png"), new byte[] { 4, 5 });
         JToken l = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=L" + live);
         Assert.Equal("L" + live + "/Live Class/Live maths/http://live/1/01-Feb-2026", l["H_W_ID"] + "/" + l["Type"] + "/" + l["Text"] + "/" + l["Hyperlink"] + "/" + l["HWDate"]);
         Assert.Equal("http://portal.schoolhub.example/Homework/LiveClass.png", (string)l["Url"]);
-        Assert.Equal(Convert.ToBase64String(new byte[] { 4, 5 }), (string)l["BaseImage"]);
+        Assert.Equal(Picture("LiveClass.png"), (string)l["BaseImage"]);
     }
 
     [Fact]
@@ -289,7 +293,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + ".jpg", (string)details["Check_Url"]);
         Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), (string)details["Check_BaseImage"]);
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png", (string)details["Tech_Url"]);
-        Assert.Equal(Convert.ToBase64String(NoDoc), (string)HOMEWORK(sub)["Check_BaseImage"]);
+        Assert.Equal(Picture("NoDoc.png"), (string)HOMEWORK(sub)["Check_BaseImage"]);
 
         JToken answer = ServiceFixture.Post("StudentHomeworkChecked", new { Stu_HW_Id = sub.ToString(), Check_Text = "Well done", Check_BaseImage = Png });
         Assert.Equal("Success", (string)answer["Status"]);
