@@ -55,7 +55,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
 
     static DataTable Homework(string date)
     {
-        return ServiceFixture.Sql("SELECT * FROM HomeWork_Class_DateWise WHERE HWDate = @p0 ORDER BY H_W_ID", date);
+        return ServiceFixture.Sql("SELECT * FROM HomeWork_Class_DateWise WHERE HWDate = @p0 AND SchoolId IN ('400', '401') ORDER BY H_W_ID", date);
     }
 
     static object Send(string school, string cls, string section, string subject, string date, string text = "Read ch'1", string image = Png)
