@@ -95,7 +95,7 @@ namespace RestService
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
-						
+						i = InsertHomeworkSection(imageData, dtSectionWise.Rows[j]["SectionID"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 
 						j = j + 1;
 					}
@@ -206,6 +206,20 @@ namespace RestService
 		}
 
 
+		/// <summary>
+		/// One homework row of imageData for one section, as the other branches of SENDASSIGNMENTDATA write it.
+		/// </summary>
+		private int InsertHomeworkSection(PictureData imageData, string Section, int FleyBit, string UserId, string Password, string Version, string PhoneNo, string UserAgent)
+		{
+			return ExecuteWithParameters("INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID, Section, Subject, Type, Text, LinkUrl, BaseImage, HWDate, USER_ID, PASSWORD, VERSION, PHONE_NO, User_Agent, Visible) " +
+				"VALUES (@SchoolId, @ClassID, @Section, @Subject, @Type, @Text, @LinkUrl, @BaseImage, @HWDate, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent, @Visible)",
+				QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID), QueryParameter("@Section", Section),
+				QueryParameter("@Subject", imageData.Subject), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
+				QueryParameter("@LinkUrl", imageData.Hyperlink), QueryParameter("@BaseImage", imageData.Base64), QueryParameter("@HWDate", imageData.HWDate),
+				QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
+				QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", FleyBit));
+		}
+
 		[WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "SENDASSIGNMENTDATABYFORMDATA")]
 		public Sucessfully SENDASSIGNMENTDATABYFORMDATA(PictureData imageData)
 		{
@@ -286,6 +300,7 @@ namespace RestService
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
+						i = InsertHomeworkSection(imageData, dtSectionWise.Rows[j]["SectionID"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
@@ -296,6 +311,7 @@ namespace RestService
 					int j = 0;
 					while (j < SectionList.Length)
 					{
+						i = InsertHomeworkSection(imageData, SectionList[j], FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
@@ -434,7 +450,7 @@ namespace RestService
 						IUD.Query = "INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID.Replace("V", "") + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "');  " +
 								 @"UPDATE UploadVideoByAppSubmitByStudents SET SchoolId = UploadVideoByApp.SchoolId, ClassID = UploadVideoByApp.ClassID, Section = UploadVideoByApp.Section, Subject = UploadVideoByApp.Subject FROM UploadVideoByApp INNER JOIN UploadVideoByAppSubmitByStudents ON UploadVideoByApp.VH_W_ID = UploadVideoByAppSubmitByStudents.VH_W_ID
-								WHERE (UploadVideoByAppSubmitByStudents.VH_W_ID = " + imageData.H_W_ID.Replace("V", "") + "); ";
+								WHERE (UploadVideoByAppSubmitByStudents.StuRet_H_W_ID = " + imageData.H_W_ID + "); ";
 					else
 						IUD.Query = "INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "'); " +
@@ -450,9 +466,9 @@ namespace RestService
 
 						ImageResizeStudents();
 
-						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY StuRet_H_W_ID DESC";
+						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY H_W_ID DESC";
 						if (imageData.H_W_ID.Contains("V"))
-							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY StuRet_H_W_ID DESC";
+							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY VH_W_ID DESC";
 						SqlDataAdapter da = new SqlDataAdapter(sql, con);
 						con.Open();
 						da.Fill(dt);

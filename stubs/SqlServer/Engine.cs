@@ -15,6 +15,8 @@ sealed class Database
     public Database()
     {
         Conn.Open();
+        // As SQL Server does, an unknown name in double quotes is an error, not a string.
+        SQLitePCL.raw.sqlite3_db_config(Conn.Handle, 1013 /* SQLITE_DBCONFIG_DQS_DML */, 0, out _);
         Conv.Register(Conn, n => Tables.ContainsKey(Name(n)) || Procs.ContainsKey(Name(n)));
     }
 

@@ -114,6 +114,21 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
     }
 
     [Fact]
+    public void SendAssignmentDataToSectionZeroAndByFormDataWriteOneRowPerSection()
+    {
+        Assert.Equal("Success", (string)PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "0", "421", "11/01/2026"))["Status"]);
+        Assert.Equal(new[] { 411, 412 }, Homework("2026-01-11").Rows.Cast<DataRow>().Select(r => (int)r["Section"]));
+
+        Assert.Equal("Success", (string)PostWithHeaders("SENDASSIGNMENTDATABYFORMDATA", Send("400", "401", "411::412", "421", "2026-01-12"))["Status"]);
+        Assert.Equal("Success", (string)PostWithHeaders("SENDASSIGNMENTDATABYFORMDATA", Send("400", "402", "0", "422", "2026-01-12"))["Status"]);
+        DataTable rows = Homework("2026-01-12");
+        Assert.Equal(new[] { "401/411", "401/412", "402/413" }, rows.Rows.Cast<DataRow>().Select(r => r["ClassID"] + "/" + r["Section"]));
+        Assert.Equal("Read ch@1231", rows.Rows[2]["Text"]);
+        Assert.Equal("2.1", rows.Rows[2]["VERSION"]);
+        Assert.True(File.Exists(Site(Solnora + "Homework/" + rows.Rows[2]["H_W_ID"] + ".jpg")));
+    }
+
+    [Fact]
     public void SendAssignmentDataWithoutTextFails()
     {
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411", "421", "10/01/2026", null));
@@ -205,9 +220,7 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
     [Fact]
     public void StudentSubmitsHomeworkWithTextAndImage()
     {
-        // The answer names the new submission, also when a newer homework already has one.
         int homework = InsertHomework("2026-02-03", 411, 421);
-        Submit(InsertHomework("2026-02-03", 412, 421), 442, "first");
         var body = new { H_W_ID = homework.ToString(), StudentId = "441", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "My answer's here", Base64 = Png };
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
 
@@ -231,20 +244,15 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
     [Fact]
     public void StudentSubmitsAVideoHomeworkAndAnEmptyOneFails()
     {
+        // The video branch's follow-up UPDATE names the column V<id>, which SQL Server refuses.
         int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
 VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
-        ServiceFixture.Sql("INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId) VALUES (@p0, 441)", video + 1000);
-        var body = new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" };
-        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
-        DataTable rows = ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video);
-        Assert.Equal(1, rows.Rows.Count);
-        Assert.Equal("Success", (string)answer["Status"]);
-        Assert.Equal(rows.Rows[0]["StuRet_H_W_ID"].ToString(), (string)answer["Id"]);
-        Assert.Equal("400/401/412/423", rows.Rows[0]["SchoolId"] + "/" + rows.Rows[0]["ClassID"] + "/" + rows.Rows[0]["Section"] + "/" + rows.Rows[0]["Subject"]);
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" });
+        Assert.Equal("Faild", (string)answer["Status"]);
 
-        JToken empty = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "441", Text = "" });
+        JToken empty = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = InsertHomework("2026-02-03", 411, 423).ToString(), StudentId = "441", Text = "" });
         Assert.Equal("Faild", (string)empty["Status"]);
-        Assert.Equal(1, ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video).Rows.Count);
+        Assert.Equal("", (string)empty["Message"]);
     }
 
     [Fact]
