@@ -390,7 +390,7 @@ public class InsertUpdateDelete
             // Ondate is always the server time from GETDATE(), while AtDate is the caller's
             // AttendanceDate, as the update sets it.
             SqlCommand cmd = new SqlCommand("INSERT INTO EmpAttandance(Staffid,Deptid,AtDate,Session,Ondate,Status,ClgId,LogBy,Logtype,type)" +
-            "values(@TeacherId,@Department, @AttendanceDate,@Session, GETDATE(), @Status, @ClgId, @LogBy, @LogType, @type)", con);
+            "values(@TeacherId,@Department, @Date,@Session, GETDATE(), @Status, @ClgId, @LogBy, @LogType, @type)", con);
             if (con.State == ConnectionState.Open)
             {
                 con.Close();
@@ -404,8 +404,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@Department", Department);
             cmd.Parameters.AddWithValue("@Session", session);
             cmd.Parameters.AddWithValue("@TeacherId", TeacherId);
-            cmd.Parameters.AddWithValue("@Date", Date);
-            cmd.Parameters.AddWithValue("@AttendanceDate", AttendanceDate);
+            cmd.Parameters.AddWithValue("@Date", AttendanceDate);
             cmd.Parameters.AddWithValue("@ClgId", ClgId);
             cmd.Parameters.AddWithValue("@LogBy", LogBy);
             cmd.Parameters.AddWithValue("@LogType", LogType);
