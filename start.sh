@@ -31,12 +31,11 @@ rm -rf "$SITE" "$RUN/sms.jsonl"
 mkdir -p "$SITE/bin"
 cp src/RestServiceImpl.svc src/Web.config "$SITE/"
 cp src/bin/Debug/net48/*.dll "$SITE/bin/"
-(cd "$SITE" && mkdir -p StudentPhoto StudentDocuments TeacherAttendancePhoto 'C:/FinalFile/WellaToService/UploadFile' \
+(cd "$SITE" && mkdir -p StudentPhoto StudentDocuments TeacherAttendancePhoto HomeWorkPhoto DiaryPhoto 'C:/FinalFile/WellaToService/UploadFile' \
   'C:\Solnora Com\eduindialogin\UploadVideoByApp' 'C:\Solnora Com\eduindialogin\Homework' \
   'C:\Solnora Com\eduindialogin\HomeworkCheckStudents' 'C:\Solnora Com\EduIndiaService\img' \
   'C:\WebSites\SchoolHubPortal\Homework' 'C:\WebSites\SchoolHubPortal\HomeworkCheckStudents' \
   'C:\WebSites\SchoolHubApi\img')
-(cd "$SITE" && mkdir -p HomeWorkPhoto DiaryPhoto)
 
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --schema db/schema.sql \
   >"$RUN/sqlserver.log" 2>&1 & echo $! >"$RUN/sqlserver.pid"
