@@ -378,12 +378,6 @@ namespace RestService
                         {
                             try
                             {
-                                ExecuteWithParameters("INSERT INTO Attendance  (Class, StudentId, ClgId, LogBy, LogType, type, Time, Status,Date,AttendanceDate) VALUES  (@Class,@StudentId,@ClgId,@LogBy,'SCHOOL','Morning','" + Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt") + "','P','" + Attendance.AttendanceDate + "','" + Attendance.AttendanceDate+ "')",
-                                    QueryParameter("@Class", Attendance.AttendanceData[i].ClassId),
-                                    QueryParameter("@StudentId", Attendance.AttendanceData[i].StudentId),
-                                    QueryParameter("@ClgId", dtsh.Rows[0]["ClgId"].ToString()),
-                                    QueryParameter("@LogBy", Attendance.SchoolId));
-
                                 string Attendances = "";
                                 bool success = false;
                                 bool flg_Absent_Present = false;

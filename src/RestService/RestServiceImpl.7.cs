@@ -467,9 +467,9 @@ FROM            Student INNER JOIN
                     DateTime compareTime = DateTime.Now;
 
                     if ((compareTime > startTime) && (compareTime < endTime))
-                        objA_GetStudentWiseLiveStream.Status = "Upcoming";
-                    else if (compareTime < startTime)
                         objA_GetStudentWiseLiveStream.Status = "Current";
+                    else if (compareTime < startTime)
+                        objA_GetStudentWiseLiveStream.Status = "Upcoming";
                     else if (compareTime > endTime)
                         objA_GetStudentWiseLiveStream.Status = "Over";
                     else

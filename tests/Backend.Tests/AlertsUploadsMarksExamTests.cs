@@ -196,6 +196,16 @@ public class AlertsUploadsMarksExamTests
         Assert.Equal("Over", (string)classes[0]["Status"]);
         Assert.Equal(2, ServiceFixture.Get("GetStudentWiseLiveStream/SchoolId=620,StudentId=0,Date=2026-03-05").Count());
 
+        // A class in progress is "Current", one not yet started "Upcoming".
+        Func<int, string> status = start =>
+        {
+            ServiceFixture.Sql("UPDATE OnlineLiveStream SET StartTime = @p0, EndTime = @p1 WHERE Title = 'Geometry'",
+                DateTime.Now.AddHours(start).ToString("yyyy-MM-dd HH:mm"), DateTime.Now.AddHours(start + 2).ToString("yyyy-MM-dd HH:mm"));
+            return (string)ServiceFixture.Get("GetStudentWiseLiveStream/SchoolId=621,StudentId=621,Date=2026-03-06")[0]["Status"];
+        };
+        Assert.Equal("Current", status(-1));
+        Assert.Equal("Upcoming", status(1));
+
         // A bad date in the body is answered as a failure, and nothing is written.
         answer = post(new { SchoolId = "621", ClassID = "C620", Section = "620", Subject = "620", HWDate = "not a date", StaffID = "620", StartTime = "", EndTime = "", Hyperlink = "", Text = "Bad" });
         Assert.Equal("Faild", (string)answer["Status"]);

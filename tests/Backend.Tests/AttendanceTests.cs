@@ -6,8 +6,8 @@ using Xunit;
 
 /// <summary>
 /// Jobs 6 (student attendance) and 7 (teacher attendance) through the running service. Each test
-/// uses its own school (ClgId 300-312), whose id is also its class, section and department;
-/// students are 320-332, staff 360-363.
+/// uses its own school (ClgId 300-313), whose id is also its class, section and department;
+/// students are 320-333, staff 360-363.
 /// </summary>
 [Collection("Service")]
 public class AttendanceTests
@@ -115,6 +115,22 @@ public class AttendanceTests
 
         JToken bad = ServiceFixture.Post("PostAttendance", new { SchoolId = "302", AttendanceDate = "2024-03-05", Type = "Morning", AttendanceData = new object[0] });
         Assert.Equal("Faild", (string)bad["Status"]);
+    }
+
+    [Fact]
+    public void EveningPostAndMorningCorrectionKeepOneRowPerStudentAndSession()
+    {
+        School(313, new object[] { 333, "1", "Esha", "9830000013" });
+        Func<string, bool, JToken> post = (type, present) => ServiceFixture.Post("PostAttendance", new
+        {
+            SchoolId = "313", AttendanceDate = "06/03/2024 09:15:00", Type = type, SMSLanguage = "English", SMSTo = "", NotificationTo = "",
+            AttendanceData = new[] { new { ClassId = "313", ClassName = "Fifth", StudentId = "333", StudentName = "Esha", Mobile = "9830000013", IsPresent = present, Type = "A" } }
+        });
+
+        Assert.Equal("Sucess", (string)post("Morning", true)["Status"]);
+        Assert.Equal("Sucess", (string)post("Evening", true)["Status"]);
+        Assert.Equal("Sucess", (string)post("Morning", false)["Status"]);
+        Assert.Equal(new[] { "Evening P", "Morning A" }, ServiceFixture.Sql("SELECT type + ' ' + Status FROM Attendance WHERE StudentId = 333 ORDER BY type").Rows.Cast<DataRow>().Select(r => (string)r[0]));
     }
 
     [Fact]

@@ -135,6 +135,17 @@ public class FeesTests
         Assert.Null((string)ServiceFixture.Get("GetPtaFeeDepositDetailsForReceipt/StudentId=512")["ReceiptNo"]);
     }
 
+    [Fact]
+    public void PtaCardCountsEachDepositOnceWhateverLoginsAreAllowedOnTheSection()
+    {
+        School(515);
+        Student(516, 515, "Dinesh");
+        ServiceFixture.Sql("INSERT INTO MOBILE_APP_CLASS_SECTION_PERMISSION (ClgId, LoginId, LoginRole, MCSID, SectionID) VALUES (515, 599, 'School', '515', 515)");
+        ServiceFixture.Sql("INSERT INTO StudentPTAFeeDeposit (RecieptNo, clgId, StudentId, PTA_Fee, deposit_type, deposit_date) VALUES (7, 515, 516, 150, 'CASH', '2026-06-01')");
+
+        Assert.Equal("150.00", (string)ServiceFixture.Get("GetFeeDetailsPTA/StudentId=516")["FEE_TOTAL"]);
+    }
+
     // StudentFeeDeposit -----------------------------------------------------------------------------
 
     [Fact]
