@@ -32,10 +32,11 @@ mkdir -p "$SITE/bin"
 cp src/RestServiceImpl.svc src/Web.config "$SITE/"
 cp src/bin/Debug/net48/*.dll "$SITE/bin/"
 (cd "$SITE" && mkdir -p StudentPhoto StudentDocuments TeacherAttendancePhoto HomeWorkPhoto DiaryPhoto 'C:/FinalFile/WellaToService/UploadFile' \
-  'C:\Solnora Com\eduindialogin\UploadVideoByApp' 'C:\Solnora Com\eduindialogin\Homework' \
-  'C:\Solnora Com\eduindialogin\HomeworkCheckStudents' 'C:\Solnora Com\EduIndiaService\img' \
+  'C:\Solnora Com\eduindialogin\UploadVideoByApp' 'C:\Solnora Com\EduIndiaService\img' \
   'C:\WebSites\SchoolHubPortal\Homework' 'C:\WebSites\SchoolHubPortal\HomeworkCheckStudents' \
   'C:\WebSites\SchoolHubApi\img')
+cp src/img/NoDoc.png src/img/LiveClass.png "$SITE/C:\WebSites\SchoolHubApi\img/"
+cp src/img/Photo.jpg "$SITE/C:\Solnora Com\EduIndiaService\img/"
 
 dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port 14330 --schema db/schema.sql \
   >"$RUN/sqlserver.log" 2>&1 & echo $! >"$RUN/sqlserver.pid"

@@ -1,7 +1,8 @@
 -- The product's database schema, for the SQL Server stand-in (stubs/SqlServer) that loads it at start.
 -- Plainest working form: every table, column and stored procedure the code uses, no indexes, no
--- foreign keys, no seed data. Batches are separated by GO lines. Ids the code never writes but reads
--- back are IDENTITY; master tables keep plain ids so data can be inserted with known ids.
+-- foreign keys, no seed data but the one settings row of MobAutoUpdate. Batches are separated by GO
+-- lines. Ids the code never writes but reads back are IDENTITY; master tables keep plain ids so data
+-- can be inserted with known ids.
 
 -- Schools, staff, logins
 CREATE TABLE tbl_college (ClgId int PRIMARY KEY, Clg_Code varchar(20), Clg_Name nvarchar(200), Clg_Address nvarchar(500),
@@ -18,6 +19,7 @@ CREATE TABLE MobileDirectUser (STUDENT_NAME nvarchar(100), FATHER_NAME nvarchar(
  SCHOOL_ADDRESS nvarchar(500), CLASS varchar(50), DOB varchar(20), ADDRESS nvarchar(500), MOBILE_USERID varchar(20),
  PASSWORD varchar(50), CLGID int, PHOTO varchar(max))
 CREATE TABLE MobAutoUpdate (AutoUpdate varchar(10))
+INSERT INTO MobAutoUpdate (AutoUpdate) VALUES ('0')
 CREATE TABLE Initialization (initial varchar(50), val varchar(50), RecTimeStamp datetime)
 CREATE TABLE MOBILE_APP_CLASS_SECTION_PERMISSION (ClgId int, LoginId int, LoginRole varchar(20), MCSID varchar(50), SectionID int)
 CREATE TABLE tbl_form_master (Formid int)

@@ -49,7 +49,7 @@ namespace RestService
 
             string subname = "";
             int i = 1;
-            DataTable dtmag = FetchWithParameters("SELECT '1' AS Date, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise WHERE (SchoolId = @SchoolId) ORDER BY HWDate) AS FD, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise AS HomeWork_Class_DateWise_1 WHERE (SchoolId = @SchoolId) ORDER BY HWDate DESC) AS LD, (SELECT AttendanceID FROM  Attendance WHERE (StudentId = @StudentId) AND (Date = '" + DateTime.Now.ToString("dd-MMM-yyyy") + "')) AS S_Att", QueryParameter("@SchoolId", SchoolId), QueryParameter("@StudentId", StudentId));
+            DataTable dtmag = FetchWithParameters("SELECT '1' AS Date, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise WHERE (SchoolId = @SchoolId) ORDER BY HWDate) AS FD, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise AS HomeWork_Class_DateWise_1 WHERE (SchoolId = @SchoolId) ORDER BY HWDate DESC) AS LD, (SELECT TOP (1) AttendanceID FROM  Attendance WHERE (StudentId = @StudentId) AND (Date = '" + DateTime.Now.ToString("dd-MMM-yyyy") + "')) AS S_Att", QueryParameter("@SchoolId", SchoolId), QueryParameter("@StudentId", StudentId));
 
             string sqlQuery = "";
             List<SqlParameter> remarkParameters = new List<SqlParameter>();

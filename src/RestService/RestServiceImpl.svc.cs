@@ -381,7 +381,7 @@ namespace RestService
 					if (!String.IsNullOrEmpty(B64))
 					{
 						byte[] bytes = Convert.FromBase64String(B64);
-						string filePath = @"C:\Solnora Com\eduindialogin\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
+						string filePath = @"C:\WebSites\SchoolHubPortal\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
 						File.WriteAllBytes(filePath, bytes);
 					}
 					IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
@@ -450,7 +450,7 @@ namespace RestService
 						IUD.Query = "INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID.Replace("V", "") + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "');  " +
 								 @"UPDATE UploadVideoByAppSubmitByStudents SET SchoolId = UploadVideoByApp.SchoolId, ClassID = UploadVideoByApp.ClassID, Section = UploadVideoByApp.Section, Subject = UploadVideoByApp.Subject FROM UploadVideoByApp INNER JOIN UploadVideoByAppSubmitByStudents ON UploadVideoByApp.VH_W_ID = UploadVideoByAppSubmitByStudents.VH_W_ID
-								WHERE (UploadVideoByAppSubmitByStudents.StuRet_H_W_ID = " + imageData.H_W_ID + "); ";
+								WHERE (UploadVideoByAppSubmitByStudents.VH_W_ID = " + imageData.H_W_ID.Replace("V", "") + "); ";
 					else
 						IUD.Query = "INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
 								 "(" + imageData.H_W_ID + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "'); " +
@@ -466,9 +466,9 @@ namespace RestService
 
 						ImageResizeStudents();
 
-						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY H_W_ID DESC";
+						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY StuRet_H_W_ID DESC";
 						if (imageData.H_W_ID.Contains("V"))
-							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY VH_W_ID DESC";
+							sql = "SELECT TOP (1) StuRet_H_W_ID,VH_W_ID As H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM UploadVideoByAppSubmitByStudents ORDER BY StuRet_H_W_ID DESC";
 						SqlDataAdapter da = new SqlDataAdapter(sql, con);
 						con.Open();
 						da.Fill(dt);
@@ -536,7 +536,7 @@ namespace RestService
 					if (!String.IsNullOrEmpty(B64))
 					{
 						byte[] bytes = Convert.FromBase64String(B64);
-						string filePath = @"C:\Solnora Com\eduindialogin\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ".jpg";
+						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ".jpg";
 						File.WriteAllBytes(filePath, bytes);
 						B64 = "True";
 						UpDate = 1;
@@ -544,7 +544,7 @@ namespace RestService
 					if (!String.IsNullOrEmpty(TB64))
 					{
 						byte[] bytes = Convert.FromBase64String(TB64);
-						string filePath = @"C:\Solnora Com\eduindialogin\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + "_R.jpg";
 						File.WriteAllBytes(filePath, bytes);
 						TB64 = "True";
 						UpDate = 2;

@@ -261,7 +261,7 @@ sealed class Session(Database db, Tokens w)
             return new SqlError(2627, $"Violation of PRIMARY KEY or UNIQUE KEY constraint. Cannot insert duplicate key in object 'dbo.{u.Groups[1].Value}'.", 14);
         if (Regex.Match(m, @"^NOT NULL constraint failed: (\w+)\.(\w+)") is { Success: true } n)
             return new SqlError(515, $"Cannot insert the value NULL into column '{n.Groups[2].Value}', table 'dbo.{n.Groups[1].Value}'; column does not allow nulls.");
-        return new SqlError(m.StartsWith("Conversion failed") ? 245 : 50000, m);
+        return new SqlError(m.StartsWith("Conversion failed") ? 245 : m.StartsWith("Subquery returned") ? 512 : 50000, m);
     }
 
     Flow Run(TSqlStatement s, Frame f)

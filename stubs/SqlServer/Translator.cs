@@ -362,11 +362,11 @@ sealed class Translator(Dictionary<string, Table> tables, Func<string, TType> va
             case CoalesceExpression c: return "coalesce(" + Join(c.Expressions, Expr) + ")";
             case NullIfExpression n: return $"nullif({Expr(n.FirstExpression)}, {Expr(n.SecondExpression)})";
             case IIfCall i: return $"CASE WHEN {Bool(i.Predicate)} THEN {Expr(i.ThenExpression)} ELSE {Expr(i.ElseExpression)} END";
-            case ScalarSubquery s:
+            case ScalarSubquery s: // SQL Server's error 512 where it yields more than one row
                 var saved = lastCols;
-                var q = "(" + Query(s.QueryExpression) + ")";
+                var q = Query(s.QueryExpression);
                 lastCols = saved;
-                return q;
+                return $"tsql_scalar((SELECT count(*) FROM ({q})), ({q}))";
             case ParameterlessCall p:
                 return p.ParameterlessCallType == ParameterlessCallType.CurrentTimestamp ? "tsql_now()" : "'dbo'";
             default: throw No(e);

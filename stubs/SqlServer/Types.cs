@@ -287,6 +287,7 @@ static class Conv
             return from > str.Length ? 0L : (object)(long)(str.IndexOf(Convert.ToString(f, Inv), from, StringComparison.OrdinalIgnoreCase) + 1);
         }, true);
         c.CreateFunction("tsql_isnumeric", (object v) => v is long or double || (v is string s && double.TryParse(s, NumberStyles.Float, Inv, out _)) ? 1L : 0L, true);
+        c.CreateFunction("tsql_scalar", (long rows, object v) => rows > 1 ? throw new InvalidOperationException("Subquery returned more than 1 value. This is not permitted when the subquery follows =, !=, <, <= , >, >= or when the subquery is used as an expression.") : v, true);
         c.CreateFunction("tsql_newid", () => Guid.NewGuid().ToString("D").ToUpperInvariant(), false);
         c.CreateFunction("tsql_object_id", (string n) => objectExists(n) ? 1L : (object)DBNull.Value, false);
     }

@@ -17,9 +17,7 @@ using Xunit;
 public class HomeworkTests
 {
     const string Png = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC";
-    const string Solnora = @"C:\Solnora Com\eduindialogin\";
     const string Portal = @"C:\WebSites\SchoolHubPortal\";
-    const string Img = @"C:\WebSites\SchoolHubApi\img/";
 
     static HomeworkTests()
     {
@@ -35,15 +33,12 @@ INSERT INTO SubjectInfo (SubjectId, Sub_Code, SubjectName, MCSID, ClgId) VALUES 
 INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Student_name, Fathers_Name) VALUES
  (441, 400, '401', 411, 'SC441', '1', 'Asha', 'Ram'), (442, 400, '401', 412, 'SC442', '2', 'Bina', 'Shyam'),
  (443, 400, '402', 413, 'SC443', '3', 'Chetan', 'Mohan')");
-        foreach (string picture in new[] { "NoDoc.png", "LiveClass.png" })
-            if (!File.Exists(Site(Img + picture)))
-                File.WriteAllBytes(Site(Img + picture), Encoding.ASCII.GetBytes(picture));
     }
 
     static string Site(string path) { return Path.Combine(ServiceFixture.Site, path); }
 
-    /// <summary>A picture of the site as the service sends it.</summary>
-    static string Picture(string name) { return Convert.ToBase64String(File.ReadAllBytes(Site(Img + name))); }
+    /// <summary>A placeholder picture of the site, as shipped, as the service sends it.</summary>
+    static string Picture(string name) { return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(ServiceFixture.Root, "src", "img", name))); }
 
     static JToken PostWithHeaders(string path, object body)
     {
@@ -84,7 +79,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
             Assert.Equal("True", row["BaseImage"]);
             Assert.Equal(2, row["HFleg"]);
             Assert.Equal("9840000001", row["USER_ID"]);
-            Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Solnora + "Homework/" + row["H_W_ID"] + ".jpg")));
+            Assert.Equal(Png.Replace('+', '-').Replace('/', '_'), (string)ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=" + row["H_W_ID"])["BaseImage"]);
         }
     }
 
@@ -125,7 +120,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
         Assert.Equal(new[] { "401/411", "401/412", "402/413" }, rows.Rows.Cast<DataRow>().Select(r => r["ClassID"] + "/" + r["Section"]));
         Assert.Equal("Read ch@1231", rows.Rows[2]["Text"]);
         Assert.Equal("2.1", rows.Rows[2]["VERSION"]);
-        Assert.True(File.Exists(Site(Solnora + "Homework/" + rows.Rows[2]["H_W_ID"] + ".jpg")));
+        Assert.True(File.Exists(Site(Portal + "Homework/" + rows.Rows[2]["H_W_ID"] + ".jpg")));
     }
 
     [Fact]
@@ -203,6 +198,8 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
         int submitted = Submit(maths2, 441, "done");
         int check = Submit(english, 441, "done");
         ServiceFixture.Sql("UPDATE HomeWorkSbmitStudentsWise SET Tech_Text = 'Good', HFleg = 2 WHERE StuRet_H_W_ID = @p0", check);
+        // Marked Morning and Evening today: the attendance subquery yields two rows.
+        ServiceFixture.Sql("INSERT INTO Attendance (StudentId, ClgId, type, Status, Date) VALUES (441, 400, 'Morning', 'P', @p0), (441, 400, 'Evening', 'P', @p0)", DateTime.Today);
 
         JArray list = (JArray)ServiceFixture.Get("GetASSIGNMENTDATA_AllSubject/SchoolId=400,StudentId=441,Date=2026-02-02");
         Assert.Equal(new[] { english.ToString(), maths1.ToString(), maths2.ToString(), "V" + video }, list.Select(h => (string)h["H_W_ID"]));
@@ -221,6 +218,7 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
     public void StudentSubmitsHomeworkWithTextAndImage()
     {
         int homework = InsertHomework("2026-02-03", 411, 421);
+        Submit(InsertHomework("2026-02-03", 412, 421), 442, "A newer homework's submission");
         var body = new { H_W_ID = homework.ToString(), StudentId = "441", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "My answer's here", Base64 = Png };
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
 
@@ -238,17 +236,23 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
         Assert.Equal("True", row["BaseImage"]);
         Assert.Equal(1, row["HFleg"]);
         Assert.Equal("2.1", row["VERSION"]);
-        Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Solnora + "HomeworkCheckStudents/" + row["StuRet_H_W_ID"] + ".jpg")));
+        Assert.Equal(Png, (string)ServiceFixture.Get("StudentCheckHomeworkDetails/Stu_HW_Id=" + row["StuRet_H_W_ID"])["Check_BaseImage"]);
     }
 
     [Fact]
     public void StudentSubmitsAVideoHomeworkAndAnEmptyOneFails()
     {
-        // The video branch's follow-up UPDATE names the column V<id>, which SQL Server refuses.
-        int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
-VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        // The submission takes the lesson's school, class, section and subject; the answer names it
+        // even when a newer lesson already has a submission.
+        const string Lesson = @"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
+VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp";
+        int video = (int)ServiceFixture.Sql(Lesson).Rows[0]["Id"];
+        ServiceFixture.Sql("INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId, Text) VALUES (@p0, 441, 'newer')", (int)ServiceFixture.Sql(Lesson).Rows[0]["Id"]);
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" });
-        Assert.Equal("Faild", (string)answer["Status"]);
+        DataRow row = ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video).Rows[0];
+        Assert.Equal("Success", (string)answer["Status"]);
+        Assert.Equal(row["StuRet_H_W_ID"].ToString(), (string)answer["Id"]);
+        Assert.Equal("400/401/412/423/Recited", row["SchoolId"] + "/" + row["ClassID"] + "/" + row["Section"] + "/" + row["Subject"] + "/" + row["Text"]);
 
         JToken empty = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = InsertHomework("2026-02-03", 411, 423).ToString(), StudentId = "441", Text = "" });
         Assert.Equal("Faild", (string)empty["Status"]);

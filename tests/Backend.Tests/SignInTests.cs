@@ -36,9 +36,6 @@ public class SignInTests
 
     static string AutoUpdate()
     {
-        DataTable rows = ServiceFixture.Sql("SELECT AutoUpdate FROM MobAutoUpdate");
-        if (rows.Rows.Count == 0)
-            ServiceFixture.Sql("INSERT INTO MobAutoUpdate (AutoUpdate) VALUES ('1.0')");
         return ServiceFixture.Sql("SELECT AutoUpdate FROM MobAutoUpdate").Rows[0][0].ToString();
     }
 
@@ -335,7 +332,6 @@ public class SignInTests
     [Fact]
     public void MobileAutoUpdateSetsTheVersionTheLoginsReturn()
     {
-        AutoUpdate();
         School(116, "s116");
 
         JToken answer = ServiceFixture.Get("MobileAutoUpdate/AutoUpdate=4.7");
@@ -343,5 +339,7 @@ public class SignInTests
         Assert.Equal("AutoUpdate Successfully Update!", (string)answer["Message"]);
         Assert.Equal(new[] { "4.7" }, ServiceFixture.Sql("SELECT AutoUpdate FROM MobAutoUpdate").Rows.Cast<DataRow>().Select(r => (string)r[0]));
         Assert.Equal("4.7", (string)ServiceFixture.Get("SchoolLogin/UserName=116,Pass=s116")[0]["AutoUpdate"]);
+        Parent("9810000024", "pw", 116);
+        Assert.Equal("4.7", (string)ServiceFixture.Get("LOGIN/UserName=9810000024,Pass=pw")[0]["AutoUpdate"]);
     }
 }
