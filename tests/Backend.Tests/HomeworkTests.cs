@@ -37,9 +37,6 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
 
     static string Site(string path) { return Path.Combine(ServiceFixture.Site, path); }
 
-    /// <summary>A placeholder picture of the site, as shipped, as the service sends it.</summary>
-    static string Picture(string name) { return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(ServiceFixture.Root, "src", "img", name))); }
-
     static JToken PostWithHeaders(string path, object body)
     {
         var headers = new Dictionary<string, string> { { "USER_ID", "9840000001" }, { "VERSION", "2.1" }, { "PASSWORD", "pw" }, { "PHONE_NO", "9840000001" } };
@@ -156,7 +153,7 @@ VALUES ('400', '401', @p0, @p1, 'Image', 'It@123s due', 'http://x/2', @p2, @p3, 
         int missing = InsertHomework("2026-02-01", 411, 421);
         JToken noFile = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=" + missing);
         Assert.Equal("http://portal.schoolhub.example/Homework/NoDoc.png", (string)noFile["Url"]);
-        Assert.Equal(Picture("NoDoc.png"), (string)noFile["BaseImage"]);
+        Assert.Equal(ServiceFixture.Placeholder("NoDoc.png"), (string)noFile["BaseImage"]);
         int video = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, Title, FileName, FileEXT, Visibility)
 VALUES ('400', '401', 411, 421, '2026-02-01', 'Lesson', 'v1.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
         JToken v = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=V" + video);
@@ -169,7 +166,7 @@ VALUES ('400', '401', 411, 421, '2026-02-01', 'Live maths', 'http://live/1'); SE
         JToken l = ServiceFixture.Get("GetASSIGNMENTDATA/H_W_ID=L" + live);
         Assert.Equal("L" + live + "/Live Class/Live maths/http://live/1/01-Feb-2026", l["H_W_ID"] + "/" + l["Type"] + "/" + l["Text"] + "/" + l["Hyperlink"] + "/" + l["HWDate"]);
         Assert.Equal("http://portal.schoolhub.example/Homework/LiveClass.png", (string)l["Url"]);
-        Assert.Equal(Picture("LiveClass.png"), (string)l["BaseImage"]);
+        Assert.Equal(ServiceFixture.Placeholder("LiveClass.png"), (string)l["BaseImage"]);
     }
 
     [Fact]
@@ -305,7 +302,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + ".jpg", (string)details["Check_Url"]);
         Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), (string)details["Check_BaseImage"]);
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png", (string)details["Tech_Url"]);
-        Assert.Equal(Picture("NoDoc.png"), (string)HOMEWORK(sub)["Check_BaseImage"]);
+        Assert.Equal(ServiceFixture.Placeholder("NoDoc.png"), (string)HOMEWORK(sub)["Check_BaseImage"]);
 
         JToken answer = ServiceFixture.Post("StudentHomeworkChecked", new { Stu_HW_Id = sub.ToString(), Check_Text = "Well done", Check_BaseImage = Png });
         Assert.Equal("Success", (string)answer["Status"]);

@@ -82,6 +82,12 @@ public class ServiceFixture : IDisposable
         return JToken.Parse(answer.Value);
     }
 
+    /// <summary>A placeholder picture of the site (src/img), as shipped, in base64 as the service sends it.</summary>
+    public static string Placeholder(string name)
+    {
+        return Convert.ToBase64String(File.ReadAllBytes(Path.Combine(Root, "src", "img", name)));
+    }
+
     /// <summary>Runs SQL on the stand-in with the values as @p0, @p1, ...; the rows it selects.</summary>
     public static DataTable Sql(string sql, params object[] values)
     {

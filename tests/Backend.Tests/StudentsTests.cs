@@ -20,9 +20,6 @@ public class StudentsTests
     // A 300 x 200 PNG, red.
     const string Picture = "iVBORw0KGgoAAAANSUhEUgAAASwAAADICAIAAADdvUsCAAACRUlEQVR4nO3TMQ0AMAzAsCIpfyiDVRg5ZskA8mTeLhCavAA+Z0KImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGImhJgJIWZCiJkQYiaEmAkhZkKImRBiJoSYCSFmQoiZEGIH9yUXc/cR9NwAAAAASUVORK5CYII=";
 
-    /// <summary>The picture STUDENTINFO shows for a student without a photo of its own, as shipped.</summary>
-    static readonly string DefaultPhoto = Convert.ToBase64String(File.ReadAllBytes(Path.Combine(ServiceFixture.Root, "src", "img", "Photo.jpg")));
-
     static void Seed()
     {
         lock (seedLock)
@@ -172,7 +169,7 @@ public class StudentsTests
         Assert.Equal("A", (string)info["Section"]);
         Assert.Equal("Rampur", (string)info["Village"]);
         Assert.Equal("201", (string)info["College"]);
-        Assert.Equal(DefaultPhoto, (string)info["Photo"]);
+        Assert.Equal(ServiceFixture.Placeholder("Photo.jpg"), (string)info["Photo"]);
         var other = ServiceFixture.Get("STUDENTINFO/ClgId=201,StudentId=203").Single();
         Assert.Equal("", (string)other["Hostel"]);
         Assert.Equal("IX-Science", (string)other["Class"]);
@@ -289,7 +286,7 @@ public class StudentsTests
 
         // A stored photo that is no picture shows as the default picture.
         ServiceFixture.Sql("UPDATE Student SET Photo = @p0 WHERE StudentId = 212", new byte[] { 1, 2, 3, 4 });
-        Assert.Equal(DefaultPhoto, (string)ServiceFixture.Get("STUDENTINFO/ClgId=202,StudentId=212").Single()["Photo"]);
+        Assert.Equal(ServiceFixture.Placeholder("Photo.jpg"), (string)ServiceFixture.Get("STUDENTINFO/ClgId=202,StudentId=212").Single()["Photo"]);
     }
 
     [Fact]
