@@ -38,7 +38,13 @@ public class Common
         cmd.Parameters.AddWithValue("@val", NewNo);
         cmd.Parameters.AddWithValue("@RecTimeStamp", System.DateTime.Now);
         con.Open();
-        cmd.ExecuteNonQuery();
-        con.Close();
+        try
+        {
+            cmd.ExecuteNonQuery();
+        }
+        finally
+        {
+            con.Close();
+        }
     }
 }

@@ -133,20 +133,19 @@ public class InsertUpdateDelete
             {
                 throw new ArgumentException("Invalid result type.", "RTYPE");
             }
-            da = new SqlDataAdapter("SELECT * FROM MARKS2(NOLOCK) Where StudentId= @StuId AND RTRIM(SUBCODE)=@SUBCODE and CLGID=@CLGID ", con);
+            da = new SqlDataAdapter("SELECT * FROM MARKS2(NOLOCK) Where StudentId= @StuId AND RTRIM(SUBCODE)=@SUBCODE and CLGID=@CLGID AND MCSID=@CLASSID ", con);
             da.SelectCommand.Parameters.AddWithValue("@StuId", StuId.Trim());
             da.SelectCommand.Parameters.AddWithValue("@SUBCODE", SUBCODE.Trim());
             da.SelectCommand.Parameters.AddWithValue("@CLGID", CLGID.Trim());
+            da.SelectCommand.Parameters.AddWithValue("@CLASSID", CLASSID);
             SqlCommand cmd;
             DataTable dt = new DataTable();
             // This adapter shares the connection that has a pending transaction, so its command
             // must be enlisted in that transaction or Fill throws.
             da.SelectCommand.Transaction = trans;
             da.Fill(dt);
-            // When a row already exists for this student, trimmed subject and college, it is
-            // updated; otherwise a new row is inserted. The lookup does not filter on MCSID, but
-            // the UPDATE does, so a row for the same student and subject in another class is found
-            // here yet left untouched, and 0 rows are affected.
+            // When a row already exists for this student, trimmed subject, college and class, it is
+            // updated; otherwise a new row is inserted.
             if (dt.Rows.Count > 0)
             {
                 Query = "Update  MARKS2 SET MAXORAL" + RTYPE + "=@MAXORAL" + RTYPE + ",OBTORAL" + RTYPE + "=@OBTORAL" + RTYPE + ", ACTIVITYMARKS" + RTYPE + "=@ACTIVITYMARKS" + RTYPE + ",OBTAINACTIVITY" + RTYPE + "=@OBTAINACTIVITY" + RTYPE + ", MAXMARKS" + RTYPE + "=@MAXMARKS" + RTYPE + ",OBTANMARKS" + RTYPE + "=@OBTANMARKS" + RTYPE + ",PRACICALMARKS" + RTYPE + "=@PRACICALMARKS" + RTYPE + ",OBTAINPRACTICAL" + RTYPE + "=@OBTAINPRACTICAL" + RTYPE + ",GRADE" + RTYPE + "=@GRADE" + RTYPE + ",RESULT" + RTYPE + "=@RESULT" + RTYPE + ",RMONTH=@RMONTH,RTYPE" + RTYPE + "=@RTYPE" + RTYPE + ", Absent" + RTYPE + "=@Absent" + RTYPE + ",TOBTAB" + RTYPE + "=@TOBTAB" + RTYPE + ",TORLAB" + RTYPE + "=@TORLAB" + RTYPE + ",TPRTAB" + RTYPE + "=@TPRTAB" + RTYPE + ",TACTAB" + RTYPE + "=@TACTAB" + RTYPE + " Where  StudentId= @StuId AND RTRIM(SUBCODE)=@SUBCODE and CLGID=@CLGID AND MCSID=@CLASSID ";
@@ -189,11 +188,12 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            // After a rollback the field a keeps whatever it held from the last successful call on
-            // this instance, so the returned count can be stale. If the failure happened before
-            // BeginTransaction, trans may be null or an earlier transaction.
-            trans.Rollback();
+            // Only a transaction that is still pending is rolled back: one that failed before
+            // BeginTransaction leaves trans null or holding an earlier, completed transaction.
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -254,8 +254,10 @@ public class InsertUpdateDelete
         }
         catch
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -374,8 +376,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -416,8 +420,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -458,8 +464,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -498,8 +506,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -537,8 +547,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -580,8 +592,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -614,8 +628,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {
@@ -649,8 +665,10 @@ public class InsertUpdateDelete
         }
         catch (Exception ex)
         {
-            trans.Rollback();
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
             con.Close();
+            a = 0;
         }
         finally
         {

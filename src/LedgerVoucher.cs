@@ -11,11 +11,11 @@ using System.Web.UI.WebControls;
 
 /// <summary>
 /// Writes fee receipts as ledger vouchers through a single stored procedure, inside a transaction
-/// on the shared connection.
+/// on the instance's connection.
 /// </summary>
 public class LedgerVoucher
 {
-    static SqlConnection con;
+    SqlConnection con;
     SqlDataAdapter da;
     DataSet ds = new DataSet();
     DataTable dt;
@@ -27,16 +27,14 @@ public class LedgerVoucher
     {
         try
         {
-            // The field is static, so every instance shares the connection set by the most
-            // recently constructed one. A missing connection string is swallowed here.
+            // Each instance has its own connection. A missing connection string is swallowed here.
             con = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["conWellato"].ConnectionString.ToString());
         }
         catch { }
     }
 
     /// <summary>
-    /// Returns the row count from ExecuteNonQuery as text. On a fresh instance that fails before
-    /// executing, this is "0".
+    /// Returns the row count from ExecuteNonQuery as text, or "0" when the insert fails.
     /// </summary>
     public string VoucherInsertByStudentFee(int clgid,string scholarnum, int studentid, int feedepositmasterAutoid, int vouchnum, DateTime vouchDate, float vouchamt, int amttypid, string amttypnam, bool amtpaid, string bankid, string bankname, string bankcode, string branchid, string branchname, string cheqnum, string cheqDate, int cheqstatusid, string cheqstatus, string cheqrmrk,int enterbyusrid)
     {
@@ -87,8 +85,8 @@ public class LedgerVoucher
             cmd.Parameters.AddWithValue("@Entrbyid",enterbyusrid);
             cmd.Parameters.AddWithValue("@Action","Insert");
 
-            // Closes an already open shared connection first, since Open throws on an open
-            // connection.
+            // Closes the connection first if an earlier call left it open, since Open throws on an
+            // open connection.
             if (con.State == ConnectionState.Open)
             {
                 con.Close();
@@ -110,9 +108,12 @@ public class LedgerVoucher
         catch (Exception ex)
         {
             // The exception is not rethrown, so callers learn of failure only through the returned
-            // count.
-            trans.Rollback();
-            con.Close();
+            // count, "0". Only a pending transaction is rolled back.
+            if (trans != null && trans.Connection != null)
+                trans.Rollback();
+            if (con != null)
+                con.Close();
+            a = 0;
         }
 
         return a.ToString();

@@ -33,9 +33,8 @@ public class SMS
             else
                 return;
 
-            // Only spaces are percent-encoded. Every other character of the message goes into the
-            // query string as it is.
-            string message = msg.Replace(" ", "%20");
+            // The message is percent-encoded as one query-string value.
+            string message = Uri.EscapeDataString(msg);
             string URL = "";
             // Institution "1034" uses the first gateway and every other id uses the second.
             if (ColID == "1034")

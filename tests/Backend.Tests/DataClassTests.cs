@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Linq;
+using System.Net;
 using RestService;
 using Xunit;
 
@@ -46,6 +48,35 @@ public class DataClassTests
     }
 
     [Fact]
+    public void MarksOfAnotherClassGetTheirOwnRowAndAFailureAfterASuccessIsZero()
+    {
+        InsertUpdateDelete IUD = new InsertUpdateDelete();
+        Assert.Equal("1", IUD.result_Insert("0", "0", "CA", "0", "0", "SCH904", "1", "S904", "Maths", "100", "70", "0", "0", "B1", "0", "1", "Mar", "904", "904", "", "", "", "", ""));
+        Assert.Equal("1", IUD.result_Insert("0", "0", "CB", "0", "0", "SCH904", "1", "S904", "Maths", "100", "80", "0", "0", "A2", "0", "1", "Apr", "904", "904", "", "", "", "", ""));
+        DataTable rows = ServiceFixture.Sql("SELECT MCSID, OBTANMARKS1 FROM MARKS2 WHERE CLGID = 904 ORDER BY MCSID");
+        Assert.Equal(2, rows.Rows.Count);
+        Assert.Equal(70, Convert.ToInt32(rows.Rows[0]["OBTANMARKS1"]));
+        Assert.Equal("CB", rows.Rows[1]["MCSID"]);
+        Assert.Equal(80, Convert.ToInt32(rows.Rows[1]["OBTANMARKS1"]));
+
+        // Term 9 has no columns: the update fails and says so, though the last call succeeded.
+        Assert.Equal("0", IUD.result_Insert("0", "0", "CB", "0", "0", "SCH904", "1", "S904", "Maths", "100", "90", "0", "0", "A1", "0", "9", "May", "904", "904", "", "", "", "", ""));
+        // A date that is no date fails before any transaction begins.
+        Assert.Equal("0", new InsertUpdateDelete().attandance_Update("C1", "", "no date", "904", "", "904", "", "", "Morning", "P"));
+    }
+
+    [Fact]
+    public void SmsSendsTheWholeMessageWithItsSignsToTheGateway()
+    {
+        IWebProxy proxy = WebRequest.DefaultWebProxy;
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:18025"); // as http_proxy does for the service
+        try { new SMS("9890400001", "Fee #12 & 50% + late", "904"); }
+        finally { WebRequest.DefaultWebProxy = proxy; }
+
+        Assert.StartsWith("Fee #12 & 50% + late", (string)ServiceFixture.Sms().Last(s => (string)s["number"] == "9890400001")["text"]);
+    }
+
+    [Fact]
     public void DatabaseCreatesThenUpdatesAnAssignmentThroughItsProcedure()
     {
         _Database db = new _Database();
@@ -62,9 +93,12 @@ public class DataClassTests
     [Fact]
     public void LedgerVoucherWritesTheVoucherInItsTransaction()
     {
-        string count = new LedgerVoucher().VoucherInsertByStudentFee(903, "S-17", 17, 5, 12, new DateTime(2024, 3, 5), 1500f, 1, "Cash", true, "", "", "", "", "", "", "", 0, "", "", 1);
+        LedgerVoucher voucher = new LedgerVoucher();
+        string count = voucher.VoucherInsertByStudentFee(903, "S-17", 17, 5, 12, new DateTime(2024, 3, 5), 1500f, 1, "Cash", true, "", "", "", "", "", "", "", 0, "", "", 1);
 
         Assert.Equal("1", count);
+        // A date SQL Server can't hold fails, though the call before succeeded.
+        Assert.Equal("0", voucher.VoucherInsertByStudentFee(903, "S-17", 17, 5, 13, DateTime.MinValue, 1500f, 1, "Cash", true, "", "", "", "", "", "", "", 0, "", "", 1));
         DataTable rows = ServiceFixture.Sql("SELECT VouchNum, VouchAmt, GrpNam, StudentID FROM E_LedgerTrans WHERE ClgID = 903");
         Assert.Equal(1, rows.Rows.Count);
         Assert.Equal(12, Convert.ToInt32(rows.Rows[0]["VouchNum"]));
