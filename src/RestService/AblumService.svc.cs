@@ -21,7 +21,7 @@ namespace RestService
         {
             using (var ctx = new ApplicationDbContext())
             {
-                var ablum = ctx.Ablums.First(a => a.Id == id);
+                var ablum = ctx.Ablums.FirstOrDefault(a => a.Id == id);
                 return ablum;
             }
         }
@@ -49,6 +49,8 @@ namespace RestService
             using (var ctx = new ApplicationDbContext())
             {
                 var ablum = FindAblumById(id);
+                if (ablum == null)
+                    return;
                 ctx.Ablums.Attach(ablum);
                 ctx.Ablums.Remove(ablum);
                 ctx.SaveChanges();

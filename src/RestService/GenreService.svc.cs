@@ -21,7 +21,7 @@ namespace RestService
         {
             using (var ctx = new ApplicationDbContext())
             {
-                var genre = ctx.Genres.First(g => g.Id == id);
+                var genre = ctx.Genres.FirstOrDefault(g => g.Id == id);
                 return genre;
             }
         }
@@ -49,6 +49,8 @@ namespace RestService
             using (var ctx = new ApplicationDbContext())
             {
                 var genre = FindGenreById(id);
+                if (genre == null)
+                    return;
                 ctx.Genres.Attach(genre);
                 ctx.Genres.Remove(genre);
                 ctx.SaveChanges();

@@ -22,7 +22,7 @@ namespace RestService
             using (var ctx = new ApplicationDbContext())
             {
                 int songId = int.Parse(id);
-                var song = ctx.Songs.First(s => s.Id == songId);
+                var song = ctx.Songs.FirstOrDefault(s => s.Id == songId);
                 return song;
             }
         }
@@ -50,6 +50,8 @@ namespace RestService
             using (var ctx = new ApplicationDbContext())
             {
                 var song = FindSongById(id.ToString());
+                if (song == null)
+                    return;
                 ctx.Songs.Attach(song);
                 ctx.Songs.Remove(song);
                 ctx.SaveChanges();

@@ -170,9 +170,7 @@ namespace RestService.Data
                         // catch, so it reaches the caller.
                         JObject jObject = JObject.Parse(response.Content);
                         string message = "Not Found";
-                        // SelectToken returns null when "message" is absent, and calling ToString
-                        // on it throws before the length test.
-                        if (jObject?.SelectToken("message").ToString()?.Length > 0)
+                        if (jObject?.SelectToken("message")?.ToString()?.Length > 0)
                         {
                             // The server's message text is matched exactly, including its suffix;
                             // any change on the server side makes this branch miss.
@@ -305,13 +303,13 @@ namespace RestService.Data
                 }
                 else if (response.Content?.Length > 0)//statuscode 200
                 {
-                    // A 404 with content other than the no-access message falls through and its
-                    // body is deserialized into T.
+                    // A 404 with a message other than the no-access text is an error; one without a
+                    // message falls through and its body is deserialized into T.
                     if (response.StatusDescription == "Not Found")
                     {
                         JObject jObject = JObject.Parse(response.Content);
                         string message = "Not Found";
-                        if (jObject?.SelectToken("message").ToString()?.Length > 0)
+                        if (jObject?.SelectToken("message")?.ToString()?.Length > 0)
                         {
                             if (jObject.SelectToken("message").ToString() == "You do not have access to this project (line 992)")
                             {
@@ -322,7 +320,7 @@ namespace RestService.Data
                                 return JsonConvert.DeserializeObject<T>(String.Empty);
                             }
                             message = jObject?.SelectToken("message").ToString();
-                            var x = new ApplicationException(message, response.ErrorException);
+                            throw new ApplicationException(message, response.ErrorException);
                         }
                     }
 
@@ -1045,7 +1043,7 @@ namespace RestService.Data
                     // No internet connectivity - probably check internet connection before sending request
                     throw new ApplicationException($"Could not get data. Check internet connection", response.ErrorException);
                 }
-                else if (response.ErrorMessage == "BadGateway")
+                else if (response.StatusCode == HttpStatusCode.BadGateway)
                 {
                     // No internet connectivity - probably check internet connection before sending request
                     throw new ApplicationException($"Could not get data. Check internet connection", response.ErrorException);
