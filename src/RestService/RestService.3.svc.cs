@@ -32,15 +32,15 @@ namespace RestService
                     b = Convert.FromBase64String(Photo.StudentImage);
                     string image_url = "/StudentPhoto/" + FileNamePart(Photo.StudentId) + ".jpg";
                     string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + image_url);
-                    if (File.Exists(fileName))
-                    {
-                        File.Delete(fileName);
-                    }
                     System.Drawing.Image newImg = null;
                     using (var ms = new MemoryStream(b))
                     {
                         using (newImg = System.Drawing.Image.FromStream(ms))
                         {
+                            if (File.Exists(fileName))
+                            {
+                                File.Delete(fileName);
+                            }
                             newImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                         }
                     }
@@ -321,6 +321,7 @@ namespace RestService
             }
             catch (Exception e)
             {
+                throw;
             }
             finally
             {
@@ -433,6 +434,7 @@ namespace RestService
             }
             catch (Exception e)
             {
+                throw;
             }
             finally
             {
@@ -558,6 +560,7 @@ namespace RestService
             }
             catch (Exception e)
             {
+                throw;
             }
             finally
             {
@@ -624,20 +627,24 @@ namespace RestService
 
             try
             {
-                byte[] b = new byte[data.Base64.Length];
-                b = Convert.FromBase64String(data.Base64);
-                var filePath = "/DiaryPhoto/" + FileNamePart(data.SchoolId) + "_" + FileNamePart(data.ClassCode) + "_" + FileNamePart(data.SectionCode) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
-                string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + filePath);
-                if (File.Exists(fileName))
+                var filePath = "";
+                if (data.Base64 != null)
                 {
-                    File.Delete(fileName);
-                }
-                System.Drawing.Image newImg = null;
-                using (var ms = new MemoryStream(b))
-                {
-                    using (newImg = System.Drawing.Image.FromStream(ms))
+                    byte[] b = new byte[data.Base64.Length];
+                    b = Convert.FromBase64String(data.Base64);
+                    filePath = "/DiaryPhoto/" + FileNamePart(data.SchoolId) + "_" + FileNamePart(data.ClassCode) + "_" + FileNamePart(data.SectionCode) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                    string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + filePath);
+                    if (File.Exists(fileName))
                     {
-                        newImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        File.Delete(fileName);
+                    }
+                    System.Drawing.Image newImg = null;
+                    using (var ms = new MemoryStream(b))
+                    {
+                        using (newImg = System.Drawing.Image.FromStream(ms))
+                        {
+                            newImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        }
                     }
                 }
                 data.Object_Path = filePath;

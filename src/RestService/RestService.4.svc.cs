@@ -53,6 +53,7 @@ namespace RestService
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -142,6 +143,7 @@ namespace RestService
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -330,17 +332,19 @@ namespace RestService
                 image = Convert.FromBase64String(file);
                 file_path = file_path + file_name;
                 string serverpath = System.Web.Hosting.HostingEnvironment.MapPath("~" + file_path);
-                if (System.IO.File.Exists(serverpath)) { System.IO.File.Delete(serverpath); }
                 Image newImage = null;
                 using (MemoryStream ms = new MemoryStream(image))
                 {
                     using (newImage = Image.FromStream(ms))
+                    {
+                        if (System.IO.File.Exists(serverpath)) { System.IO.File.Delete(serverpath); }
                         newImage.Save(serverpath, ImageFormat.Jpeg);
+                    }
                 }
             }
             catch (Exception)
             {
-                file_path = "";
+                throw;
             }
             return file_path;
         }

@@ -84,6 +84,7 @@ namespace RestService
                 }
             }
 
+            bool anyTerm = SQLstr != "";
             SQLstr = "select x.* from (" + SQLstr + ") x ";
             
             if (OrderBy == "Name")
@@ -101,7 +102,7 @@ namespace RestService
             
             IUD.Query = SQLstr;
 
-            DataTable dtStu = IUD.FetchToDataBase();
+            DataTable dtStu = anyTerm ? IUD.FetchToDataBase() : new DataTable();
 
             A_MarksUpdateSubjectWise MarksUpdate = new A_MarksUpdateSubjectWise();
             MarksUpdate.SubjectWiseStudentList = new List<A_SubjectWiseStudentList>();
@@ -170,7 +171,7 @@ namespace RestService
             //To get Headers
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"]);
+            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
             Success objsucces = new Success();
             for (int i = 0; i < Stu_MarksUpdate.SubjectWiseStudentList.Count; i++)
             {
@@ -354,8 +355,8 @@ namespace RestService
 
                 if (dtStuLIst.Rows.Count > 0)
                 {
-                    Stu.ClassName = dtStuLIst.Rows[0]["ClassName"].ToString().Trim();
-                    Stu.SchoolName = dtStuLIst.Rows[0]["Clg_Name"].ToString().Trim(); //SchoolName
+                    Stu.ClassName = dtStuLIst.Rows[i]["ClassName"].ToString().Trim();
+                    Stu.SchoolName = dtStuLIst.Rows[i]["Clg_Name"].ToString().Trim(); //SchoolName
                 }
 
                 Stu.ClassId = dtStuLIst.Rows[i]["MCSID"].ToString().Trim();//CourseId
@@ -399,7 +400,7 @@ namespace RestService
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
-                    if (!pass.Contains(dt.Rows[i]["Password"].ToString()))
+                    if (!pass.Split(new[] { ", " }, StringSplitOptions.None).Contains(dt.Rows[i]["Password"].ToString()))
                     {
                         if (i == 0)
                             pass = dt.Rows[0]["Password"].ToString();
@@ -417,7 +418,7 @@ namespace RestService
                         string MobileMessage = "";
                         MobileMessage = "प्रिय अभिभावक आपका मोबाइल " + Mob + " तथा पासवर्ड " + pass + " है |";
                         string LogMessage = "प्रिय अभिभावक आपका मोबाइल " + Mob + " तथा पासवर्ड ******** है |";
-                        IUD.Query = "SELECT SMSCODE, Status FROM SMSSendActive WHERE (SMSCODE = 103) AND (ClgID = " + dt.Rows[0]["ClgId"].ToString() + ")";
+                        IUD.Query = "SELECT SMSCODE, Status FROM SMSSendActive WHERE (SMSCODE = 103) AND (ClgID = '" + SqlText(dt.Rows[0]["ClgId"].ToString()) + "')";
                         DataTable dtActive = IUD.FetchToDataBase();
                         if (dtActive.Rows.Count > 0)
                         {
@@ -431,7 +432,7 @@ namespace RestService
                     }
                 }
 
-                catch { }
+                catch { throw; }
                 finally
                 {
 
@@ -538,7 +539,7 @@ namespace RestService
             //To get Headers 
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"]);
+            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
            
             Success objsucces = new Success();
 
@@ -591,7 +592,7 @@ namespace RestService
             //To get Headers
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"]);
+            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
 
             Success objsucces = new Success();
 
@@ -607,6 +608,11 @@ namespace RestService
                 {
                     IUD.Query = "INSERT INTO MobileDirectUser (STUDENT_NAME, FATHER_NAME, SCHOOL_NAME, SCHOOL_ADDRESS, CLASS, DOB, ADDRESS, MOBILE_USERID, PASSWORD, PHOTO) VALUES ('" + SqlText(SignUp.STUDENT_NAME) + "','" + SqlText(SignUp.FATHER_NAME) + "','" + SqlText(SignUp.SCHOOL_NAME) + "','" + SqlText(SignUp.SCHOOL_ADDRESS) + "','" + SqlText(SignUp.CLASS) + "','" + SqlText(SignUp.DOB) + "','" + SqlText(SignUp.ADDRESS) + "','" + SqlText(SignUp.MOBILE_USERID) + "','" + SqlText(SignUp.PASSWORD) + "','" + SqlText(SignUp.PHOTO) + "')";
                     Ch = IUD.Insert();
+                }
+                else if (dt.Rows[0]["PASSWORD"].ToString() != SignUp.PASSWORD)
+                {
+                    objsucces.Status = "Faild";
+                    objsucces.Message = "Invalid Uname And Password";
                 }
                 else
                 {

@@ -231,7 +231,7 @@ namespace RestService
             HttpRequestMessageProperty requestProperty = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
             int Count = requestProperty.Headers.Count;
-            int lngth = int.Parse(requestProperty.Headers["Content-Length"]);
+            int lngth = int.Parse(requestProperty.Headers["Content-Length"] ?? "0");
             Sucessfully S = new Sucessfully();
 
 
@@ -263,7 +263,8 @@ namespace RestService
             }
             catch (Exception ex)
             {
-                S.Message = "Invalid Uname";
+                S.Status = "Faild";
+                S.Message = ex.Message;
             }
             finally
             {
@@ -287,8 +288,14 @@ public A_Alerts[] Alerts(string UserID)
     SqlDataAdapter da = new SqlDataAdapter(sql, con);
     da.SelectCommand.Parameters.AddWithValue("@UserID", UserID ?? "");
     con.Open();
-    da.Fill(dt);
-    con.Close();
+    try
+    {
+        da.Fill(dt);
+    }
+    finally
+    {
+        con.Close();
+    }
 
     for (int i = 0; i < dt.Rows.Count; i++)
     {
@@ -326,7 +333,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
     HttpRequestMessageProperty requestProperty = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
     int Count = requestProperty.Headers.Count;
-    int lngth = int.Parse(requestProperty.Headers["Content-Length"]);
+    int lngth = int.Parse(requestProperty.Headers["Content-Length"] ?? "0");
     Sucessfully S = new Sucessfully();
 
 
@@ -350,7 +357,8 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
     }
     catch (Exception ex)
     {
-        S.Message = "Invalid Uname";
+        S.Status = "Faild";
+        S.Message = ex.Message;
     }
     finally
     {
@@ -467,10 +475,10 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
                 FS1.StudentImage = dt1.Rows[i]["StudentImage"].ToString().Trim();
                 FS1.Mobile_2 = dt1.Rows[i]["Mobile"].ToString().Trim();
                 FS1.Photo2 = "";
-                FS1.DOB = Convert.ToDateTime(dt1.Rows[i]["DOB"]).ToString("dd-MMM-yyyy").Trim();
+                FS1.DOB = dt1.Rows[i]["DOB"] == DBNull.Value ? "" : Convert.ToDateTime(dt1.Rows[i]["DOB"]).ToString("dd-MMM-yyyy").Trim();
                 FS1.AdharNo = dt1.Rows[i]["AdharNo"].ToString().Trim();
                 FS1.PenNo = dt1.Rows[i]["Admission_No"].ToString().Trim();
-                FS1.DateOfAdmission = Convert.ToDateTime(dt1.Rows[i]["DateOfAdmission"]).ToString("dd-MMM-yyyy").Trim();
+                FS1.DateOfAdmission = dt1.Rows[i]["DateOfAdmission"] == DBNull.Value ? "" : Convert.ToDateTime(dt1.Rows[i]["DateOfAdmission"]).ToString("dd-MMM-yyyy").Trim();
                 FS1.DeActivate =  dt1.Rows[i]["DeActivate"].ToString().Trim();
                 FS1.Gender = dt1.Rows[i]["Gender"] == null ? "" : dt1.Rows[i]["Gender"].ToString().Trim();
                 FS1.BloodGroup = dt1.Rows[i]["BloodGroup"] == null ? "" : dt1.Rows[i]["BloodGroup"].ToString().Trim();

@@ -20,7 +20,7 @@ namespace RestService
             MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty request = prop[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int num_of_headers = request.Headers.Count;
-            int requestLength = int.Parse(request.Headers["Content-Length"]);
+            int requestLength = int.Parse(request.Headers["Content-Length"] ?? "0");
 
 
 
@@ -86,7 +86,7 @@ namespace RestService
             }
             catch (Exception e)
             {
-                Login.Message = "Invalid Uname And Password";
+                Login.Message = e.Message;
             }
             finally
             {
@@ -211,12 +211,17 @@ namespace RestService
                         int newHeight = (int)(img.Height * scaleFactor);
 
                         Bitmap thumbnail = new Bitmap(newWidth, newHeight);
-                        Graphics.FromImage(thumbnail).DrawImage(img, 0, 0, newWidth, newHeight);
+                        using (Graphics graphics = Graphics.FromImage(thumbnail))
+                            graphics.DrawImage(img, 0, 0, newWidth, newHeight);
 
                         Bitmap bitmap = new Bitmap(thumbnail);
                         ImageConverter converter = new ImageConverter();
 
                         imag = (byte[])converter.ConvertTo(bitmap, typeof(byte[]));
+                        bitmap.Dispose();
+                        thumbnail.Dispose();
+                        img.Dispose();
+                        ms.Dispose();
                         String Strphoto = Convert.ToBase64String(imag, 0, imag.Length);
 
 
@@ -291,7 +296,7 @@ namespace RestService
             MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty request = prop[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int num_of_headers = request.Headers.Count;
-            int requestLength = int.Parse(request.Headers["Content-Length"]);
+            int requestLength = int.Parse(request.Headers["Content-Length"] ?? "0");
 
             Success ret = new Success();
 

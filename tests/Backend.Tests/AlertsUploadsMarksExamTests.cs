@@ -289,6 +289,10 @@ public class AlertsUploadsMarksExamTests
         students = (JArray)ServiceFixture.Get("GetSubjectWiseMarks/SchoolId=640,ClassID=0,Section=0,TermId=x,2,SubjectId=0,OrderBy=Name")[0]["SubjectWiseStudentList"];
         Assert.Equal("2", (string)students.Single()["TermId"]);
 
+        // Term 0 or no term that is a number: one empty sheet.
+        foreach (string term in new[] { "0", "x" })
+            Assert.Empty(ServiceFixture.Get("GetSubjectWiseMarks/SchoolId=640,ClassID=0,Section=0,TermId=" + term + ",SubjectId=0,OrderBy=Name").Single()["SubjectWiseStudentList"]);
+
         // An unknown school: one empty sheet without a school.
         JToken sheet = ServiceFixture.Get("GetSubjectWiseMarks/SchoolId=699,ClassID=0,Section=0,TermId=1,SubjectId=0,OrderBy=Name").Single();
         Assert.Null((string)sheet["SchoolId"]);

@@ -229,6 +229,12 @@ public class SignInTests
         sms = ServiceFixture.Sms().Skip(before + 1).Single();
         Assert.Equal("9810000013", (string)sms["number"]);
         Assert.Equal("प्रिय अभिभावक आपका मोबाइल 9810000013 तथा पासवर्ड d13 है |ABCXYZ", (string)sms["text"]);
+
+        // A password that is part of another one of the same mobile is sent too.
+        Parent("9810000025", "p25x", 112);
+        Parent("9810000025", "p25", 113);
+        Assert.Equal("Sucess", (string)ServiceFixture.Post("ForgetPassword/Mob=9810000025", "")["Status"]);
+        Assert.Contains(" p25x, p25 ", (string)ServiceFixture.Sms().Skip(before + 2).Single()["text"]);
     }
 
     [Fact]
@@ -285,7 +291,12 @@ public class SignInTests
         Assert.Equal("p.jpg", (string)details["PHOTO"]);
         Assert.Equal("Login Successfully", (string)ServiceFixture.Get("LOGIN/UserName=9810000020,Pass=su20")[0]["Message"]);
 
-        JToken edit = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Ravi Kumar", "other"));
+        // The profile is edited with the user's own password only; the password itself stays.
+        JToken wrong = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Someone", "other"));
+        Assert.Equal("Faild", (string)wrong["Status"]);
+        Assert.Equal(Invalid, (string)wrong["Message"]);
+        Assert.Equal("Ravi", ServiceFixture.Sql("SELECT STUDENT_NAME FROM MobileDirectUser WHERE MOBILE_USERID = '9810000020'").Rows[0][0]);
+        JToken edit = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Ravi Kumar", "su20"));
         Assert.Equal("Success", (string)edit["Status"]);
         Assert.Equal("Profile Update Successfully", (string)edit["Message"]);
         DataRow row = ServiceFixture.Sql("SELECT STUDENT_NAME, FATHER_NAME, PASSWORD FROM MobileDirectUser WHERE MOBILE_USERID = '9810000020'").Rows.Cast<DataRow>().Single();

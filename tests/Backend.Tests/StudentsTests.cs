@@ -195,6 +195,7 @@ public class StudentsTests
         // Class 0 and section 0 mean all; a teacher's mobile stands for the school's code; by roll number.
         var school = ServiceFixture.Get("GetStudentsList/SchoolId=9820000001,ClassID=0,Section=0");
         Assert.Equal(new[] { "Amit", "Bina", "Chetan", "Dev" }, Values(school, "StudentName"));
+        Assert.Equal(new[] { "X", "X", "IX", "X" }, Values(school, "ClassName"));
         Assert.Equal("251", (string)school[0]["SchoolId"]);
         Assert.Equal(new[] { "Amit", "Bina", "Dev" }, Values(ServiceFixture.Get("GetStudentsList/SchoolId=251,ClassID=201,Section=0"), "StudentName"));
         Assert.Equal(new[] { "Dev" }, Values(ServiceFixture.Get("GetStudentsList/SchoolId=201,ClassID=0,Section=202"), "StudentName"));
@@ -208,6 +209,12 @@ public class StudentsTests
         Assert.Equal("", (string)fees[1]["TotalFee"]);
         Assert.Equal("IX-Science", (string)fees[0]["ClassName"]);
         Assert.Equal("C", (string)fees[0]["SectionName"]);
+
+        // A student without a birth or admission date is listed with those dates empty.
+        AddStudent(214, 202, "201", 201, "14", "Undated", "9820000025", 201);
+        ServiceFixture.Sql("UPDATE Student SET DOB = NULL, DateOfAdmission = NULL WHERE StudentId = 214");
+        var undated = ServiceFixture.Get("GetStudentList/SchoolId=202,Mobile=9820000025").Single();
+        Assert.Equal("Undated||", undated["StudentName"] + "|" + undated["DOB"] + "|" + undated["DateOfAdmission"]);
     }
 
     [Fact]
@@ -283,6 +290,7 @@ public class StudentsTests
         var bad = ServiceFixture.Post("PostStudentPhoto", new { SchoolId = "202", StudentId = "212", StudentImage = Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) });
         Assert.Equal("Failed", (string)bad["Status"]);
         Assert.Equal(Convert.FromBase64String(Picture), (byte[])ServiceFixture.Sql("SELECT Photo FROM Student WHERE StudentId = 212").Rows[0][0]);
+        Assert.True(File.Exists(file));
 
         // A stored photo that is no picture shows as the default picture.
         ServiceFixture.Sql("UPDATE Student SET Photo = @p0 WHERE StudentId = 212", new byte[] { 1, 2, 3, 4 });
@@ -314,6 +322,12 @@ public class StudentsTests
         Assert.Equal("/StudentDocuments/201_213_mother_photo.jpg", row["mother_photo"]);
         Assert.Equal(DBNull.Value, row["student_result"]);
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Path.Combine(ServiceFixture.Site, "StudentDocuments", "201_213_mother_photo.jpg")).Take(2).ToArray());
+
+        // A document that is no picture fails and keeps the stored one.
+        var notPicture = names.ToDictionary(n => n, n => n == "student_tc" ? Convert.ToBase64String(new byte[] { 1, 2, 3, 4 }) : "");
+        notPicture["SchoolId"] = "201"; notPicture["StudentId"] = "213"; notPicture["UserId"] = "201"; notPicture["app_version"] = "1.0";
+        Assert.Equal("Failed", (string)ServiceFixture.Post("PostStudentDocuments", notPicture)["Status"]);
+        Assert.True(File.Exists(Path.Combine(ServiceFixture.Site, "StudentDocuments", "201_213_student_tc.jpg")));
 
         // A school id that leaves the documents folder is refused.
         var bad = post("../201", new[] { "student_tc" });
