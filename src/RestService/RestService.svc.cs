@@ -140,7 +140,7 @@ namespace RestService
                                 FROM EmpAttandance as Attendance 
                                 INNER JOIN tbl_college ON Attendance.ClgId = tbl_college.ClgId 
                                 INNER JOIN employee ON Attendance.Staffid = employee.StaffID 
-                                WHERE tbl_college.ClgId = "+ ToSqlNumber(SchoolId) + " AND Cast(Attendance.AtDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and  ((tbl_college.ClgId = N'" + EscapeSqlText(SchoolId) + "') OR (tbl_college.Clg_Code = N'" + EscapeSqlText(SchoolId) + "')) And employee.Department in(" + DepartmentID + ")";
+                                WHERE tbl_college.ClgId = "+ ToSqlNumber(SchoolId) + " AND Cast(Attendance.AtDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and  ((tbl_college.ClgId = N'" + EscapeSqlText(SchoolId) + "') OR (tbl_college.Clg_Code = N'" + EscapeSqlText(SchoolId) + "'))" + (DepartmentID != "" && DepartmentID != "0" ? " And employee.Department in(" + DepartmentID + ")" : "");
 
 
                     DataTable dtEmployeeAttendanceCheck = IUD.FetchToDataBase();
@@ -174,6 +174,7 @@ namespace RestService
                 }
                 catch
                 {
+                    throw;
                 }
                 finally
                 {
@@ -234,10 +235,11 @@ namespace RestService
         public Sucessfully PostTeacherAttendance(A_Attendance Attendance)
         {
             string result = "";
+            bool saved = true;
             var properties = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty requestProperty = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int HeaderCount = requestProperty.Headers.Count;
-            int Length = int.Parse(requestProperty.Headers["Content-Length"]);
+            int Length = Convert.ToInt32(requestProperty.Headers["Content-Length"]);
 
 
             Sucessfully objSucessfully = new Sucessfully();
@@ -278,11 +280,12 @@ namespace RestService
                             {
                                 result = IUD.teacher_attandance_Insert(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Type);
                             }
+                            saved = saved && result == "1";
                         }
-                        catch (Exception ex) { }
+                        catch (Exception ex) { saved = false; objSucessfully.Status = "Faild"; objSucessfully.Message = ex.Message.ToString(); }
                         finally { }
                     }
-                    if (result == "1")
+                    if (result == "1" && saved)
                     {
                         objSucessfully.Status = "Sucess";
                         objSucessfully.Message = "Update Sucessfully!";

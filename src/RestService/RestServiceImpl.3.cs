@@ -238,12 +238,12 @@ namespace RestService
                     try
                     {
                         List<SqlParameter> markParameters = new List<SqlParameter> { QueryParameter("@SchoolId", SchoolId), QueryParameter("@LoginId", LoginId), QueryParameter("@LoginRole", LoginRole), QueryParameter("@Type", Type) };
-                        string classFilter = ClassID == "0" ? "0" : InListParameters("@ClassID", classIds, markParameters);
+                        string classFilter = ClassID == "0" || ClassID == "" ? "" : " And Class in(" + InListParameters("@ClassID", classIds, markParameters) + ")";
                         string markQuery = @"SELECT DISTINCT Attendance.StudentId,Attendance.Status as IsPresent, tbl_college.Clg_Code,Attendance.AttendanceDate 
                                     FROM Attendance 
                                     INNER JOIN tbl_college ON Attendance.ClgId = tbl_college.ClgId 
                                     INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Attendance.Class = P.MCSID AND Attendance.ClgId=P.ClgId
-                                    WHERE tbl_college.ClgId = @SchoolId AND P.LoginId = @LoginId AND P.LoginRole = @LoginRole AND Cast(Attendance.AttendanceDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and Attendance.type=@Type  and  ((tbl_college.ClgId = @SchoolId) OR (tbl_college.Clg_Code = @SchoolId)) And Class in(" + classFilter + ") And (Status in ('P','L','A'))";
+                                    WHERE tbl_college.ClgId = @SchoolId AND P.LoginId = @LoginId AND P.LoginRole = @LoginRole AND Cast(Attendance.AttendanceDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and Attendance.type=@Type  and  ((tbl_college.ClgId = @SchoolId) OR (tbl_college.Clg_Code = @SchoolId))" + classFilter + " And (Status in ('P','L','A'))";
 
                         DataTable dtAttendcn = FetchWithParameters(markQuery, markParameters.ToArray());
 
@@ -270,7 +270,7 @@ namespace RestService
                             }
                         }
                     }
-                    catch { }
+                    catch { throw; }
                 }
                 finally
                 {
@@ -348,12 +348,13 @@ namespace RestService
         public Sucessfully PostAttendance(A_Attendance Attendance)
         {
             string result = "";
+            bool saved = true;
 
             MessageProperties messageProperties = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty requestProperty = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
             int headerCount = requestProperty.Headers.Count;
-            int length = int.Parse(requestProperty.Headers["Content-Length"]);
+            int length = Convert.ToInt32(requestProperty.Headers["Content-Length"]);
 
             Sucessfully atSucessfully = new Sucessfully();
 
@@ -417,6 +418,7 @@ namespace RestService
                                     result = IUD.attandance_Insert(Attendance.AttendanceData[i].ClassId, Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt"), DateTime.Now.Date.ToString(), Attendance.AttendanceDate, Attendance.AttendanceData[i].StudentId, dtsh.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.Type, Attendances);
                                     success = true;
                                 }
+                                saved = saved && result == "1";
 
                                 if (success)
                                 {
@@ -426,25 +428,25 @@ namespace RestService
                                     if(IsHindi==false && flg_Absent_Present == false)
                                     {
                                         NotificationBody = "Dear Parents, Your ward " + Attendance.AttendanceData[i].StudentName.ToString() + " of Class " + Attendance.AttendanceData[i].ClassName + " is absent today. EVLETOR-" + Attendance.SchoolName;
-                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Attendance.AttendanceData[i].Mobile + "&text=" + NotificationBody + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_ABSENT_EN&rpt=1&type=1";
+                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Uri.EscapeDataString(Attendance.AttendanceData[i].Mobile) + "&text=" + Uri.EscapeDataString(NotificationBody) + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_ABSENT_EN&rpt=1&type=1";
 
                                     }
                                     else if (IsHindi == true && flg_Absent_Present == false)
                                     {
                                         NotificationBody = "प्रिय अभिभावक, आपका बच्चा " + Attendance.AttendanceData[i].StudentName.ToString() + " कक्षा - " + Attendance.AttendanceData[i].ClassName + " आज " + System.DateTime.Now.ToString("dd-MMM-yyyy") + " को स्कूल में उपस्थित नहीं है | Regards-" + Attendance.SchoolName;
                                         
-                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Attendance.AttendanceData[i].Mobile + "&text=" + NotificationBody + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_ABSENT_HI&rpt=1&type=1";
+                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Uri.EscapeDataString(Attendance.AttendanceData[i].Mobile) + "&text=" + Uri.EscapeDataString(NotificationBody) + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_ABSENT_HI&rpt=1&type=1";
                                     }
                                     else if (IsHindi == false && flg_Absent_Present == true)
                                     {
                                         NotificationBody = "Dear Parents, Your ward " + Attendance.AttendanceData[i].StudentName.ToString() + " of Class " + Attendance.AttendanceData[i].ClassName + " is Present today. EVLETOR - " + Attendance.SchoolName;
-                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Attendance.AttendanceData[i].Mobile + "&text=" + NotificationBody + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_PRESENT_EN&rpt=1&type=1";
+                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Uri.EscapeDataString(Attendance.AttendanceData[i].Mobile) + "&text=" + Uri.EscapeDataString(NotificationBody) + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_PRESENT_EN&rpt=1&type=1";
                                     }
                                     else if (IsHindi == true && flg_Absent_Present == true)
                                     {
                                         NotificationBody = "प्रिय अभिभावक, आपका बच्चा " + Attendance.AttendanceData[i].StudentName.ToString() + " कक्षा - " + Attendance.AttendanceData[i].ClassName + " आज " + System.DateTime.Now.ToString("dd-MMM-yyyy") + " को स्कूल में उपस्थित है | Regards-" + Attendance.SchoolName;
 
-                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Attendance.AttendanceData[i].Mobile + "&text=" + NotificationBody + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_PRESENT_HI&rpt=1&type=1";
+                                        url = "http://amazesms.in/api/pushsms?user=YOUR_SMS_USER&authkey=YOUR_SMS_AUTHKEY&sender=BRAROVO&mobile=" + Uri.EscapeDataString(Attendance.AttendanceData[i].Mobile) + "&text=" + Uri.EscapeDataString(NotificationBody) + "&entityid=YOUR_DLT_ENTITY_ID&templateid=YOUR_TEMPLATE_ID_PRESENT_HI&rpt=1&type=1";
                                     }
 
 
@@ -471,9 +473,9 @@ namespace RestService
                                                           (Attendance.NotificationTo.ToUpper() == "BOTH"))
                                                         {
 
-                                                            if ((dt1.Rows[0]["Status"].ToString().ToUpper() == "TRUE" && Attendance.SMSTo.ToUpper() == "ABSENT" && !flg_Absent_Present) ||
+                                                            if (dt1.Rows.Count > 0 && dt1.Rows[0]["Status"].ToString().ToUpper() == "TRUE" && ((Attendance.SMSTo.ToUpper() == "ABSENT" && !flg_Absent_Present) ||
                                                 (Attendance.SMSTo.ToUpper() == "PRESENT" && flg_Absent_Present) ||
-                                                (Attendance.SMSTo.ToUpper() == "BOTH"))
+                                                (Attendance.SMSTo.ToUpper() == "BOTH")))
                                                             {
                                                                 SMS sms = new SMS(url);
 
@@ -500,6 +502,9 @@ namespace RestService
                             }
                             catch (Exception ex)
                             {
+                                saved = false;
+                                atSucessfully.Status = "Faild";
+                                atSucessfully.Message = ex.Message.ToString();
                             }
                         }
                         finally
@@ -507,7 +512,7 @@ namespace RestService
                         }
                     }
 
-                    if(result=="1")
+                    if(result=="1" && saved)
                     {
                         atSucessfully.Status = "Sucess";
                         atSucessfully.Message = "Update Sucessfully!";

@@ -112,9 +112,20 @@ public class AttendanceTests
         Assert.True((bool)data[0]["IsPresent"]);
         Assert.False((bool)data[1]["IsPresent"]);
         Assert.Equal("A", (string)data[1]["Type"]);
+        foreach (string allClasses in new[] { "0", "," })
+        {
+            JArray all = (JArray)ServiceFixture.Get("GetAttendance/SchoolId=302,LoginId=302,LoginRole=TEACHER,ClassID=" + allClasses + ",Section=302,AttendanceDate=20240305,Type=Morning,OrderBy=Roll")["AttendanceData"];
+            Assert.False((bool)all[1]["IsPresent"]);
+            Assert.Equal("A", (string)all[1]["Type"]);
+        }
 
         JToken bad = ServiceFixture.Post("PostAttendance", new { SchoolId = "302", AttendanceDate = "2024-03-05", Type = "Morning", AttendanceData = new object[0] });
         Assert.Equal("Faild", (string)bad["Status"]);
+        var row = new[] { new { ClassId = "302", ClassName = "Fifth", StudentId = "322", StudentName = "Chetan", Mobile = "9830000003", IsPresent = true, Type = "P" } };
+        JToken unknownSchool = ServiceFixture.Post("PostAttendance", new { SchoolId = "399", AttendanceDate = "05/03/2024 09:15:00", Type = "Morning", SMSLanguage = "English", SMSTo = "", NotificationTo = "", AttendanceData = row });
+        JToken noLanguage = ServiceFixture.Post("PostAttendance", new { SchoolId = "302", AttendanceDate = "05/03/2024 09:15:00", Type = "Morning", SMSTo = "", NotificationTo = "", AttendanceData = row });
+        Assert.Equal("Faild", (string)unknownSchool["Status"]);
+        Assert.Equal("Faild", (string)noLanguage["Status"]);
     }
 
     [Fact]
@@ -166,6 +177,16 @@ public class AttendanceTests
         Assert.Equal(1, notified.Rows.Count);
         Assert.Equal(327, notified.Rows[0]["StudentId"]);
         Assert.Equal("9830000007", ServiceFixture.Sql("SELECT MobileNo FROM SmsSend WHERE clgid = 304").Rows.Cast<DataRow>().Single()["MobileNo"]);
+
+        ServiceFixture.Sql("UPDATE SMSSendActive SET Status = 0 WHERE ClgID = 304");
+        before = ServiceFixture.Sms().Count;
+        answer = ServiceFixture.Post("PostAttendance", new
+        {
+            SchoolId = "304", AttendanceDate = "08/03/2024 13:05:00", Type = "Evening", SMSLanguage = "English", SMSTo = "BOTH", NotificationTo = "",
+            AttendanceData = new[] { new { ClassId = "304", ClassName = "Fifth", StudentId = "326", StudentName = "Gopal", Mobile = "9830000007", IsPresent = true, Type = "" } }
+        });
+        Assert.Equal("Sucess", (string)answer["Status"]);
+        Assert.Equal(before, ServiceFixture.Sms().Count);
     }
 
     [Fact]
@@ -252,9 +273,17 @@ public class AttendanceTests
         Assert.Equal("Hari", (string)data[1]["TeacherName"]);
         Assert.False((bool)data[1]["IsPresent"]);
         Assert.Equal("A", (string)data[1]["Type"]);
+        foreach (string allDepartments in new[] { "0", "," })
+        {
+            JArray all = (JArray)ServiceFixture.Get("GetTeacherAttendance/SchoolId=310,LoginId=310,LoginRole=SCHOOL,DepartmentID=" + allDepartments + ",AttendanceDate=" + DateTime.Today.ToString("yyyyMMdd") + ",OrderBy=Name")["AttendanceData"];
+            Assert.False((bool)all[1]["IsPresent"]);
+            Assert.Equal("A", (string)all[1]["Type"]);
+        }
 
         JToken bad = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "310", AttendanceDate = "yesterday", AttendanceData = new object[0] });
         Assert.Equal("Faild", (string)bad["Status"]);
+        JToken unknownSchool = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "399", AttendanceDate = today, AttendanceData = new[] { new { DepartmentId = "310", TeacherId = "360", IsPresent = true, Type = "P" } } });
+        Assert.Equal("Faild", (string)unknownSchool["Status"]);
     }
 
     [Fact]
