@@ -187,14 +187,12 @@ namespace RestService
                                                                         "," + DA + ",'" + AmtInWord + "','" + DateTime.Now.ToString("dd-MMM-yyyy") + "',GETDATE(),'" + SqlText(ClgId) + "'," + BAmt.ToString() + ",'" + SqlText(Remark) + "','" + SqlText(DAdj) + "','" + SqlText(PaymentType) + "')";
                                         IUD.Insert();
 
-                                        IUD.Query = "SELECT SWFID FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = " + ClgId;
-                                        DataTable maxrecno = IUD.FetchToDataBase();
+                                        DataTable maxrecno = FetchWithParameters("SELECT SWFID FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = @ClgId", QueryParameter("@ClgId", ClgId));
 
 
                                         if (maxrecno.Rows.Count <= 0)
                                         {
-                                            IUD.Query = "DELETE FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = " + ClgId;
-                                            IUD.Delete();
+                                            ExecuteWithParameters("DELETE FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = @ClgId", QueryParameter("@ClgId", ClgId));
                                         }
                                         else
                                         {
@@ -206,11 +204,11 @@ namespace RestService
                                                     IUD.Query = "INSERT INTO FEE_DEPOSITDETAILS (RECIPTNO,FDID,SWFID,RECIVEDAMT,ADJAMT,BALAMT,CLGID,FeeType)" +
                                                                "VALUES('" + RecNo + "'," + dtfee.Rows[ii]["FDID"].ToString() + "," +
                                                                dtfee.Rows[ii]["SWFID"].ToString() + "," +
-                                                           "" + dtfee.Rows[ii]["DepFee"].ToString() + "," + dtfee.Rows[ii]["DepAdj"].ToString() + ",'" + (Convert.ToDouble(dtfee.Rows[ii]["Bal"].ToString()) - (Convert.ToDouble(dtfee.Rows[ii]["DepFee"].ToString()) + Convert.ToDouble(dtfee.Rows[ii]["DepAdj"].ToString()))) + "'," + ClgId + ",'" + dtfee.Rows[ii]["FeeType"].ToString() + "');" +
+                                                           "" + dtfee.Rows[ii]["DepFee"].ToString() + "," + dtfee.Rows[ii]["DepAdj"].ToString() + ",'" + (Convert.ToDouble(dtfee.Rows[ii]["Bal"].ToString()) - (Convert.ToDouble(dtfee.Rows[ii]["DepFee"].ToString()) + Convert.ToDouble(dtfee.Rows[ii]["DepAdj"].ToString()))) + "',@ClgId,'" + dtfee.Rows[ii]["FeeType"].ToString() + "');" +
                                                            "  UPDATE FEE_DETAILS_STUDENTS SET FTotal=(Fee * FTime), FREC_AMT=FREC_AMT+" + dtfee.Rows[ii]["DepFee"].ToString() + ",F_ADJ=F_ADJ+" + dtfee.Rows[ii]["DepAdj"].ToString() + " WHERE FDID=" + dtfee.Rows[ii]["FDID"].ToString() + " AND SWFID=" + dtfee.Rows[ii]["SWFID"].ToString() + ";" +
                                                            "  UPDATE FEE_DETAILS_STUDENTS SET FBAL_AMT=FTOTAL-(FREC_AMT+F_ADJ) WHERE FDID=" + dtfee.Rows[ii]["FDID"].ToString() + " AND SWFID=" + dtfee.Rows[ii]["SWFID"].ToString() + ";" +
                                                            "  UPDATE FEE_STUDENT_MASTER SET FEE_STUDENT_MASTER.FEE_TOTAL = (SELECT SUM(CAST(FEE_DETAILS_STUDENTS.FTotal AS int)) AS Total FROM FEE_DETAILS_STUDENTS WHERE (FEE_DETAILS_STUDENTS.SWFID = " + dtfee.Rows[ii]["SWFID"].ToString() + ")) WHERE (FEE_STUDENT_MASTER.SWFID = " + dtfee.Rows[ii]["SWFID"].ToString() + "); ";
-                                                    IUD.Insert();
+                                                    ExecuteWithParameters(IUD.Query, QueryParameter("@ClgId", ClgId));
                                                 }
                                             }
 
@@ -224,7 +222,7 @@ namespace RestService
                                         string vouNum = Get_MaxVoucher_Number(ClgId);
                                         int Clgid = Convert.ToInt32(ClgId);
                                         int sudent = Convert.ToInt32(dtfee.Rows[0]["StudentId"].ToString());
-                                        String isInsert = ledgerVoucher.VoucherInsertByStudentFee(Clgid, dtfee.Rows[0]["ScholarNo"].ToString(), sudent, Convert.ToInt32(feeAutSrNo), Convert.ToInt32(vouNum), DateTime.Now, Convert.ToInt64(DA), 1, "cash", true, "0", "", "", "", "", "", "", 0, "", "", 0);
+                                        String isInsert = ledgerVoucher.VoucherInsertByStudentFee(Clgid, dtfee.Rows[0]["ScholarNo"].ToString(), sudent, Convert.ToInt32(feeAutSrNo), Convert.ToInt32(vouNum), DateTime.Now, Convert.ToSingle(DA), 1, "cash", true, "0", "", "", "", "", "", "", 0, "", "", 0);
                                         /////////////////////    End FEE transaction insert in Ledger
 
                                         //--------------------Smg Send On Payment--------------
@@ -277,6 +275,7 @@ namespace RestService
                                 catch (Exception)
                                 {
                                     returnvalue = 0;
+                                    throw;
                                 }
                                 finally
                                 {
@@ -286,7 +285,7 @@ namespace RestService
                         }
                         catch
                         {
-
+                            throw;
                         }
                         finally
                         {
@@ -424,7 +423,7 @@ namespace RestService
 
             esf.FileLength = length.ToString();
 
-            string path = @"C:/FinalFile/WellaToService/UploadFile/img_" + DateTime.Now.ToString("ddMMMmmss") + "." + esf.Ext;
+            string path = @"C:/FinalFile/WellaToService/UploadFile/img_" + DateTime.Now.ToString("ddMMMyyyyHHmmss") + "_" + Guid.NewGuid().ToString() + "." + esf.Ext;
 
             File.Copy(esf.FilePath, path, true);
 

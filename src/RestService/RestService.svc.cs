@@ -396,7 +396,7 @@ namespace RestService
                         A_FeeDepositHistory FeeDepositHistory = new A_FeeDepositHistory();
                         FeeDepositHistory.ReciptNo = dtFeeDepositHistory.Rows[f]["ReciptNo"].ToString().Trim();
                         FeeDepositHistory.date = Convert.ToDateTime(dtFeeDepositHistory.Rows[f]["date"]).ToString("dd-MM-yyyy");
-                        FeeDepositHistory.PayAmount = Convert.ToInt32(dtFeeDepositHistory.Rows[f]["PayAmount"]).ToString().Trim();
+                        FeeDepositHistory.PayAmount = Convert.ToDouble(dtFeeDepositHistory.Rows[f]["PayAmount"]).ToString().Trim();
                         FeeDepositHistory.PaymentType = dtFeeDepositHistory.Rows[f]["PaymentType"].ToString().Trim();
                         FeeDepositHistory.Adjment = dtFeeDepositHistory.Rows[f]["Adjment"].ToString().Trim();
                         ObjFee.FeeDepositHistory.Add(FeeDepositHistory);

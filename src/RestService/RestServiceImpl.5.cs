@@ -115,10 +115,10 @@ namespace RestService
                 stuFee.ScholarNo = dt.Rows[i]["ScholarNo"].ToString().Trim();
                 stuFee.StudentImage = dt.Rows[i]["StudentImage"].ToString().Trim();
                 stuFee.MotherName = dt.Rows[i]["Mother_Name"].ToString().Trim();
-                stuFee.DOB = Convert.ToDateTime(dt.Rows[i]["DOB"]).ToString("dd-MMM-yyyy").Trim();
+                stuFee.DOB = dt.Rows[i]["DOB"] == DBNull.Value ? "" : Convert.ToDateTime(dt.Rows[i]["DOB"]).ToString("dd-MMM-yyyy").Trim();
                 stuFee.AdharNo = dt.Rows[i]["AdharNo"].ToString().Trim();
                 stuFee.PenNo = dt.Rows[i]["Admission_No"].ToString().Trim();
-                stuFee.DateOfAdmission = Convert.ToDateTime(dt.Rows[i]["DateOfAdmission"]).ToString("dd-MMM-yyyy").Trim();
+                stuFee.DateOfAdmission = dt.Rows[i]["DateOfAdmission"] == DBNull.Value ? "" : Convert.ToDateTime(dt.Rows[i]["DateOfAdmission"]).ToString("dd-MMM-yyyy").Trim();
                 stuFee.GroupItemClicked = 0;
                 if (GroupCode.Trim() != "0" && GroupCode.Trim() != "") stuFee.GroupItemClicked = 1;
 
@@ -259,7 +259,7 @@ namespace RestService
             HttpRequestMessageProperty httpRequest = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int headerCount = httpRequest.Headers.Count;
             //This key give the content length
-            int contentLength = int.Parse(httpRequest.Headers["Content-Length"]);
+            int contentLength = Convert.ToInt32(httpRequest.Headers["Content-Length"]);
 
             Sucessfully Sucessfully = new Sucessfully();
             _Database _db = new _Database();
@@ -285,7 +285,7 @@ namespace RestService
                         Student.MCSID,
                         NEW_FeeDepositReceipts.ReceiptNo as ReceiptNo,
                         NEW_FeeDepositReceipts.Date as ReceiptDate,                        
-                        cast(NEW_FeeDepositReceipts.ReceiveAmt as int) as DepositAmount,
+                        NEW_FeeDepositReceipts.ReceiveAmt as DepositAmount,
                         0 as BalanceAmount                        
                         FROM Student 						 
                         INNER JOIN Master_Class_Stream ON Student.MCSID = Master_Class_Stream.Class_Stre_Code 
@@ -310,7 +310,7 @@ namespace RestService
                         string FatherName = dtCom.Rows[0]["FatherName"].ToString().Trim();
                         string Contact_No = dtCom.Rows[0]["Contact_No"].ToString().Trim();
                         string Address = dtCom.Rows[0]["Address"].ToString().Trim();
-                        string DepositAmount = dtCom.Rows[0]["DepositAmount"].ToString().Trim();
+                        string DepositAmount = Convert.ToDouble(dtCom.Rows[0]["DepositAmount"]).ToString().Trim();
                         string BalanceAmount = dtCom.Rows[0]["BalanceAmount"].ToString().Trim();
                         string mcsid = dtCom.Rows[0]["MCSID"].ToString().Trim();
 
@@ -339,7 +339,7 @@ namespace RestService
                                     {
                                         if (UpdateNotification(ClgId, mcsid, FeeDepositMob.StudentId, Contact_No, message) == false)//Update Notification
                                         {
-                                            SMS sms = new SMS(URLSms);
+                                            SMS sms = new SMS(URLSms.Replace("&text=" + message + "&", "&text=" + Uri.EscapeDataString(message) + "&"));
                                             //Insert SMS Record
                                             IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + EscapeSqlText(Contact_No) + "',N'" + EscapeSqlText(URLSms) + "','Send','" + ClgId + "')";
                                             IUD.Insert();

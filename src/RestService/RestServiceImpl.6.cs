@@ -18,7 +18,7 @@ namespace RestService
             System.ServiceModel.Channels.MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
             System.ServiceModel.Channels.HttpRequestMessageProperty endpointLoadBalancing = prop[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] as System.ServiceModel.Channels.HttpRequestMessageProperty;
             int count = endpointLoadBalancing.Headers.Count;
-            int contentLenth = int.Parse(endpointLoadBalancing.Headers["Content-Length"]);
+            int contentLenth = Convert.ToInt32(endpointLoadBalancing.Headers["Content-Length"]);
             Sucessfully suc = new Sucessfully();
             try
             {
@@ -96,7 +96,7 @@ namespace RestService
                                         {                                            
                                             if (!UpdateNotification(clgid, mcsid, FeeDepositMob.StudentId, mobile, msg)) //send sms if notification not saved
                                             {
-                                                SMS objsms = new SMS(sms);
+                                                SMS objsms = new SMS(sms.Replace("&text=" + msg + "&", "&text=" + Uri.EscapeDataString(msg) + "&"));
                                                 IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + sms.Replace("'", "''") + "','Send','" + clgid + "')";                                                
                                                 IUD.Insert();
                                             }
@@ -153,6 +153,7 @@ namespace RestService
                 string strDepAmt = fee_txtDepAmt;
                 string strAdjAmt = fee_txtAdjAmt;
                 ds = new StudentRpt();
+                bool feeTableBuilt = true;
                 try
                 {
 
@@ -283,16 +284,20 @@ namespace RestService
                 }
                 catch (Exception)
                 {
+                    feeTableBuilt = false;
                 }
                 finally
                 {
-                    DataView dv = new DataView(ds.studentfee);
-                    dv.Sort = "Rank";
-                    DataTable dtNew = dv.ToTable("studentfee");
+                    if (feeTableBuilt)
+                    {
+                        DataView dv = new DataView(ds.studentfee);
+                        dv.Sort = "Rank";
+                        DataTable dtNew = dv.ToTable("studentfee");
 
-                    CalculateAmount(dtNew, fee_txtDepAmt, fee_txtAdjAmt, ClgId, Remark, PaymentType);
+                        CalculateAmount(dtNew, fee_txtDepAmt, fee_txtAdjAmt, ClgId, Remark, PaymentType);
 
-                    ret = 1;
+                        ret = 1;
+                    }
                 }
             }
             catch (Exception) { }

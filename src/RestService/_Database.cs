@@ -291,8 +291,7 @@ namespace RestService
             dbCom.Parameters.Add("@ReceiveAmt", SqlDbType.Money).Value = ReceiveAmt;
             dbCom.Parameters.Add("@Remark", SqlDbType.NVarChar).Value = Remark;
             dbCom.Parameters.Add("@PaymentMode", SqlDbType.VarChar).Value = PaymentMode;
-            // @Status is sent as 1 on every call, whatever the Status argument holds.
-            dbCom.Parameters.Add("@Status", SqlDbType.Int).Value = 1;
+            dbCom.Parameters.Add("@Status", SqlDbType.Int).Value = Status;
             dbCom.Parameters.Add("@UserId", SqlDbType.VarChar).Value = UserId;
             return ExecuteQry(dbCom);
         }

@@ -87,6 +87,12 @@ public class AlertsUploadsMarksExamTests
         string path = (string)file["FilePath"];
         Assert.StartsWith("C:/FinalFile/WellaToService/UploadFile/img_", path);
         Assert.Equal(body, File.ReadAllBytes(Path.Combine(ServiceFixture.Site, path)));
+
+        // three uploads within a second keep three files
+        byte[][] bodies = { new byte[] { 1 }, new byte[] { 2 }, new byte[] { 3 } };
+        string[] paths = bodies.Select(b => (string)JToken.Parse(ServiceFixture.Send("POST", "Upload/", b, "application/octet-stream").Value)["FilePath"]).ToArray();
+        Assert.Equal(3, paths.Distinct().Count());
+        Assert.Equal(bodies, paths.Select(p => File.ReadAllBytes(Path.Combine(ServiceFixture.Site, p))));
     }
 
     static KeyValuePair<int, string> VideoUpload(string schoolId, string section, string ext, byte[] file)

@@ -155,12 +155,14 @@ public class FeesTests
         Student(521, 520, "Chitra");
         Student(522, 520, "Arun", "G520");
         Student(523, 520, "Left", active: "D");
+        ServiceFixture.Sql("UPDATE Student SET DOB = NULL, DateOfAdmission = NULL WHERE StudentId = 522");
         Fees(521, new object[] { 521, "Tuition", 1, 400m, 1, 150m }, new object[] { 522, "Exam", 2, 100m, 1, 0m });
 
         JArray byName = List("StudentFeeDeposit", 520);
         Assert.Equal(new[] { "522 Arun 0.00 0.00 G520 0", "521 Chitra 500.00 350.00 0 0" },
             byName.Select(s => string.Join(" ", new[] { "StudentId", "StudentName", "TotalFee", "BalFee", "GroupCode", "GroupItemClicked" }.Select(k => (string)s[k]))));
         Assert.Equal("9850000021|SCH521|V-GEN|A|Village 520|01-May-2015", string.Join("|", new[] { "Mobile", "ScholarNo", "ClassName", "SectionName", "Village", "DOB" }.Select(k => (string)byName[1][k])));
+        Assert.Equal("|", (string)byName[0]["DOB"] + "|" + (string)byName[0]["DateOfAdmission"]);
 
         Assert.Equal(new[] { "521", "522" }, List("StudentFeeDeposit", 520, classId: "520,", order: "RollNo").Select(s => (string)s["StudentId"]));
         JArray group = List("StudentFeeDeposit", 520, group: "G520");
@@ -218,6 +220,11 @@ public class FeesTests
         Assert.Equal("2|543|150.00|0.00", Rows("SELECT RECIPTNO, FDID, RECIVEDAMT, BALAMT FROM Fee_DepositDetails WHERE CLGID = 540 AND RECIPTNO = 2").Single());
         Assert.Contains(Thanks + "200 शेष धनराशी रु० 0, Esha", Rows("SELECT Message FROM SmsSend WHERE clgid = 540 AND Status = 'Spam'").Single());
         Assert.Single(SmsTo(541));
+
+        // an address with a hash sign reaches the gateway whole
+        ServiceFixture.Sql("UPDATE Student SET Address = 'Flat #4, Lane 540' WHERE StudentId = 541");
+        ServiceFixture.Post("FeeDepositByMob", Deposit(541, 540, "10", "0", 1));
+        Assert.Equal(Thanks + "10 शेष धनराशी रु० 0, Esha, ADD- Flat #4, Lane 540, . ESCHOOL Regard.-FS540", (string)SmsTo(541).Last()["text"]);
     }
 
     [Fact]
