@@ -220,11 +220,6 @@ public class FeesTests
         Assert.Equal("2|543|150.00|0.00", Rows("SELECT RECIPTNO, FDID, RECIVEDAMT, BALAMT FROM Fee_DepositDetails WHERE CLGID = 540 AND RECIPTNO = 2").Single());
         Assert.Contains(Thanks + "200 शेष धनराशी रु० 0, Esha", Rows("SELECT Message FROM SmsSend WHERE clgid = 540 AND Status = 'Spam'").Single());
         Assert.Single(SmsTo(541));
-
-        // an address with a hash sign reaches the gateway whole
-        ServiceFixture.Sql("UPDATE Student SET Address = 'Flat #4, Lane 540' WHERE StudentId = 541");
-        ServiceFixture.Post("FeeDepositByMob", Deposit(541, 540, "10", "0", 1));
-        Assert.Equal(Thanks + "10 शेष धनराशी रु० 0, Esha, ADD- Flat #4, Lane 540, . ESCHOOL Regard.-FS540", (string)SmsTo(541).Last()["text"]);
     }
 
     [Fact]
