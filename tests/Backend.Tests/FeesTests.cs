@@ -155,12 +155,14 @@ public class FeesTests
         Student(521, 520, "Chitra");
         Student(522, 520, "Arun", "G520");
         Student(523, 520, "Left", active: "D");
+        ServiceFixture.Sql("UPDATE Student SET DOB = NULL, DateOfAdmission = NULL WHERE StudentId = 522");
         Fees(521, new object[] { 521, "Tuition", 1, 400m, 1, 150m }, new object[] { 522, "Exam", 2, 100m, 1, 0m });
 
         JArray byName = List("StudentFeeDeposit", 520);
         Assert.Equal(new[] { "522 Arun 0.00 0.00 G520 0", "521 Chitra 500.00 350.00 0 0" },
             byName.Select(s => string.Join(" ", new[] { "StudentId", "StudentName", "TotalFee", "BalFee", "GroupCode", "GroupItemClicked" }.Select(k => (string)s[k]))));
         Assert.Equal("9850000021|SCH521|V-GEN|A|Village 520|01-May-2015", string.Join("|", new[] { "Mobile", "ScholarNo", "ClassName", "SectionName", "Village", "DOB" }.Select(k => (string)byName[1][k])));
+        Assert.Equal("|", (string)byName[0]["DOB"] + "|" + (string)byName[0]["DateOfAdmission"]);
 
         Assert.Equal(new[] { "521", "522" }, List("StudentFeeDeposit", 520, classId: "520,", order: "RollNo").Select(s => (string)s["StudentId"]));
         JArray group = List("StudentFeeDeposit", 520, group: "G520");
