@@ -41,6 +41,7 @@ namespace RestService
             int PostValueLength = int.Parse(httpRequestProp.Headers["Content-Length"]);
 
             List<C_Student_HomeWork> ICHW = new List<C_Student_HomeWork>();
+            string StaffId = Chk_Hw[0].SchoolId;
 
             if (Chk_Hw[0].SchoolId.Length == 10)
             {
@@ -127,9 +128,9 @@ namespace RestService
                 {
                     IUD.Query += "And (CAST(UploadVideoByAppSubmitByStudents.HWDate AS date) BETWEEN '" + Convert.ToDateTime(Chk_Hw[0].FDate.Replace("मई", "May")).ToString("dd-MMM-yyyy") + "' AND '" + Convert.ToDateTime(Chk_Hw[0].TDate.Replace("मई", "May")).ToString("dd-MMM-yyyy") + "') ";
                 }
-                if (Chk_Hw[0].SchoolId.Length == 10)
+                if (StaffId.Length == 10)
                 {
-                    IUD.Query += "And (UploadVideoByApp.USER_ID ='" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "') ";
+                    IUD.Query += "And (UploadVideoByApp.USER_ID ='" + EscapeSqlLiteral(StaffId) + "') ";
                 }
 
                 DataTable Dataset = IUD.FetchToDataBase();
@@ -158,7 +159,7 @@ namespace RestService
             }
             catch (Exception Exc)
             {
-
+                throw;
             }
             finally
             {

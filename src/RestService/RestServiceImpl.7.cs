@@ -109,11 +109,11 @@ FROM            HomeWorkSbmitStudentsWise INNER JOIN
                     objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-"+ dataTable.Rows[i]["SectionName"].ToString().Trim();
                 else
                 {
-                    if (((OldSubject == dataTable.Rows[i]["SubjectName"].ToString().Trim())))
+                    if (((OldSubject == dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim())))
                     {
                         if (PointA == 1)
                         {
-                            objGetAllUploadVideo_Pdf_Audio[i - 1].SubjectName = objGetAllUploadVideo_Pdf_Audio[i - 1].SubjectName + " PART-" + PointA.ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
+                            objGetAllUploadVideo_Pdf_Audio[i - 1].SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + " PART-" + PointA.ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
                         }
                         objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + "  PART-" + (PointA + 1).ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
                         PointA = PointA + 1;
@@ -492,11 +492,12 @@ FROM            Student INNER JOIN
             try
             {
                 Image image1;
+                Bitmap bm;
                 using (var ms = new MemoryStream(ImageFileContent))
                 {
                     image1 = Image.FromStream(ms);
+                    bm = new Bitmap(image1);
                 }
-                Bitmap bm = new Bitmap(image1);
                 ImageCodecInfo myImageCodecInfo = GetEncoder(ImageFormat.Jpeg);
                 System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
                 EncoderParameters myEncoderParameters = new EncoderParameters(1);

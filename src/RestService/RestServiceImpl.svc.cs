@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Web;
@@ -22,8 +23,8 @@ namespace RestService
 
 			if (imageData.SchoolId.Length == 10)
 			{
-				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + imageData.SchoolId + "')";
-				DataTable dt = IUD.FetchToDataBase();
+				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)";
+				DataTable dt = FetchWithParameters(IUD.Query, QueryParameter("@UserName", imageData.SchoolId));
 				if (dt.Rows.Count > 0)
 				{
 					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
@@ -33,8 +34,8 @@ namespace RestService
 
 			int FleyBit = 0;
 			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
-				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = N'" + imageData.SchoolId + "')";
-			DataTable dtFleyBit = IUD.FetchToDataBase();
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)";
+			DataTable dtFleyBit = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId));
 			if (dtFleyBit.Rows.Count > 0)
 			{
 				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
@@ -90,8 +91,8 @@ namespace RestService
 				if (imageData.Section.ToString() == "0" && !imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
 				{
 					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
-										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID = '" + imageData.ClassID + "')";
-					DataTable dtSectionWise = IUD.FetchToDataBase();
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)";
+					DataTable dtSectionWise = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
@@ -106,9 +107,7 @@ namespace RestService
 					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
 					for (int RS = 0; RS < SectionList.Length; RS++)
 					{
-						IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
-									 "('" + imageData.SchoolId + "','" + imageData.ClassID + "','" + SectionList[RS].ToString() + "','" + imageData.Subject + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
-						 i = IUD.Insert();
+						i = InsertHomeworkSection(imageData, SectionList[RS].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 
 					}
 
@@ -132,6 +131,7 @@ namespace RestService
 							imageData.Section = imageData.Section + "," + SectionList[RS].ToString();
 					}
 
+					List<SqlParameter> classParameters = new List<SqlParameter> { QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@Subject", imageData.Subject) };
 					IUD.Query =
 				@"SELECT DISTINCT Student.MCSID, Section.SectionID, SubjectInfo.SubjectId, SubjectInfo.Sub_Code FROM MasterClass INNER JOIN
                          Master_Class_Stream ON MasterClass.Class_Code = Master_Class_Stream.Class_Code INNER JOIN
@@ -140,27 +140,29 @@ namespace RestService
                          Student ON tbl_college.ClgId = Student.ClgId INNER JOIN
                          Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID ON Master_Class_Stream.Class_Stre_Code = Student.MCSID INNER JOIN
                          SubjectInfo ON Student.MCSID = SubjectInfo.MCSID AND Student.ClgId = SubjectInfo.ClgId
-                         WHERE  (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID IN (" + imageData.ClassID + ")) AND (SubjectInfo.Sub_Code = '" + imageData.Subject + "')";
+                         WHERE  (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID IN (" + InListParameters("@ClassID", ClassList.ToList(), classParameters) + ")) AND (SubjectInfo.Sub_Code = @Subject)";
 					if (imageData.Section != "0")
 					{
-						IUD.Query = IUD.Query + " AND (Section.SectionID IN (" + imageData.Section + ")) ";
+						IUD.Query = IUD.Query + " AND (Section.SectionID IN (" + InListParameters("@Section", SectionList.ToList(), classParameters) + ")) ";
 					}
 
-					DataTable dtMCSID = IUD.FetchToDataBase();
+					DataTable dtMCSID = FetchWithParameters(IUD.Query, classParameters.ToArray());
 
 					for (int RS = 0; RS < dtMCSID.Rows.Count; RS++)
 					{
-						IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
-									 "('" + imageData.SchoolId + "','" + dtMCSID.Rows[RS]["MCSID"].ToString() + "','" + dtMCSID.Rows[RS]["SectionID"].ToString() + "','" + dtMCSID.Rows[RS]["SubjectId"].ToString() + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
-						i = IUD.Insert();
+						i = ExecuteWithParameters("INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
+									 "(@SchoolId, @ClassID, @Section, @Subject, @Type, @Text, @LinkUrl, @BaseImage, @HWDate, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent, @Visible)",
+							QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", dtMCSID.Rows[RS]["MCSID"].ToString()), QueryParameter("@Section", dtMCSID.Rows[RS]["SectionID"].ToString()),
+							QueryParameter("@Subject", dtMCSID.Rows[RS]["SubjectId"].ToString()), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
+							QueryParameter("@LinkUrl", imageData.Hyperlink), QueryParameter("@BaseImage", imageData.Base64), QueryParameter("@HWDate", imageData.HWDate),
+							QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
+							QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", FleyBit));
 
 					}
 				}
 				else
 				{
-					IUD.Query = "INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
-				  "('" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "','" + imageData.Type + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Hyperlink + "','" + imageData.Base64 + "','" + imageData.HWDate + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "','" + FleyBit.ToString() + "')";
-					i = IUD.Insert();
+					i = InsertHomeworkSection(imageData, imageData.Section, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 				}
 
 				if (i != 0)
@@ -230,8 +232,8 @@ namespace RestService
 
 			if (imageData.SchoolId.Length == 10)
 			{
-				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + imageData.SchoolId + "')";
-				DataTable dt = IUD.FetchToDataBase();
+				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)";
+				DataTable dt = FetchWithParameters(IUD.Query, QueryParameter("@UserName", imageData.SchoolId));
 				if (dt.Rows.Count > 0)
 				{
 					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
@@ -241,8 +243,8 @@ namespace RestService
 
 			int FleyBit = 0;
 			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
-				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = N'" + imageData.SchoolId + "')";
-			DataTable dtFleyBit = IUD.FetchToDataBase();
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)";
+			DataTable dtFleyBit = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId));
 			if (dtFleyBit.Rows.Count > 0)
 			{
 				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
@@ -295,8 +297,8 @@ namespace RestService
 				if (imageData.Section.ToString() == "0")
 				{
 					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
-										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = '" + imageData.SchoolId + "') AND (Student.MCSID = '" + imageData.ClassID + "')";
-					DataTable dtSectionWise = IUD.FetchToDataBase();
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)";
+					DataTable dtSectionWise = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
@@ -370,30 +372,35 @@ namespace RestService
 			DataTable Rows = IUD.FetchToDataBase();
 			for (int i = 0; i < Rows.Rows.Count; i++)
 			{
-				IUD.Query = @"SELECT BaseImage, H_W_ID FROM HomeWork_Class_DateWise Where (H_W_ID=" + Rows.Rows[i]["H_W_ID"].ToString() + ") ";
-				DataTable DRows = IUD.FetchToDataBase();
-
-				B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
-
-				if (!String.IsNullOrEmpty(B64) && DRows.Rows.Count>0 && DRows.Rows[0]["BaseImage"].ToString() != "True")
-                {
-					
-					if (!String.IsNullOrEmpty(B64))
-					{
-						byte[] bytes = Convert.FromBase64String(B64);
-						string filePath = @"C:\WebSites\SchoolHubPortal\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
-						File.WriteAllBytes(filePath, bytes);
-					}
-					IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
-					IUD.Update();
-					
-				}
-				else
+				try
 				{
-					IUD.Query = @"UPDATE HomeWork_Class_DateWise SET HFleg = '1' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
-					IUD.Update();
-				}
+					IUD.Query = @"SELECT BaseImage, H_W_ID FROM HomeWork_Class_DateWise Where (H_W_ID=" + Rows.Rows[i]["H_W_ID"].ToString() + ") ";
+					DataTable DRows = IUD.FetchToDataBase();
 
+					B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+
+					if (!String.IsNullOrEmpty(B64) && DRows.Rows.Count>0 && DRows.Rows[0]["BaseImage"].ToString() != "True")
+	                {
+					
+						if (!String.IsNullOrEmpty(B64))
+						{
+							byte[] bytes = Convert.FromBase64String(B64);
+							string filePath = @"C:\WebSites\SchoolHubPortal\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
+							File.WriteAllBytes(filePath, bytes);
+						}
+						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+						IUD.Update();
+					
+					}
+					else
+					{
+						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET HFleg = '1' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+						IUD.Update();
+					}
+
+				}
+				catch (Exception ex) { }
+				finally { }
 			}
 		}
 		
@@ -448,18 +455,22 @@ namespace RestService
 
 					if (imageData.H_W_ID.Contains("V"))
 						IUD.Query = "INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
-								 "(" + imageData.H_W_ID.Replace("V", "") + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "');  " +
+								 "(@H_W_ID, @StudentId, @SchoolId, @ClassID, @Section, @Subject, @Text, @BaseImage, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent);  " +
 								 @"UPDATE UploadVideoByAppSubmitByStudents SET SchoolId = UploadVideoByApp.SchoolId, ClassID = UploadVideoByApp.ClassID, Section = UploadVideoByApp.Section, Subject = UploadVideoByApp.Subject FROM UploadVideoByApp INNER JOIN UploadVideoByAppSubmitByStudents ON UploadVideoByApp.VH_W_ID = UploadVideoByAppSubmitByStudents.VH_W_ID
-								WHERE (UploadVideoByAppSubmitByStudents.VH_W_ID = " + imageData.H_W_ID.Replace("V", "") + "); ";
+								WHERE (UploadVideoByAppSubmitByStudents.VH_W_ID = @H_W_ID); ";
 					else
 						IUD.Query = "INSERT INTO HomeWorkSbmitStudentsWise (H_W_ID,StudentId,SchoolId, ClassID,Section, Subject, Text, BaseImage,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent) VALUES " +
-								 "(" + imageData.H_W_ID + "," + imageData.StudentId + ",'" + imageData.SchoolId + "','" + imageData.ClassID + "','" + imageData.Section + "','" + imageData.Subject + "',N'" + imageData.Text.Replace("'", "@123") + "','" + imageData.Base64 + "','" + UserId + "','" + Password + "','" + Version + "','" + PhoneNo + "','" + UserAgent + "'); " +
+								 "(@H_W_ID, @StudentId, @SchoolId, @ClassID, @Section, @Subject, @Text, @BaseImage, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent); " +
 								 @"UPDATE HomeWorkSbmitStudentsWise SET SchoolId = HomeWork_Class_DateWise.SchoolId, ClassID = HomeWork_Class_DateWise.ClassID, Section = HomeWork_Class_DateWise.Section, Subject = HomeWork_Class_DateWise.Subject FROM HomeWork_Class_DateWise INNER JOIN HomeWorkSbmitStudentsWise ON HomeWork_Class_DateWise.H_W_ID = HomeWorkSbmitStudentsWise.H_W_ID
-								where HomeWorkSbmitStudentsWise.H_W_ID = " + imageData.H_W_ID + "; ";
+								where HomeWorkSbmitStudentsWise.H_W_ID = @H_W_ID; ";
 
 					
 					
-						i = IUD.Insert();
+						i = ExecuteWithParameters(IUD.Query, QueryParameter("@H_W_ID", imageData.H_W_ID.Replace("V", "")), QueryParameter("@StudentId", imageData.StudentId),
+							QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID), QueryParameter("@Section", imageData.Section),
+							QueryParameter("@Subject", imageData.Subject), QueryParameter("@Text", imageData.Text.Replace("'", "@123")), QueryParameter("@BaseImage", imageData.Base64),
+							QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
+							QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent));
 
 					if (i > 0)
 					{

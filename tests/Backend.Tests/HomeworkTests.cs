@@ -37,9 +37,9 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
 
     static string Site(string path) { return Path.Combine(ServiceFixture.Site, path); }
 
-    static JToken PostWithHeaders(string path, object body)
+    static JToken PostWithHeaders(string path, object body, string password = "pw")
     {
-        var headers = new Dictionary<string, string> { { "USER_ID", "9840000001" }, { "VERSION", "2.1" }, { "PASSWORD", "pw" }, { "PHONE_NO", "9840000001" } };
+        var headers = new Dictionary<string, string> { { "USER_ID", "9840000001" }, { "VERSION", "2.1" }, { "PASSWORD", password }, { "PHONE_NO", "9840000001" } };
         var answer = ServiceFixture.Send("POST", path, Encoding.UTF8.GetBytes(JToken.FromObject(body).ToString()), "application/json", headers);
         Assert.True(answer.Key == 200, path + " answered " + answer.Key + ": " + answer.Value);
         return JToken.Parse(answer.Value);
@@ -50,9 +50,9 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
         return ServiceFixture.Sql("SELECT * FROM HomeWork_Class_DateWise WHERE HWDate = @p0 AND SchoolId IN ('400', '401') ORDER BY H_W_ID", date);
     }
 
-    static object Send(string school, string cls, string section, string subject, string date, string text = "Read ch'1", string image = Png)
+    static object Send(string school, string cls, string section, string subject, string date, string text = "Read ch'1", string image = Png, string link = "http://x/1")
     {
-        return new { SchoolId = school, ClassID = cls, Section = section, Subject = subject, Type = "Image", Text = text, Hyperlink = "http://x/1", Base64 = image, HWDate = date };
+        return new { SchoolId = school, ClassID = cls, Section = section, Subject = subject, Type = "Image", Text = text, Hyperlink = link, Base64 = image, HWDate = date };
     }
 
     // ---- Job 8: homework ----
@@ -60,7 +60,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
     [Fact]
     public void SendAssignmentDataFansOutOverSectionsAndWritesTheImages()
     {
-        JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411::412", "421", "05/01/2026"));
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411::412", "421", "05/01/2026", link: "http://x/?q=D'Souza"));
 
         DataTable rows = Homework("2026-01-05");
         Assert.Equal(2, rows.Rows.Count);
@@ -72,6 +72,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
             Assert.Equal("400", row["SchoolId"]);
             Assert.Equal(421, row["Subject"]);
             Assert.Equal("Read ch@1231", row["Text"]);
+            Assert.Equal("http://x/?q=D'Souza", row["LinkUrl"]);
             Assert.Equal(true, row["Visible"]);
             Assert.Equal("True", row["BaseImage"]);
             Assert.Equal(2, row["HFleg"]);
@@ -94,10 +95,12 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
         Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal(1, r["HFleg"]));
 
         // A list of sections keeps only those; school 401 has no by-pass, so its homework is hidden.
-        PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401::402", "412::413", "M400", "07/01/2026", "Sums"));
+        PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401::402", "412::413", "M400", "07/01/2026", "Sums", link: "http://x/?q=D'Souza"));
         Assert.Equal(new[] { 412, 413 }, Homework("2026-01-07").Rows.Cast<DataRow>().Select(r => (int)r["Section"]).OrderBy(s => s));
-        PostWithHeaders("SENDASSIGNMENTDATA", Send("401", "401", "411", "421", "08/01/2026"));
+        Assert.All(Homework("2026-01-07").Rows.Cast<DataRow>(), r => Assert.Equal("http://x/?q=D'Souza", r["LinkUrl"]));
+        PostWithHeaders("SENDASSIGNMENTDATA", Send("401", "401", "411", "421", "08/01/2026", link: "http://x/?q=D'Souza"));
         Assert.Equal(false, Homework("2026-01-08").Rows[0]["Visible"]);
+        Assert.Equal("http://x/?q=D'Souza", Homework("2026-01-08").Rows[0]["LinkUrl"]);
 
         // A class without students gives nothing to insert.
         JToken none = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "499::498", "0", "M400", "09/01/2026"));
@@ -126,6 +129,18 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
         JToken answer = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411", "421", "10/01/2026", null));
         Assert.Equal("Faild", (string)answer["Status"]);
         Assert.Equal(0, Homework("2026-01-10").Rows.Count);
+    }
+
+    [Fact]
+    public void SendAssignmentDataWithAPictureThatIsNoBase64IsSavedAndTheNextOneToo()
+    {
+        // The homework is saved without its picture; the picture left unwritten holds up no later homework.
+        Assert.Equal("Success", (string)PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "411", "421", "13/01/2026", image: "not*base64"))["Status"]);
+        JToken next = PostWithHeaders("SENDASSIGNMENTDATA", Send("400", "401", "412", "421", "13/01/2026"));
+        DataTable rows = Homework("2026-01-13");
+        Assert.Equal("Success", (string)next["Status"]);
+        Assert.Equal(rows.Rows[1]["H_W_ID"].ToString(), (string)next["Id"]);
+        Assert.Equal(new[] { 0, 2 }, rows.Rows.Cast<DataRow>().Select(r => (int)r["HFleg"]));
     }
 
     static int InsertHomework(string date, int section, int subject, string image = "True")
@@ -217,7 +232,7 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
         int homework = InsertHomework("2026-02-03", 411, 421);
         Submit(InsertHomework("2026-02-03", 412, 421), 442, "A newer homework's submission");
         var body = new { H_W_ID = homework.ToString(), StudentId = "441", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "My answer's here", Base64 = Png };
-        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body);
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", body, "it's-me");
 
         DataTable rows = ServiceFixture.Sql("SELECT * FROM HomeWorkSbmitStudentsWise WHERE H_W_ID = @p0", homework);
         Assert.Equal(1, rows.Rows.Count);
@@ -245,7 +260,7 @@ VALUES ('400', '401', 411, 423, '2026-02-02', 'Poem', 'p.mp3', '.mp3', 1); SELEC
 VALUES ('400', '401', 412, 423, '2026-02-03', 'Poem', 'p.mp4', '.mp4', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp";
         int video = (int)ServiceFixture.Sql(Lesson).Rows[0]["Id"];
         ServiceFixture.Sql("INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId, Text) VALUES (@p0, 441, 'newer')", (int)ServiceFixture.Sql(Lesson).Rows[0]["Id"]);
-        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" });
+        JToken answer = PostWithHeaders("SENDASSIGNMENTDATABYSTUDENT", new { H_W_ID = "V" + video, StudentId = "442", SchoolId = "", ClassID = "", Section = "0", Subject = "0", Text = "Recited" }, "it's-me");
         DataRow row = ServiceFixture.Sql("SELECT * FROM UploadVideoByAppSubmitByStudents WHERE VH_W_ID = @p0", video).Rows[0];
         Assert.Equal("Success", (string)answer["Status"]);
         Assert.Equal(row["StuRet_H_W_ID"].ToString(), (string)answer["Id"]);
@@ -287,6 +302,14 @@ VALUES ('400', '402', 413, 422, '2026-02-04', 'q.mp4', '.mp4', 1); SELECT MAX(VH
 VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuRet_H_W_ID) AS Id FROM UploadVideoByAppSubmitByStudents", video).Rows[0]["Id"];
         JArray all = ask(new { SchoolId = "400", ClassID = "0", Section = "0", Subject = "0", HCheck = "All", FDate = "2026-02-04", TDate = "2026-02-04" });
         Assert.Equal(new[] { open.ToString(), done.ToString(), "V" + videoSub }, all.Select(x => (string)x["Stu_HW_Id"]).OrderBy(x => x));
+
+        // A teacher (10-digit user name) sees the submissions of the videos they posted only.
+        int own = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByApp (SchoolId, ClassID, Section, Subject, VHWDate, FileName, FileEXT, USER_ID, Visibility)
+VALUES ('400', '402', 413, 422, '2026-02-04', 'r.mp4', '.mp4', '9840000001', 1); SELECT MAX(VH_W_ID) AS Id FROM UploadVideoByApp").Rows[0]["Id"];
+        int ownSub = (int)ServiceFixture.Sql(@"INSERT INTO UploadVideoByAppSubmitByStudents (VH_W_ID, StudentId, SchoolId, ClassID, Section, Subject, Text, HWDate)
+VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuRet_H_W_ID) AS Id FROM UploadVideoByAppSubmitByStudents", own).Rows[0]["Id"];
+        JArray mine = ask(new { SchoolId = "9840000001", ClassID = "0", Section = "0", Subject = "0", HCheck = "All", FDate = "2026-02-04", TDate = "2026-02-04" });
+        Assert.Equal(new[] { open.ToString(), done.ToString(), "V" + ownSub }, mine.Select(x => (string)x["Stu_HW_Id"]).OrderBy(x => x));
     }
 
     [Fact]
