@@ -129,9 +129,10 @@ namespace RestService
                         suc.Id = "";
                     }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                suc.Message = "Invalid Uname";
+                suc.Status = "Faild";
+                suc.Message = ex.Message;
             }
             finally { }
             return suc;

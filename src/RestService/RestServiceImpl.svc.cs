@@ -76,7 +76,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
 			Sucessfully a = new Sucessfully();
 
 			try
@@ -283,7 +283,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
 			Sucessfully a = new Sucessfully();
 
 			try
@@ -441,7 +441,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"]);
+			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
 			Sucessfully a = new Sucessfully();
 			
 			try

@@ -293,14 +293,14 @@ public class FeesTests
     }
 
     [Fact]
-    public void FeeDepositByMobPtaAnswersInvalidUnameForAnAmountThatIsNoNumber()
+    public void FeeDepositByMobPtaFailsForAnAmountThatIsNoNumber()
     {
         School(580);
         Student(581, 580, "Lata");
 
         JToken answer = ServiceFixture.Post("FeeDepositByMobPTA", PtaDeposit(581, 580, "fifty", 1));
 
-        Assert.Equal("|Invalid Uname", (string)answer["Status"] + "|" + (string)answer["Message"]);
+        Assert.Equal("Faild", (string)answer["Status"]);
         Assert.Empty(Rows("SELECT * FROM StudentPTAFeeDeposit WHERE clgId = 580"));
         Assert.Empty(SmsTo(581));
     }
