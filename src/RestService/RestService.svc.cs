@@ -279,8 +279,8 @@ namespace RestService
                             else
                             {
                                 result = IUD.teacher_attandance_Insert(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Type);
+                                saved = saved && result == "1";
                             }
-                            saved = saved && result == "1";
                         }
                         catch (Exception ex) { saved = false; objSucessfully.Status = "Faild"; objSucessfully.Message = ex.Message.ToString(); }
                         finally { }

@@ -280,6 +280,15 @@ public class AttendanceTests
             Assert.Equal("A", (string)all[1]["Type"]);
         }
 
+        // A correction of Hari alone, with Gita sent again unchanged.
+        JToken correction = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "310", AttendanceDate = today, AttendanceData = new[]
+        {
+            new { DepartmentId = "310", TeacherId = "360", IsPresent = true, Type = "P" },
+            new { DepartmentId = "310", TeacherId = "361", IsPresent = true, Type = "P" },
+        } });
+        Assert.Equal("Sucess", (string)correction["Status"]);
+        Assert.Equal("P", ServiceFixture.Sql("SELECT Status FROM EmpAttandance WHERE Staffid = 361").Rows[0]["Status"]);
+
         JToken bad = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "310", AttendanceDate = "yesterday", AttendanceData = new object[0] });
         Assert.Equal("Faild", (string)bad["Status"]);
         JToken unknownSchool = ServiceFixture.Post("PostTeacherAttendance", new { SchoolId = "399", AttendanceDate = today, AttendanceData = new[] { new { DepartmentId = "310", TeacherId = "360", IsPresent = true, Type = "P" } } });
