@@ -23,8 +23,7 @@ namespace RestService
 
 			if (imageData.SchoolId.Length == 10)
 			{
-				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)";
-				DataTable dt = FetchWithParameters(IUD.Query, QueryParameter("@UserName", imageData.SchoolId));
+				DataTable dt = FetchWithParameters("SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)", QueryParameter("@UserName", imageData.SchoolId));
 				if (dt.Rows.Count > 0)
 				{
 					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
@@ -33,9 +32,8 @@ namespace RestService
 
 
 			int FleyBit = 0;
-			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
-				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)";
-			DataTable dtFleyBit = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId));
+			DataTable dtFleyBit = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)", QueryParameter("@SchoolId", imageData.SchoolId));
 			if (dtFleyBit.Rows.Count > 0)
 			{
 				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
@@ -90,13 +88,12 @@ namespace RestService
 
 				if (imageData.Section.ToString() == "0" && !imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
 				{
-					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
-										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)";
-					DataTable dtSectionWise = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
+					DataTable dtSectionWise = FetchWithParameters("SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)", QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
-						i = InsertHomeworkSection(imageData, dtSectionWise.Rows[j]["SectionID"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 
 						j = j + 1;
 					}
@@ -107,7 +104,7 @@ namespace RestService
 					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
 					for (int RS = 0; RS < SectionList.Length; RS++)
 					{
-						i = InsertHomeworkSection(imageData, SectionList[RS].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[RS].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 
 					}
 
@@ -150,19 +147,13 @@ namespace RestService
 
 					for (int RS = 0; RS < dtMCSID.Rows.Count; RS++)
 					{
-						i = ExecuteWithParameters("INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID,Section, Subject, Type, Text, LinkUrl, BaseImage,HWDate,USER_ID,PASSWORD,VERSION,PHONE_NO,User_Agent,Visible) VALUES " +
-									 "(@SchoolId, @ClassID, @Section, @Subject, @Type, @Text, @LinkUrl, @BaseImage, @HWDate, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent, @Visible)",
-							QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", dtMCSID.Rows[RS]["MCSID"].ToString()), QueryParameter("@Section", dtMCSID.Rows[RS]["SectionID"].ToString()),
-							QueryParameter("@Subject", dtMCSID.Rows[RS]["SubjectId"].ToString()), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
-							QueryParameter("@LinkUrl", imageData.Hyperlink), QueryParameter("@BaseImage", imageData.Base64), QueryParameter("@HWDate", imageData.HWDate),
-							QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
-							QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", FleyBit));
+						i = InsertHomeworkSection(imageData, dtMCSID.Rows[RS]["MCSID"].ToString(), dtMCSID.Rows[RS]["SectionID"].ToString(), dtMCSID.Rows[RS]["SubjectId"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 
 					}
 				}
 				else
 				{
-					i = InsertHomeworkSection(imageData, imageData.Section, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+					i = InsertHomeworkSection(imageData, imageData.ClassID, imageData.Section, imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 				}
 
 				if (i != 0)
@@ -209,14 +200,14 @@ namespace RestService
 
 
 		/// <summary>
-		/// One homework row of imageData for one section, as the other branches of SENDASSIGNMENTDATA write it.
+		/// One homework row of imageData for one class, section and subject.
 		/// </summary>
-		private int InsertHomeworkSection(PictureData imageData, string Section, int FleyBit, string UserId, string Password, string Version, string PhoneNo, string UserAgent)
+		private int InsertHomeworkSection(PictureData imageData, string ClassID, string Section, string Subject, int FleyBit, string UserId, string Password, string Version, string PhoneNo, string UserAgent)
 		{
 			return ExecuteWithParameters("INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID, Section, Subject, Type, Text, LinkUrl, BaseImage, HWDate, USER_ID, PASSWORD, VERSION, PHONE_NO, User_Agent, Visible) " +
 				"VALUES (@SchoolId, @ClassID, @Section, @Subject, @Type, @Text, @LinkUrl, @BaseImage, @HWDate, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent, @Visible)",
-				QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID), QueryParameter("@Section", Section),
-				QueryParameter("@Subject", imageData.Subject), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
+				QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", ClassID), QueryParameter("@Section", Section),
+				QueryParameter("@Subject", Subject), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
 				QueryParameter("@LinkUrl", imageData.Hyperlink), QueryParameter("@BaseImage", imageData.Base64), QueryParameter("@HWDate", imageData.HWDate),
 				QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
 				QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", FleyBit));
@@ -232,8 +223,7 @@ namespace RestService
 
 			if (imageData.SchoolId.Length == 10)
 			{
-				IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)";
-				DataTable dt = FetchWithParameters(IUD.Query, QueryParameter("@UserName", imageData.SchoolId));
+				DataTable dt = FetchWithParameters("SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = @UserName)", QueryParameter("@UserName", imageData.SchoolId));
 				if (dt.Rows.Count > 0)
 				{
 					imageData.SchoolId = dt.Rows[0]["Clg_Code"].ToString();
@@ -242,9 +232,8 @@ namespace RestService
 
 
 			int FleyBit = 0;
-			IUD.Query = "SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
-				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)";
-			DataTable dtFleyBit = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId));
+			DataTable dtFleyBit = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)", QueryParameter("@SchoolId", imageData.SchoolId));
 			if (dtFleyBit.Rows.Count > 0)
 			{
 				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
@@ -296,13 +285,12 @@ namespace RestService
 
 				if (imageData.Section.ToString() == "0")
 				{
-					IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
-										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)";
-					DataTable dtSectionWise = FetchWithParameters(IUD.Query, QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
+					DataTable dtSectionWise = FetchWithParameters("SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
+										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)", QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
-						i = InsertHomeworkSection(imageData, dtSectionWise.Rows[j]["SectionID"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
@@ -313,7 +301,7 @@ namespace RestService
 					int j = 0;
 					while (j < SectionList.Length)
 					{
-						i = InsertHomeworkSection(imageData, SectionList[j], FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[j], imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
