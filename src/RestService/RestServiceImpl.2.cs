@@ -38,7 +38,7 @@ namespace RestService
         {
             var httpRequestProp = (HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name];
             int PropertiesCount = httpRequestProp.Headers.Count;
-            int PostValueLength = int.Parse(httpRequestProp.Headers["Content-Length"] ?? "0");
+            int PostValueLength = Convert.ToInt32(httpRequestProp.Headers["Content-Length"]);
 
             List<C_Student_HomeWork> ICHW = new List<C_Student_HomeWork>();
             string StaffId = Chk_Hw[0].SchoolId;
@@ -260,7 +260,7 @@ namespace RestService
         {
             var httpRequestProp = (HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name];
             int PropertiesCount = httpRequestProp.Headers.Count;
-            int PostValueLength = int.Parse(httpRequestProp.Headers["Content-Length"] ?? "0");
+            int PostValueLength = Convert.ToInt32(httpRequestProp.Headers["Content-Length"]);
 
             Success S = new Success();
             try

@@ -171,7 +171,7 @@ namespace RestService
             //To get Headers
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
+            int DataSize = Convert.ToInt32(httpReq.Headers["Content-Length"]);
             Success objsucces = new Success();
             for (int i = 0; i < Stu_MarksUpdate.SubjectWiseStudentList.Count; i++)
             {
@@ -539,7 +539,7 @@ namespace RestService
             //To get Headers 
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
+            int DataSize = Convert.ToInt32(httpReq.Headers["Content-Length"]);
            
             Success objsucces = new Success();
 
@@ -592,7 +592,7 @@ namespace RestService
             //To get Headers
             int HeaderCount = httpReq.Headers.Count;
             //To Get Data Size
-            int DataSize = int.Parse(httpReq.Headers["Content-Length"] ?? "0");
+            int DataSize = Convert.ToInt32(httpReq.Headers["Content-Length"]);
 
             Success objsucces = new Success();
 

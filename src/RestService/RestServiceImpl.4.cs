@@ -231,7 +231,7 @@ namespace RestService
             HttpRequestMessageProperty requestProperty = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
             int Count = requestProperty.Headers.Count;
-            int lngth = int.Parse(requestProperty.Headers["Content-Length"] ?? "0");
+            int lngth = Convert.ToInt32(requestProperty.Headers["Content-Length"]);
             Sucessfully S = new Sucessfully();
 
 
@@ -333,7 +333,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
     HttpRequestMessageProperty requestProperty = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
     int Count = requestProperty.Headers.Count;
-    int lngth = int.Parse(requestProperty.Headers["Content-Length"] ?? "0");
+    int lngth = Convert.ToInt32(requestProperty.Headers["Content-Length"]);
     Sucessfully S = new Sucessfully();
 
 

@@ -231,7 +231,7 @@ FROM            MasterClass INNER JOIN
                 HttpRequestMessageProperty httpRequestMessage = messageProperties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 
                 var headerCount = httpRequestMessage.Headers.Count;
-                var length = int.Parse(httpRequestMessage.Headers["Content-Length"] ?? "0");
+                var length = Convert.ToInt32(httpRequestMessage.Headers["Content-Length"]);
 
                 if (StudentWiseLiveStream.SchoolId.Length == 10)
                 {

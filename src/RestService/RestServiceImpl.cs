@@ -20,7 +20,7 @@ namespace RestService
             MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty request = prop[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int num_of_headers = request.Headers.Count;
-            int requestLength = int.Parse(request.Headers["Content-Length"] ?? "0");
+            int requestLength = Convert.ToInt32(request.Headers["Content-Length"]);
 
 
 
@@ -296,7 +296,7 @@ namespace RestService
             MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
             HttpRequestMessageProperty request = prop[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
             int num_of_headers = request.Headers.Count;
-            int requestLength = int.Parse(request.Headers["Content-Length"] ?? "0");
+            int requestLength = Convert.ToInt32(request.Headers["Content-Length"]);
 
             Success ret = new Success();
 

@@ -74,7 +74,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
+			int totalLength = Convert.ToInt32(property.Headers["Content-Length"]);
 			Sucessfully a = new Sucessfully();
 
 			try
@@ -272,7 +272,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
+			int totalLength = Convert.ToInt32(property.Headers["Content-Length"]);
 			Sucessfully a = new Sucessfully();
 
 			try
@@ -429,7 +429,7 @@ namespace RestService
 			var properties = OperationContext.Current.IncomingMessageProperties;
 			var property = properties[HttpRequestMessageProperty.Name] as HttpRequestMessageProperty;
 			int headerCount = property.Headers.Count;
-			int totalLength = int.Parse(property.Headers["Content-Length"] ?? "0");
+			int totalLength = Convert.ToInt32(property.Headers["Content-Length"]);
 			Sucessfully a = new Sucessfully();
 			
 			try
