@@ -609,7 +609,7 @@ namespace RestService
                     IUD.Query = "INSERT INTO MobileDirectUser (STUDENT_NAME, FATHER_NAME, SCHOOL_NAME, SCHOOL_ADDRESS, CLASS, DOB, ADDRESS, MOBILE_USERID, PASSWORD, PHOTO) VALUES ('" + SqlText(SignUp.STUDENT_NAME) + "','" + SqlText(SignUp.FATHER_NAME) + "','" + SqlText(SignUp.SCHOOL_NAME) + "','" + SqlText(SignUp.SCHOOL_ADDRESS) + "','" + SqlText(SignUp.CLASS) + "','" + SqlText(SignUp.DOB) + "','" + SqlText(SignUp.ADDRESS) + "','" + SqlText(SignUp.MOBILE_USERID) + "','" + SqlText(SignUp.PASSWORD) + "','" + SqlText(SignUp.PHOTO) + "')";
                     Ch = IUD.Insert();
                 }
-                else if (dt.Rows[0]["PASSWORD"].ToString() != SignUp.PASSWORD)
+                else if (!string.Equals(dt.Rows[0]["PASSWORD"].ToString(), SignUp.PASSWORD, StringComparison.OrdinalIgnoreCase))
                 {
                     objsucces.Status = "Faild";
                     objsucces.Message = "Invalid Uname And Password";

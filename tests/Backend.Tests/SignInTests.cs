@@ -289,14 +289,14 @@ public class SignInTests
         Assert.Equal("9810000020", (string)details["MOBILE_USERID"]);
         Assert.Equal("********", (string)details["PASSWORD"]);
         Assert.Equal("p.jpg", (string)details["PHOTO"]);
-        Assert.Equal("Login Successfully", (string)ServiceFixture.Get("LOGIN/UserName=9810000020,Pass=su20")[0]["Message"]);
+        Assert.Equal("Login Successfully", (string)ServiceFixture.Get("LOGIN/UserName=9810000020,Pass=SU20")[0]["Message"]);
 
-        // The profile is edited with the user's own password only; the password itself stays.
+        // The profile is edited with the user's own password only, matched as LOGIN matches it; the password itself stays.
         JToken wrong = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Someone", "other"));
         Assert.Equal("Faild", (string)wrong["Status"]);
         Assert.Equal(Invalid, (string)wrong["Message"]);
         Assert.Equal("Ravi", ServiceFixture.Sql("SELECT STUDENT_NAME FROM MobileDirectUser WHERE MOBILE_USERID = '9810000020'").Rows[0][0]);
-        JToken edit = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Ravi Kumar", "su20"));
+        JToken edit = ServiceFixture.Post("PostUserEditProfile", SignUp("9810000020", "Ravi Kumar", "SU20"));
         Assert.Equal("Success", (string)edit["Status"]);
         Assert.Equal("Profile Update Successfully", (string)edit["Message"]);
         DataRow row = ServiceFixture.Sql("SELECT STUDENT_NAME, FATHER_NAME, PASSWORD FROM MobileDirectUser WHERE MOBILE_USERID = '9810000020'").Rows.Cast<DataRow>().Single();
