@@ -92,7 +92,7 @@ namespace RestService
             catch (Exception ex)
             {
                 p_save.Status = "Faild";
-                p_save.Message = ex.Message.ToString();
+                p_save.Message = ex.Message;
                 p_save.Id = "";
             }
             finally
@@ -186,7 +186,7 @@ namespace RestService
             catch (Exception ex)
             {
                 p_save.Status = "Faild";
-                p_save.Message = ex.Message.ToString();
+                p_save.Message = ex.Message;
                 p_save.Id = "";
             }
             finally
@@ -205,7 +205,7 @@ namespace RestService
             _Database database = new _Database();
             IncomingWebRequestContext request = WebOperationContext.Current.IncomingRequest;
             WebHeaderCollection headers = request.Headers;
-            Success outputLogic = new Success();
+            Success objSuccess = new Success();
             bool result = false;
             try
             {
@@ -307,22 +307,22 @@ namespace RestService
 
                 if (result)
                 {
-                    outputLogic.Status = "Success";
-                    outputLogic.Message = "Student Documents Uploaded Successfully";
+                    objSuccess.Status = "Success";
+                    objSuccess.Message = "Student Documents Uploaded Successfully";
                 }
                 else
                 {
-                    outputLogic.Status = "Failed";
-                    outputLogic.Message = "Error in Student Documents Uploading! Contact administrator";
+                    objSuccess.Status = "Failed";
+                    objSuccess.Message = "Error in Student Documents Uploading! Contact administrator";
                 }
 
             }
             catch (Exception ex)
             {
-                outputLogic.Status = "Failed";
-                outputLogic.Message = ex.Message;
+                objSuccess.Status = "Failed";
+                objSuccess.Message = ex.Message;
             }
-            return outputLogic;
+            return objSuccess;
         }
         public string SaveStudentDocuments(string file, string file_path, string file_name)
         {
@@ -358,13 +358,13 @@ namespace RestService
         {
             string jsonResult = "";
             _Database database = new _Database();
-            DataTable dtdiary = new DataTable();
+            DataTable dtAttendance = new DataTable();
             List<HomeWorkAssignment> lstdiary = new List<HomeWorkAssignment>();
             try
             {
-                dtdiary = database.getAttendanceRegisterStudent(SchoolId, ClassID, Section, AttendanceDate, UserId);
+                dtAttendance = database.getAttendanceRegisterStudent(SchoolId, ClassID, Section, AttendanceDate, UserId);
 
-                jsonResult = database.JsonString(dtdiary);
+                jsonResult = database.JsonString(dtAttendance);
             }
             catch (Exception ex)
             {
@@ -388,10 +388,10 @@ namespace RestService
             _Database database = new _Database();
             try
             {
-                DataTable dtSchoolDetails = database.updateNotifications(ClgId, MCSID, StudentId, Contact_No, message);
-                if (dtSchoolDetails.Rows.Count > 0)
+                DataTable dtResult = database.updateNotifications(ClgId, MCSID, StudentId, Contact_No, message);
+                if (dtResult.Rows.Count > 0)
                 {
-                    if (Convert.ToInt32(dtSchoolDetails.Rows[0]["success"]) > 0)
+                    if (Convert.ToInt32(dtResult.Rows[0]["success"]) > 0)
                         result = true;
                 }
             }

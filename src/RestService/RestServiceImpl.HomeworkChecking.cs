@@ -37,7 +37,7 @@ namespace RestService
         public C_Student_HomeWork[] StudentCheckHomework(C_CheckASSIGNMENTDATA[] Chk_Hw)
         {
             var httpRequestProp = (HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name];
-            int PropertiesCount = httpRequestProp.Headers.Count;
+            int HeaderCount = httpRequestProp.Headers.Count;
             int PostValueLength = Convert.ToInt32(httpRequestProp.Headers["Content-Length"]);
 
             List<C_Student_HomeWork> ICHW = new List<C_Student_HomeWork>();
@@ -64,23 +64,23 @@ namespace RestService
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Section) && Chk_Hw[0].Section != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section.ToString()) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section) + "' ";
                 }
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].ClassID) && Chk_Hw[0].ClassID != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID.ToString()) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID) + "' ";
                 }
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Subject) && Chk_Hw[0].Subject != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject.ToString()) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject) + "' ";
                 }
 
-                if (Chk_Hw[0].HCheck.ToString().ToUpper() == "FALSE")
+                if (Chk_Hw[0].HCheck.ToUpper() == "FALSE")
                 {
                     IUD.Query += "AND (HomeWorkSbmitStudentsWise.HFleg = '1') AND (HomeWorkSbmitStudentsWise.Tech_Text IS NULL) ";
                 }
-                else if (Chk_Hw[0].HCheck.ToString().ToUpper() == "TRUE")
+                else if (Chk_Hw[0].HCheck.ToUpper() == "TRUE")
                 {
                     IUD.Query += "AND ((HomeWorkSbmitStudentsWise.HFleg = '2') OR (HomeWorkSbmitStudentsWise.Tech_Text IS NOT NULL)) ";
                 }
@@ -103,23 +103,23 @@ namespace RestService
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Section) && Chk_Hw[0].Section != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section.ToString()) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section) + "' ";
                 }
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].ClassID) && Chk_Hw[0].ClassID != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID.ToString()) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID) + "' ";
                 }
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Subject) && Chk_Hw[0].Subject != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject.ToString()) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject) + "' ";
                 }
 
-                if (Chk_Hw[0].HCheck.ToString().ToUpper() == "FALSE")
+                if (Chk_Hw[0].HCheck.ToUpper() == "FALSE")
                 {
                     IUD.Query += "AND (UploadVideoByAppSubmitByStudents.HFleg = '1') AND (UploadVideoByAppSubmitByStudents.Tech_Text IS NULL) ";
                 }
-                else if (Chk_Hw[0].HCheck.ToString().ToUpper() == "TRUE")
+                else if (Chk_Hw[0].HCheck.ToUpper() == "TRUE")
                 {
                     IUD.Query += "AND ((UploadVideoByAppSubmitByStudents.HFleg = '2') OR (UploadVideoByAppSubmitByStudents.Tech_Text IS NOT NULL)) ";
                 }
@@ -133,26 +133,26 @@ namespace RestService
                     IUD.Query += "And (UploadVideoByApp.USER_ID ='" + EscapeSqlLiteral(StaffId) + "') ";
                 }
 
-                DataTable Dataset = IUD.FetchToDataBase();
+                DataTable Dt = IUD.FetchToDataBase();
 
-                for (int I = 0; I < Dataset.Rows.Count; I++)
+                for (int I = 0; I < Dt.Rows.Count; I++)
                 {
                     C_Student_HomeWork ICHW1 = new C_Student_HomeWork();
-                    ICHW1.Stu_HW_Id = Dataset.Rows[I]["StuRet_H_W_ID"].ToString();
-                    ICHW1.ScholarNo = Dataset.Rows[I]["ScholarNo"].ToString();
-                    ICHW1.Roll_No = Dataset.Rows[I]["Roll_No"].ToString();
-                    ICHW1.Student_Name = Dataset.Rows[I]["Student_Name"].ToString();
-                    ICHW1.Fathers_Name = Dataset.Rows[I]["Fathers_Name"].ToString();
+                    ICHW1.Stu_HW_Id = Dt.Rows[I]["StuRet_H_W_ID"].ToString();
+                    ICHW1.ScholarNo = Dt.Rows[I]["ScholarNo"].ToString();
+                    ICHW1.Roll_No = Dt.Rows[I]["Roll_No"].ToString();
+                    ICHW1.Student_Name = Dt.Rows[I]["Student_Name"].ToString();
+                    ICHW1.Fathers_Name = Dt.Rows[I]["Fathers_Name"].ToString();
                     
-                    if (Dataset.Rows[I]["Status"].ToString().ToUpper() == "FALSE")
+                    if (Dt.Rows[I]["Status"].ToString().ToUpper() == "FALSE")
                     {
                         ICHW1.IS_CHECKED = false;
                     }
                     else { ICHW1.IS_CHECKED = true; }
 
 
-                    try { ICHW1.HWDate = Convert.ToDateTime(Dataset.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim(); } catch(Exception ex) { }
-                    ICHW1.SubjectName = Dataset.Rows[I]["SubjectName"].ToString();
+                    try { ICHW1.HWDate = Convert.ToDateTime(Dt.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim(); } catch(Exception ex) { }
+                    ICHW1.SubjectName = Dt.Rows[I]["SubjectName"].ToString();
 
                     ICHW.Add(ICHW1);
                 }
@@ -177,77 +177,77 @@ namespace RestService
                 IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From UploadVideoByAppSubmitByStudents Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id.Replace("V", "")) + "')";
             else
                 IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id) + "')";
-            DataTable Dataset = IUD.FetchToDataBase();
+            DataTable Dt = IUD.FetchToDataBase();
 
-            for (int I = 0; I < Dataset.Rows.Count; I++)
+            for (int I = 0; I < Dt.Rows.Count; I++)
             {
-                PStu_HW.Stu_HW_Id = Dataset.Rows[I]["StuRet_H_W_ID"].ToString().Trim();
-                PStu_HW.Check_Text = Dataset.Rows[I]["Text"].ToString().Trim();
-                PStu_HW.Tech_Text = Dataset.Rows[I]["Tech_Text"].ToString().Trim();
+                PStu_HW.Stu_HW_Id = Dt.Rows[I]["StuRet_H_W_ID"].ToString().Trim();
+                PStu_HW.Check_Text = Dt.Rows[I]["Text"].ToString().Trim();
+                PStu_HW.Tech_Text = Dt.Rows[I]["Tech_Text"].ToString().Trim();
                 try
                 {
-                    PStu_HW.Check_Date = Convert.ToDateTime(Dataset.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
+                    PStu_HW.Check_Date = Convert.ToDateTime(Dt.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
                 }
                 catch(Exception ex) { }
                 finally
                 {
                     try
                     {
-                        PStu_HW.Tech_Date = Convert.ToDateTime(Dataset.Rows[I]["Tech_HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
+                        PStu_HW.Tech_Date = Convert.ToDateTime(Dt.Rows[I]["Tech_HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
                     }
                     catch(Exception ex) { }
                 }
 
-                if (!string.IsNullOrEmpty(Dataset.Rows[I]["BaseImage"].ToString()))
+                if (!string.IsNullOrEmpty(Dt.Rows[I]["BaseImage"].ToString()))
                 {
                     try
                     {
-                        String path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + ".jpg";
+                        String path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + ".jpg";
                         byte[] Img = File.ReadAllBytes(path);
-                        PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + ".jpg";
+                        PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + ".jpg";
                         PStu_HW.Check_BaseImage = Convert.ToBase64String(Img);
                         PStu_HW.Check_BaseImage = PStu_HW.Check_BaseImage.Replace('+', '-').Replace('/', '_').Replace('-', '+').Replace('_', '/');
                     }
                     catch(Exception ex)
                     {
-                        string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                        string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
                         PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png";
-                        byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                        PStu_HW.Check_BaseImage = Convert.ToBase64String(NoImgUrl);
+                        byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                        PStu_HW.Check_BaseImage = Convert.ToBase64String(NoImg);
                     }
                 }
                 else
                 {
-                    string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                    string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
                     PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png";
-                    byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                    PStu_HW.Check_BaseImage = Convert.ToBase64String(NoImgUrl);
+                    byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                    PStu_HW.Check_BaseImage = Convert.ToBase64String(NoImg);
                 }
 
-                if (!string.IsNullOrEmpty(Dataset.Rows[I]["Tech_BaseImage"].ToString()) && Dataset.Rows[I]["HFleg"].ToString() == "2")
+                if (!string.IsNullOrEmpty(Dt.Rows[I]["Tech_BaseImage"].ToString()) && Dt.Rows[I]["HFleg"].ToString() == "2")
                 {
                     try
                     {
-                        String path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+                        String path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
                         byte[] Img = File.ReadAllBytes(path);
-                        PStu_HW.Tech_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+                        PStu_HW.Tech_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
                         PStu_HW.Tech_BaseImage = Convert.ToBase64String(Img);
                         PStu_HW.Tech_BaseImage = PStu_HW.Tech_BaseImage.Replace('+', '-').Replace('/', '_').Replace('-', '+').Replace('_', '/');
                     }
                     catch (Exception ex)
                     {
-                        string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                        string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
                         PStu_HW.Tech_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png";
-                        byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                        PStu_HW.Tech_BaseImage = Convert.ToBase64String(NoImgUrl);
+                        byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                        PStu_HW.Tech_BaseImage = Convert.ToBase64String(NoImg);
                     }
                 }
                 else
                 {
-                    string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                    string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
                     PStu_HW.Tech_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png";
-                    byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                    PStu_HW.Tech_BaseImage = Convert.ToBase64String(NoImgUrl);
+                    byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                    PStu_HW.Tech_BaseImage = Convert.ToBase64String(NoImg);
                 }
 
             }
@@ -259,7 +259,7 @@ namespace RestService
         public Success StudentHomeworkChecked(P_StuHomeWork PStu_HW)
         {
             var httpRequestProp = (HttpRequestMessageProperty)OperationContext.Current.IncomingMessageProperties[HttpRequestMessageProperty.Name];
-            int PropertiesCount = httpRequestProp.Headers.Count;
+            int HeaderCount = httpRequestProp.Headers.Count;
             int PostValueLength = Convert.ToInt32(httpRequestProp.Headers["Content-Length"]);
 
             Success S = new Success();
@@ -270,7 +270,7 @@ namespace RestService
 
                 if (!string.IsNullOrEmpty(PStu_HW.Check_BaseImage))
                 {
-                    byte[] imageBytes = Convert.FromBase64String(PStu_HW.Check_BaseImage.ToString().Replace('-', '+').Replace('_', '/'));
+                    byte[] imageBytes = Convert.FromBase64String(PStu_HW.Check_BaseImage.Replace('-', '+').Replace('_', '/'));
                     FLeg = 2; string path = ResolveFileInFolder(@"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/", PStu_HW.Stu_HW_Id + "_R.jpg");
                     File.WriteAllBytes(path, imageBytes);
                     PStu_HW.Check_BaseImage = "True";
@@ -292,7 +292,7 @@ namespace RestService
             catch (Exception Exc)
             {
                 S.Status = "Faild";
-                S.Message = Exc.Message.ToString();
+                S.Message = Exc.Message;
             }
             finally
             {
@@ -306,27 +306,27 @@ namespace RestService
         {
             P_StuHomeWork PStu_HW = new P_StuHomeWork();
             IUD.Query = "SELECT StuRet_H_W_ID, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id) + "')";
-            DataTable Dataset = IUD.FetchToDataBase();
+            DataTable Dt = IUD.FetchToDataBase();
 
-            for (int I = 0; I < Dataset.Rows.Count; I++)
+            for (int I = 0; I < Dt.Rows.Count; I++)
             {
-                PStu_HW.Stu_HW_Id = Dataset.Rows[I]["StuRet_H_W_ID"].ToString().Trim();
-                PStu_HW.Check_Text = Dataset.Rows[I]["Tech_Text"].ToString().Trim();
+                PStu_HW.Stu_HW_Id = Dt.Rows[I]["StuRet_H_W_ID"].ToString().Trim();
+                PStu_HW.Check_Text = Dt.Rows[I]["Tech_Text"].ToString().Trim();
                 try
                 {
-                    PStu_HW.Check_Date = Convert.ToDateTime(Dataset.Rows[I]["Tech_HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
+                    PStu_HW.Check_Date = Convert.ToDateTime(Dt.Rows[I]["Tech_HWDate"].ToString()).ToString("dd-MMM-yyyy").Trim();
                 }
                 catch (Exception ex) { }
                 finally
                 {
                 }
 
-                if (!string.IsNullOrEmpty(Dataset.Rows[I]["Tech_BaseImage"].ToString()) && Dataset.Rows[I]["HFleg"].ToString() == "2")
+                if (!string.IsNullOrEmpty(Dt.Rows[I]["Tech_BaseImage"].ToString()) && Dt.Rows[I]["HFleg"].ToString() == "2")
                 {
-                    string path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+                    string path = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
                     byte[] Img = File.ReadAllBytes(path);
                     PStu_HW.Check_BaseImage = Convert.ToBase64String(Img).Replace('+', '-').Replace('/', '_');
-                    PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dataset.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+                    PStu_HW.Check_Url = "http://portal.schoolhub.example/HomeworkCheckStudents/" + Dt.Rows[I]["StuRet_H_W_ID"].ToString() + "_R.jpg";
 
                 }
                 else
@@ -344,20 +344,20 @@ namespace RestService
         [WebInvoke(Method = "GET", ResponseFormat = WebMessageFormat.Json, BodyStyle = WebMessageBodyStyle.Bare, UriTemplate = "GetASSIGNMENTDATA/H_W_ID={H_W_ID}")]
         public A_SENDASSIGNMENTDATA GetASSIGNMENTDATA(string H_W_ID)
         {
-            DataTable Dataset = new DataTable();
-            A_SENDASSIGNMENTDATA RSA = new A_SENDASSIGNMENTDATA();
+            DataTable Dt = new DataTable();
+            A_SENDASSIGNMENTDATA Assignment = new A_SENDASSIGNMENTDATA();
 
             String Query = "";
             string IdValue = H_W_ID;
             if (H_W_ID.Contains("V"))
             {
                 Query = "SELECT 'V' + CAST(VH_W_ID AS varchar) AS H_W_ID, SchoolId, ClassID, Section, Subject, VHWDate AS HWDate, NULL AS BaseImage, UPPER(REPLACE(FileEXT, '.', '')) AS Type, Title AS Text, FileName AS Url, Hyperlink As LinkUrl FROM  UploadVideoByApp WHERE (VH_W_ID = @Id)";
-                IdValue = H_W_ID.ToString().Replace("V", "");
+                IdValue = H_W_ID.Replace("V", "");
             }
             else if (H_W_ID.Contains("L"))
             {
                 Query = "SELECT 'L' + CAST(Live_ID AS varchar) AS H_W_ID, SchoolId, ClassID, Section, Subject, Live_Class_Date AS HWDate, NULL AS BaseImage, 'Live Class' AS Type, Title AS Text, '' AS Url, Stram_Url As LinkUrl FROM  OnlineLiveStream WHERE (Live_ID = @Id)";
-                IdValue = H_W_ID.ToString().Replace("L", "");
+                IdValue = H_W_ID.Replace("L", "");
             }
             else
             {
@@ -366,59 +366,59 @@ namespace RestService
             SqlDataAdapter SqlAdpt = new SqlDataAdapter(Query, con);
             SqlAdpt.SelectCommand.Parameters.AddWithValue("@Id", IdValue);
             con.Open();
-            SqlAdpt.Fill(Dataset);
+            SqlAdpt.Fill(Dt);
             con.Close();
-            for (int I = 0; I < Dataset.Rows.Count; I++)
+            for (int I = 0; I < Dt.Rows.Count; I++)
             {
-                RSA.H_W_ID = Dataset.Rows[I]["H_W_ID"].ToString().Trim();
-                RSA.SchoolId = Dataset.Rows[I]["SchoolId"].ToString().Trim();
-                RSA.ClassID = Dataset.Rows[I]["ClassID"].ToString().Trim();
-                RSA.Section = Dataset.Rows[I]["Section"].ToString().Trim();
+                Assignment.H_W_ID = Dt.Rows[I]["H_W_ID"].ToString().Trim();
+                Assignment.SchoolId = Dt.Rows[I]["SchoolId"].ToString().Trim();
+                Assignment.ClassID = Dt.Rows[I]["ClassID"].ToString().Trim();
+                Assignment.Section = Dt.Rows[I]["Section"].ToString().Trim();
 
-                RSA.Subject = Dataset.Rows[I]["Subject"].ToString().Trim();
-                RSA.Hyperlink = Dataset.Rows[I]["LinkUrl"].ToString().Trim();
-                RSA.Type = Dataset.Rows[I]["Type"].ToString().Trim();
-                RSA.Text = Dataset.Rows[I]["Text"].ToString().Trim().Replace("@123", "'");
-                RSA.HWDate = Convert.ToDateTime(Dataset.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy");
+                Assignment.Subject = Dt.Rows[I]["Subject"].ToString().Trim();
+                Assignment.Hyperlink = Dt.Rows[I]["LinkUrl"].ToString().Trim();
+                Assignment.Type = Dt.Rows[I]["Type"].ToString().Trim();
+                Assignment.Text = Dt.Rows[I]["Text"].ToString().Trim().Replace("@123", "'");
+                Assignment.HWDate = Convert.ToDateTime(Dt.Rows[I]["HWDate"].ToString()).ToString("dd-MMM-yyyy");
 
-                if (!string.IsNullOrEmpty(Dataset.Rows[I]["BaseImage"].ToString()) && !H_W_ID.Contains("V"))
+                if (!string.IsNullOrEmpty(Dt.Rows[I]["BaseImage"].ToString()) && !H_W_ID.Contains("V"))
                 {
                     try
                     {
-                        string path = @"C:\WebSites\SchoolHubPortal\Homework/" + Dataset.Rows[I]["H_W_ID"].ToString() + ".jpg";
+                        string path = @"C:\WebSites\SchoolHubPortal\Homework/" + Dt.Rows[I]["H_W_ID"].ToString() + ".jpg";
                         byte[] Img = File.ReadAllBytes(path);
-                        RSA.Url = "http://portal.schoolhub.example/Homework/" + Dataset.Rows[I]["H_W_ID"].ToString() + ".jpg";
-                        RSA.BaseImage = Convert.ToBase64String(Img);
-                        RSA.BaseImage = RSA.BaseImage.Replace('+', '-').Replace('/', '_');
+                        Assignment.Url = "http://portal.schoolhub.example/Homework/" + Dt.Rows[I]["H_W_ID"].ToString() + ".jpg";
+                        Assignment.BaseImage = Convert.ToBase64String(Img);
+                        Assignment.BaseImage = Assignment.BaseImage.Replace('+', '-').Replace('/', '_');
                     }
                     catch
                     {
-                        string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
-                        byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                        RSA.Url = "http://portal.schoolhub.example/Homework/NoDoc.png";
-                        RSA.BaseImage = Convert.ToBase64String(NoImgUrl);
+                        string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                        byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                        Assignment.Url = "http://portal.schoolhub.example/Homework/NoDoc.png";
+                        Assignment.BaseImage = Convert.ToBase64String(NoImg);
                     }
                 }
                 else if (H_W_ID.Contains("V"))
                 {
-                    RSA.Url = "http://portal.schoolhub.example/UploadVideoByApp/" + Dataset.Rows[I]["Url"].ToString().Trim();
+                    Assignment.Url = "http://portal.schoolhub.example/UploadVideoByApp/" + Dt.Rows[I]["Url"].ToString().Trim();
                 }
                 else if (H_W_ID.Contains("L"))
                 {
-                    string NoImg = @"C:\WebSites\SchoolHubApi\img/LiveClass.png";
-                    byte[] LiveClassUrl = File.ReadAllBytes(NoImg);
-                    RSA.Url = "http://portal.schoolhub.example/Homework/LiveClass.png";
-                    RSA.BaseImage = Convert.ToBase64String(LiveClassUrl);
+                    string LiveClassPath = @"C:\WebSites\SchoolHubApi\img/LiveClass.png";
+                    byte[] LiveClassImg = File.ReadAllBytes(LiveClassPath);
+                    Assignment.Url = "http://portal.schoolhub.example/Homework/LiveClass.png";
+                    Assignment.BaseImage = Convert.ToBase64String(LiveClassImg);
                 }
                 else
                 {
-                    string NoImg = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
-                    byte[] NoImgUrl = File.ReadAllBytes(NoImg);
-                    RSA.Url = "http://portal.schoolhub.example/Homework/NoDoc.png";
-                    RSA.BaseImage = Convert.ToBase64String(NoImgUrl);
+                    string NoImgPath = @"C:\WebSites\SchoolHubApi\img/NoDoc.png";
+                    byte[] NoImg = File.ReadAllBytes(NoImgPath);
+                    Assignment.Url = "http://portal.schoolhub.example/Homework/NoDoc.png";
+                    Assignment.BaseImage = Convert.ToBase64String(NoImg);
                 }
             }
-            return RSA;
+            return Assignment;
 
         }
 

@@ -175,7 +175,7 @@ namespace RestService
             Success objsucces = new Success();
             for (int i = 0; i < Stu_MarksUpdate.SubjectWiseStudentList.Count; i++)
             {
-                string grade4 = Grade(Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Obt.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Pra.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Act.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Orl.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Obt.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Pra.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Act.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Orl.ToString());
+                string grade = Grade(Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Obt.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Pra.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Act.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Orl.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Obt.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Pra.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Act.ToString(), Stu_MarksUpdate.SubjectWiseStudentList[i].Orl.ToString());
                 if (Stu_MarksUpdate.SubjectWiseStudentList[i].MAUTOID == "0")
                     IUD.result_Insert(Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Orl.ToString(), 
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Orl.ToString(), 
@@ -190,7 +190,7 @@ namespace RestService
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Obt.ToString(),
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Pra.ToString(),
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Pra.ToString(),    
-                        grade4.Substring(1), grade4.Substring(0, 1), 
+                        grade.Substring(1), grade.Substring(0, 1), 
                         Stu_MarksUpdate.SubjectWiseStudentList[i].TermId,
                         DateTime.Now.ToString("MMM"), 
                         Stu_MarksUpdate.SchoolId, 
@@ -215,7 +215,7 @@ namespace RestService
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Obt.ToString(),
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Max_Pra.ToString(),
                         Stu_MarksUpdate.SubjectWiseStudentList[i].Pra.ToString(),
-                        grade4.Substring(1), grade4.Substring(0, 1), 
+                        grade.Substring(1), grade.Substring(0, 1), 
                         Stu_MarksUpdate.SubjectWiseStudentList[i].TermId, 
                         DateTime.Now.ToString("MMM"),
                         Stu_MarksUpdate.SchoolId,
@@ -235,54 +235,54 @@ namespace RestService
 
         protected string Grade(string Max_Obt, string Max_Pra, string Max_Act, string Max_Orl, string Obt_Obt, string Obt_Pra, string Obt_Act, string Obt_Orl)
         {
-            string grade1 = "1E2";
+            string grade = "1E2";
 
             try
             {
                 int max = Convert.ToInt32(Max_Obt) + Convert.ToInt32(Max_Pra) + Convert.ToInt32(Max_Act) + Convert.ToInt32(Max_Orl);
                 int obt = Convert.ToInt32(Obt_Obt) + Convert.ToInt32(Obt_Pra) + Convert.ToInt32(Obt_Act) + Convert.ToInt32(Obt_Orl);
 
-                double per2 = (obt * 100) / max;
+                double percentage = (obt * 100) / max;
 
                 //*****For Grade*****
-                if (per2 > 90)
+                if (percentage > 90)
                 {
-                    grade1 = "0A1";
+                    grade = "0A1";
                 }
-                else if (per2 > 80)
+                else if (percentage > 80)
                 {
-                    grade1 = "0A2";
+                    grade = "0A2";
                 }
-                else if (per2 > 70)
+                else if (percentage > 70)
                 {
-                    grade1 = "0B1";
+                    grade = "0B1";
                 }
-                else if (per2 > 60)
+                else if (percentage > 60)
                 {
-                    grade1 = "0B2";
+                    grade = "0B2";
                 }
-                else if (per2 > 50)
+                else if (percentage > 50)
                 {
-                    grade1 = "0C1";
+                    grade = "0C1";
                 }
-                else if (per2 > 40)
+                else if (percentage > 40)
                 {
-                    grade1 = "0C2";
+                    grade = "0C2";
                 }
-                else if (per2 > 30)
+                else if (percentage > 30)
                 {
-                    if (per2 >= 33)
-                        grade1 = "0D";
+                    if (percentage >= 33)
+                        grade = "0D";
                     else
-                        grade1 = "1D";
+                        grade = "1D";
                 }
-                else if (per2 > 20)
+                else if (percentage > 20)
                 {
-                    grade1 = "1E1";
+                    grade = "1E1";
                 }
                 else
                 {
-                    grade1 = "1E2";
+                    grade = "1E2";
                 }
 
             }
@@ -292,7 +292,7 @@ namespace RestService
 
             }
 
-            return grade1;
+            return grade;
         }
         #endregion POST SubjectWiseMarks
 
@@ -318,34 +318,34 @@ namespace RestService
                 }
             }
 
-            List<A_Notification> ArrPais = new List<A_Notification>();
-            string EmpSQLstr = "SELECT Student.Contact_No,Student.StudentId, 'False' AS IsPresent, Student.Student_name,  Student.ScholarNo, Student.DateOfAdmission, Student.Roll_No, Student.DOB, Student.MCSID, Student.Section, MasterClass.Class_Name AS ClassName, tbl_college.Clg_Name FROM  MasterClass INNER JOIN Master_Class_Stream ON MasterClass.Class_Code = Master_Class_Stream.Class_Code INNER JOIN  MasterStream ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code INNER JOIN Student INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId ON Master_Class_Stream.Class_Stre_Code = Student.MCSID ";
+            List<A_Notification> ArrStudents = new List<A_Notification>();
+            string SQLstr = "SELECT Student.Contact_No,Student.StudentId, 'False' AS IsPresent, Student.Student_name,  Student.ScholarNo, Student.DateOfAdmission, Student.Roll_No, Student.DOB, Student.MCSID, Student.Section, MasterClass.Class_Name AS ClassName, tbl_college.Clg_Name FROM  MasterClass INNER JOIN Master_Class_Stream ON MasterClass.Class_Code = Master_Class_Stream.Class_Code INNER JOIN  MasterStream ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code INNER JOIN Student INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId ON Master_Class_Stream.Class_Stre_Code = Student.MCSID ";
             if (ClassID.ToString() != "0")
             {
-                if (EmpSQLstr.Contains("where"))
+                if (SQLstr.Contains("where"))
                 {
-                    EmpSQLstr += " and Student.MCSID ='" + SqlText(ClassID) + "'  ";
+                    SQLstr += " and Student.MCSID ='" + SqlText(ClassID) + "'  ";
                 }
                 else
                 {
-                    EmpSQLstr += "where Student.MCSID ='" + SqlText(ClassID) + "' ";
+                    SQLstr += "where Student.MCSID ='" + SqlText(ClassID) + "' ";
                 }
             }
             if (Section.ToString() != "0")
             {
-                if (EmpSQLstr.Contains("where"))
+                if (SQLstr.Contains("where"))
                 {
-                    EmpSQLstr += " and Student.Section ='" + SqlText(Section) + "'  ";
+                    SQLstr += " and Student.Section ='" + SqlText(Section) + "'  ";
                 }
                 else
                 {
-                    EmpSQLstr += "where Student.Section ='" + SqlText(Section) + "' ";
+                    SQLstr += "where Student.Section ='" + SqlText(Section) + "' ";
                 }
             }
 
-            EmpSQLstr += (EmpSQLstr.Contains("where") ? " AND" : " where") + " ((tbl_college.Clg_Code = '" + SqlText(SchoolId) + "') OR (tbl_college.ClgId = '" + SqlText(SchoolId) + "')) ORDER BY CAST(ISNULL(Student.Roll_No, 0) AS int)";
+            SQLstr += (SQLstr.Contains("where") ? " AND" : " where") + " ((tbl_college.Clg_Code = '" + SqlText(SchoolId) + "') OR (tbl_college.ClgId = '" + SqlText(SchoolId) + "')) ORDER BY CAST(ISNULL(Student.Roll_No, 0) AS int)";
          
-            IUD.Query = EmpSQLstr;
+            IUD.Query = SQLstr;
 
             DataTable dtStuLIst = IUD.FetchToDataBase();
             for (int i = 0; i < dtStuLIst.Rows.Count; i++)
@@ -367,9 +367,9 @@ namespace RestService
                 Stu.RollNo = dtStuLIst.Rows[i]["Roll_No"].ToString().Trim();
                 Stu.RegNo = dtStuLIst.Rows[i]["ScholarNo"].ToString().Trim();
 
-                ArrPais.Add(Stu);
+                ArrStudents.Add(Stu);
             }
-            return ArrPais.ToArray();
+            return ArrStudents.ToArray();
 
         }
         #endregion
@@ -448,7 +448,7 @@ namespace RestService
             catch (Exception ex)
             {
                 objsucces.Status = "Faild";
-                objsucces.Message = ex.Message.ToString();
+                objsucces.Message = ex.Message;
                 objsucces.Id = "";
             }
             finally

@@ -50,7 +50,7 @@ namespace RestService
             catch (Exception ex)
             {
                 sucessmsg.Status = "Failed";
-                sucessmsg.Message = ex.Message.ToString();
+                sucessmsg.Message = ex.Message;
             }
             finally
             {
@@ -127,7 +127,7 @@ namespace RestService
             catch (Exception ex)
             {
                 sucessmsg.Status = "Failed";
-                sucessmsg.Message = ex.Message.ToString();
+                sucessmsg.Message = ex.Message;
             }
             finally
             {
@@ -166,7 +166,7 @@ namespace RestService
             catch (Exception ex)
             {
                 sucessmsg.Status = "Failed";
-                sucessmsg.Message = ex.Message.ToString();
+                sucessmsg.Message = ex.Message;
             }
             finally
             {
@@ -195,13 +195,13 @@ namespace RestService
             try
             {
 
-                string Base64image = "";
+                string filePath = "";
                 if (data.Base64 != null)
                 {
                     byte[] b = new byte[data.Base64.Length];
                     b = Convert.FromBase64String(data.Base64);
-                    Base64image = "/HomeWorkPhoto/" + FileNamePart(data.SchoolId) + "_" + FileNamePart(data.ClassCode.Split(',')[0]) + "_" + FileNamePart(data.SectionCode.Split(',')[0]) +"_"+ FileNamePart(data.SubjectCode) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
-                    string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + Base64image);
+                    filePath = "/HomeWorkPhoto/" + FileNamePart(data.SchoolId) + "_" + FileNamePart(data.ClassCode.Split(',')[0]) + "_" + FileNamePart(data.SectionCode.Split(',')[0]) +"_"+ FileNamePart(data.SubjectCode) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".jpg";
+                    string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + filePath);
                     if (File.Exists(fileName))
                     {
                         File.Delete(fileName);
@@ -218,7 +218,7 @@ namespace RestService
 
                 DateTime start_date = DateTime.ParseExact(data.Assignment_Date.Split('|')[0], "dd/MM/yyyy", CultureInfo.InvariantCulture);
                 DateTime end_date = DateTime.ParseExact(data.Assignment_Date.Split('|')[1], "dd/MM/yyyy", CultureInfo.InvariantCulture);
-                data.Object_Path = Base64image;
+                data.Object_Path = filePath;
                 data.Publish_Status = "0";
                 data.request_header = headerCollection.ToString();
 
@@ -273,7 +273,7 @@ namespace RestService
             catch (Exception ex)
             {
                 suc.Status = "Faild";
-                suc.Message = ex.Message.ToString();
+                suc.Message = ex.Message;
                 suc.Id = "";
             }
             finally
@@ -286,34 +286,34 @@ namespace RestService
         public HomeWorkAssignment[] GetAssignmentDataForSchool(string SchoolId, string ClassID, string Section, string SubjectId, string AssignmentDate, string UserId)
         {
             _Database database = new _Database();
-            DataTable ds6 = new DataTable();
+            DataTable dtAssignment = new DataTable();
 
             List<HomeWorkAssignment> list = new List<HomeWorkAssignment>();
             try
             {
                 
-                ds6 = database.getAssignmentDataForSchool(SchoolId, ClassID, Section, SubjectId, AssignmentDate, UserId);
-                for (int i = 0; i < ds6.Rows.Count; i++)
+                dtAssignment = database.getAssignmentDataForSchool(SchoolId, ClassID, Section, SubjectId, AssignmentDate, UserId);
+                for (int i = 0; i < dtAssignment.Rows.Count; i++)
                 {
 
                     HomeWorkAssignment obj = new HomeWorkAssignment();
-                    obj.HWID = ds6.Rows[i]["HWID"].ToString();
-                    obj.SchoolId = ds6.Rows[i]["SchoolId"].ToString();
-                    obj.ClassCode = ds6.Rows[i]["ClassCode"].ToString();
-                    obj.ClassName = ds6.Rows[i]["ClassName"].ToString();
-                    obj.SectionCode = ds6.Rows[i]["SectionCode"].ToString();
-                    obj.SectionName = ds6.Rows[i]["SectionName"].ToString();
-                    obj.SubjectCode = ds6.Rows[i]["SubjectCode"].ToString();
-                    obj.SubjectName = ds6.Rows[i]["SubjectName"].ToString();
-                    obj.Assignment_Date = Convert.ToDateTime(ds6.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
-                    obj.Object_Type = ds6.Rows[i]["Object_Type"].ToString();
-                    obj.Object_Path = ds6.Rows[i]["Object_Path"].ToString();
-                    obj.Title = ds6.Rows[i]["Title"].ToString();
-                    obj.Hyperlink_Url = ds6.Rows[i]["Hyperlink_Url"].ToString();
-                    obj.Remark = ds6.Rows[i]["Remark"].ToString();
-                    obj.Publish_Status = ds6.Rows[i]["Publish_Status"].ToString();
-                    obj.Publish_Status_Title = ((ds6.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
-                    obj.Active_Status = ds6.Rows[i]["Active_Status"].ToString();
+                    obj.HWID = dtAssignment.Rows[i]["HWID"].ToString();
+                    obj.SchoolId = dtAssignment.Rows[i]["SchoolId"].ToString();
+                    obj.ClassCode = dtAssignment.Rows[i]["ClassCode"].ToString();
+                    obj.ClassName = dtAssignment.Rows[i]["ClassName"].ToString();
+                    obj.SectionCode = dtAssignment.Rows[i]["SectionCode"].ToString();
+                    obj.SectionName = dtAssignment.Rows[i]["SectionName"].ToString();
+                    obj.SubjectCode = dtAssignment.Rows[i]["SubjectCode"].ToString();
+                    obj.SubjectName = dtAssignment.Rows[i]["SubjectName"].ToString();
+                    obj.Assignment_Date = Convert.ToDateTime(dtAssignment.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
+                    obj.Object_Type = dtAssignment.Rows[i]["Object_Type"].ToString();
+                    obj.Object_Path = dtAssignment.Rows[i]["Object_Path"].ToString();
+                    obj.Title = dtAssignment.Rows[i]["Title"].ToString();
+                    obj.Hyperlink_Url = dtAssignment.Rows[i]["Hyperlink_Url"].ToString();
+                    obj.Remark = dtAssignment.Rows[i]["Remark"].ToString();
+                    obj.Publish_Status = dtAssignment.Rows[i]["Publish_Status"].ToString();
+                    obj.Publish_Status_Title = ((dtAssignment.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
+                    obj.Active_Status = dtAssignment.Rows[i]["Active_Status"].ToString();
                     list.Add(obj);
                 }
 
@@ -367,7 +367,7 @@ namespace RestService
             catch (Exception ex)
             {
                 suc.Status = "Faild";
-                suc.Message = ex.Message.ToString();
+                suc.Message = ex.Message;
                 suc.Id = "";
             }
             finally
@@ -384,48 +384,48 @@ namespace RestService
         public HomeWorkAssignment[] GetAssignmentDataForStudent(string SchoolId, string StudentId, string AssignmentDate, string UserId)
         {
             _Database database = new _Database();
-            DataTable ds6 = new DataTable();
+            DataTable dtAssignment = new DataTable();
 
             List<HomeWorkAssignment> list = new List<HomeWorkAssignment>();
             try
             {
 
-                ds6 = database.getAssignmentDataForStudent(SchoolId, StudentId, AssignmentDate, UserId);
-                for (int i = 0; i < ds6.Rows.Count; i++)
+                dtAssignment = database.getAssignmentDataForStudent(SchoolId, StudentId, AssignmentDate, UserId);
+                for (int i = 0; i < dtAssignment.Rows.Count; i++)
                 {
 
                     HomeWorkAssignment obj = new HomeWorkAssignment();
-                    obj.SHWID = ds6.Rows[i]["SHWID"].ToString();
-                    obj.HWID = ds6.Rows[i]["HWID"].ToString();
-                    obj.SchoolId = ds6.Rows[i]["SchoolId"].ToString();
-                    obj.ClassCode = ds6.Rows[i]["ClassCode"].ToString();
-                    obj.ClassName = ds6.Rows[i]["ClassName"].ToString();
-                    obj.SectionCode = ds6.Rows[i]["SectionCode"].ToString();
-                    obj.SectionName = ds6.Rows[i]["SectionName"].ToString();
-                    obj.SubjectCode = ds6.Rows[i]["SubjectCode"].ToString();
-                    obj.SubjectName = ds6.Rows[i]["SubjectName"].ToString();
-                    obj.Assignment_Date = Convert.ToDateTime(ds6.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
-                    obj.Object_Type = ds6.Rows[i]["Object_Type"].ToString();
-                    obj.Object_Path = ds6.Rows[i]["Object_Path"].ToString();
-                    obj.Title = ds6.Rows[i]["Title"].ToString();
-                    obj.Hyperlink_Url = ds6.Rows[i]["Hyperlink_Url"].ToString();
-                    obj.Remark = ds6.Rows[i]["Remark"].ToString();
-                    obj.Publish_Status = ds6.Rows[i]["Publish_Status"].ToString();
-                    obj.Publish_Status_Title = ((ds6.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
-                    obj.Active_Status = ds6.Rows[i]["Active_Status"].ToString();
-                    obj.StudentId = ds6.Rows[i]["StudentId"].ToString();
-                    obj.StudentName = ds6.Rows[i]["StudentName"].ToString();
-                    obj.Checked_Date = ds6.Rows[i]["Checked_Date"].ToString();
-                    obj.Checked_Status = ds6.Rows[i]["Checked_Status"].ToString();
-                    obj.Checked_Remark = ds6.Rows[i]["Checked_Remark"].ToString();
+                    obj.SHWID = dtAssignment.Rows[i]["SHWID"].ToString();
+                    obj.HWID = dtAssignment.Rows[i]["HWID"].ToString();
+                    obj.SchoolId = dtAssignment.Rows[i]["SchoolId"].ToString();
+                    obj.ClassCode = dtAssignment.Rows[i]["ClassCode"].ToString();
+                    obj.ClassName = dtAssignment.Rows[i]["ClassName"].ToString();
+                    obj.SectionCode = dtAssignment.Rows[i]["SectionCode"].ToString();
+                    obj.SectionName = dtAssignment.Rows[i]["SectionName"].ToString();
+                    obj.SubjectCode = dtAssignment.Rows[i]["SubjectCode"].ToString();
+                    obj.SubjectName = dtAssignment.Rows[i]["SubjectName"].ToString();
+                    obj.Assignment_Date = Convert.ToDateTime(dtAssignment.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
+                    obj.Object_Type = dtAssignment.Rows[i]["Object_Type"].ToString();
+                    obj.Object_Path = dtAssignment.Rows[i]["Object_Path"].ToString();
+                    obj.Title = dtAssignment.Rows[i]["Title"].ToString();
+                    obj.Hyperlink_Url = dtAssignment.Rows[i]["Hyperlink_Url"].ToString();
+                    obj.Remark = dtAssignment.Rows[i]["Remark"].ToString();
+                    obj.Publish_Status = dtAssignment.Rows[i]["Publish_Status"].ToString();
+                    obj.Publish_Status_Title = ((dtAssignment.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
+                    obj.Active_Status = dtAssignment.Rows[i]["Active_Status"].ToString();
+                    obj.StudentId = dtAssignment.Rows[i]["StudentId"].ToString();
+                    obj.StudentName = dtAssignment.Rows[i]["StudentName"].ToString();
+                    obj.Checked_Date = dtAssignment.Rows[i]["Checked_Date"].ToString();
+                    obj.Checked_Status = dtAssignment.Rows[i]["Checked_Status"].ToString();
+                    obj.Checked_Remark = dtAssignment.Rows[i]["Checked_Remark"].ToString();
 
-                    obj.Submitted_Object_Type = ds6.Rows[i]["Submitted_Object_Type"].ToString();
-                    obj.Submitted_Object_Path = ds6.Rows[i]["Submitted_Object_Path"].ToString();
-                    obj.Submitted_Title = ds6.Rows[i]["Submitted_Title"].ToString();
-                    obj.Submitted_Remark = ds6.Rows[i]["Submitted_Remark"].ToString();
-                    obj.Submitted_Date = ds6.Rows[i]["Submitted_Date"].ToString();
-                    obj.Submitted_Status = ds6.Rows[i]["Submitted_Status"].ToString();
-                    obj.Status_Text = ds6.Rows[i]["Status_Text"].ToString();
+                    obj.Submitted_Object_Type = dtAssignment.Rows[i]["Submitted_Object_Type"].ToString();
+                    obj.Submitted_Object_Path = dtAssignment.Rows[i]["Submitted_Object_Path"].ToString();
+                    obj.Submitted_Title = dtAssignment.Rows[i]["Submitted_Title"].ToString();
+                    obj.Submitted_Remark = dtAssignment.Rows[i]["Submitted_Remark"].ToString();
+                    obj.Submitted_Date = dtAssignment.Rows[i]["Submitted_Date"].ToString();
+                    obj.Submitted_Status = dtAssignment.Rows[i]["Submitted_Status"].ToString();
+                    obj.Status_Text = dtAssignment.Rows[i]["Status_Text"].ToString();
 
                     list.Add(obj);
                 }
@@ -496,7 +496,7 @@ namespace RestService
             catch (Exception ex)
             {
                 suc.Status = "Faild";
-                suc.Message = ex.Message.ToString();
+                suc.Message = ex.Message;
                 suc.Id = "";
             }
             finally
@@ -510,48 +510,48 @@ namespace RestService
         public HomeWorkAssignment[] GetAssignmentDataSubmittedByStudent(string SchoolId, string HWID, string UserId)
         {
             _Database database = new _Database();
-            DataTable ds6 = new DataTable();
+            DataTable dtAssignment = new DataTable();
 
             List<HomeWorkAssignment> list = new List<HomeWorkAssignment>();
             try
             {
 
-                ds6 = database.getAssignmentDataSubmittedByStudent(SchoolId, HWID, UserId);
-                for (int i = 0; i < ds6.Rows.Count; i++)
+                dtAssignment = database.getAssignmentDataSubmittedByStudent(SchoolId, HWID, UserId);
+                for (int i = 0; i < dtAssignment.Rows.Count; i++)
                 {
 
                     HomeWorkAssignment obj = new HomeWorkAssignment();
-                    obj.SHWID = ds6.Rows[i]["SHWID"].ToString();
-                    obj.HWID = ds6.Rows[i]["HWID"].ToString();
-                    obj.SchoolId = ds6.Rows[i]["SchoolId"].ToString();
-                    obj.ClassCode = ds6.Rows[i]["ClassCode"].ToString();
-                    obj.ClassName = ds6.Rows[i]["ClassName"].ToString();
-                    obj.SectionCode = ds6.Rows[i]["SectionCode"].ToString();
-                    obj.SectionName = ds6.Rows[i]["SectionName"].ToString();
-                    obj.SubjectCode = ds6.Rows[i]["SubjectCode"].ToString();
-                    obj.SubjectName = ds6.Rows[i]["SubjectName"].ToString();
-                    obj.Assignment_Date = Convert.ToDateTime(ds6.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
-                    obj.Object_Type = ds6.Rows[i]["Object_Type"].ToString();
-                    obj.Object_Path = ds6.Rows[i]["Object_Path"].ToString();
-                    obj.Title = ds6.Rows[i]["Title"].ToString();
-                    obj.Hyperlink_Url = ds6.Rows[i]["Hyperlink_Url"].ToString();
-                    obj.Remark = ds6.Rows[i]["Remark"].ToString();
-                    obj.Publish_Status = ds6.Rows[i]["Publish_Status"].ToString();
-                    obj.Publish_Status_Title = ((ds6.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
-                    obj.Active_Status = ds6.Rows[i]["Active_Status"].ToString();
-                    obj.StudentId = ds6.Rows[i]["StudentId"].ToString();
-                    obj.StudentName = ds6.Rows[i]["StudentName"].ToString();
-                    obj.Checked_Date = ds6.Rows[i]["Checked_Date"].ToString();
-                    obj.Checked_Status = ds6.Rows[i]["Checked_Status"].ToString();
-                    obj.Checked_Remark = ds6.Rows[i]["Checked_Remark"].ToString();
+                    obj.SHWID = dtAssignment.Rows[i]["SHWID"].ToString();
+                    obj.HWID = dtAssignment.Rows[i]["HWID"].ToString();
+                    obj.SchoolId = dtAssignment.Rows[i]["SchoolId"].ToString();
+                    obj.ClassCode = dtAssignment.Rows[i]["ClassCode"].ToString();
+                    obj.ClassName = dtAssignment.Rows[i]["ClassName"].ToString();
+                    obj.SectionCode = dtAssignment.Rows[i]["SectionCode"].ToString();
+                    obj.SectionName = dtAssignment.Rows[i]["SectionName"].ToString();
+                    obj.SubjectCode = dtAssignment.Rows[i]["SubjectCode"].ToString();
+                    obj.SubjectName = dtAssignment.Rows[i]["SubjectName"].ToString();
+                    obj.Assignment_Date = Convert.ToDateTime(dtAssignment.Rows[i]["Assignment_Date"]).ToString("dd-MMM-yyyy");
+                    obj.Object_Type = dtAssignment.Rows[i]["Object_Type"].ToString();
+                    obj.Object_Path = dtAssignment.Rows[i]["Object_Path"].ToString();
+                    obj.Title = dtAssignment.Rows[i]["Title"].ToString();
+                    obj.Hyperlink_Url = dtAssignment.Rows[i]["Hyperlink_Url"].ToString();
+                    obj.Remark = dtAssignment.Rows[i]["Remark"].ToString();
+                    obj.Publish_Status = dtAssignment.Rows[i]["Publish_Status"].ToString();
+                    obj.Publish_Status_Title = ((dtAssignment.Rows[i]["Publish_Status"].ToString() == "1") ? "PUBLISHED" : "-");
+                    obj.Active_Status = dtAssignment.Rows[i]["Active_Status"].ToString();
+                    obj.StudentId = dtAssignment.Rows[i]["StudentId"].ToString();
+                    obj.StudentName = dtAssignment.Rows[i]["StudentName"].ToString();
+                    obj.Checked_Date = dtAssignment.Rows[i]["Checked_Date"].ToString();
+                    obj.Checked_Status = dtAssignment.Rows[i]["Checked_Status"].ToString();
+                    obj.Checked_Remark = dtAssignment.Rows[i]["Checked_Remark"].ToString();
 
-                    obj.Submitted_Object_Type = ds6.Rows[i]["Submitted_Object_Type"].ToString();
-                    obj.Submitted_Object_Path = ds6.Rows[i]["Submitted_Object_Path"].ToString();
-                    obj.Submitted_Title = ds6.Rows[i]["Submitted_Title"].ToString();
-                    obj.Submitted_Remark = ds6.Rows[i]["Submitted_Remark"].ToString();
-                    obj.Submitted_Date = ds6.Rows[i]["Submitted_Date"].ToString();
-                    obj.Submitted_Status = ds6.Rows[i]["Submitted_Status"].ToString();
-                    obj.Status_Text = ds6.Rows[i]["Status_Text"].ToString();
+                    obj.Submitted_Object_Type = dtAssignment.Rows[i]["Submitted_Object_Type"].ToString();
+                    obj.Submitted_Object_Path = dtAssignment.Rows[i]["Submitted_Object_Path"].ToString();
+                    obj.Submitted_Title = dtAssignment.Rows[i]["Submitted_Title"].ToString();
+                    obj.Submitted_Remark = dtAssignment.Rows[i]["Submitted_Remark"].ToString();
+                    obj.Submitted_Date = dtAssignment.Rows[i]["Submitted_Date"].ToString();
+                    obj.Submitted_Status = dtAssignment.Rows[i]["Submitted_Status"].ToString();
+                    obj.Status_Text = dtAssignment.Rows[i]["Status_Text"].ToString();
 
                     list.Add(obj);
                 }
@@ -602,7 +602,7 @@ namespace RestService
             catch (Exception ex)
             {
                 suc.Status = "Faild";
-                suc.Message = ex.Message.ToString();
+                suc.Message = ex.Message;
                 suc.Id = "";
             }
             finally
@@ -670,7 +670,7 @@ namespace RestService
             catch (Exception ex)
             {
                 suc.Status = "Faild";
-                suc.Message = ex.Message.ToString();
+                suc.Message = ex.Message;
                 suc.Id = "";
             }
             finally

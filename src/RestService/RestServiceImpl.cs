@@ -222,10 +222,7 @@ namespace RestService
                         thumbnail.Dispose();
                         img.Dispose();
                         ms.Dispose();
-                        String Strphoto = Convert.ToBase64String(imag, 0, imag.Length);
-
-
-                        ob.Photo = Strphoto;
+                        ob.Photo = Convert.ToBase64String(imag, 0, imag.Length);
                     }
                     catch
                     {

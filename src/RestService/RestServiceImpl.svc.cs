@@ -31,17 +31,17 @@ namespace RestService
 			}
 
 
-			int FleyBit = 0;
-			DataTable dtFleyBit = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+			int Visible = 0;
+			DataTable dtHWByPass = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
 				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)", QueryParameter("@SchoolId", imageData.SchoolId));
-			if (dtFleyBit.Rows.Count > 0)
+			if (dtHWByPass.Rows.Count > 0)
 			{
-				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
+				if (dtHWByPass.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
 				{
-					FleyBit = 1;
+					Visible = 1;
 				}
 				else {
-					FleyBit = 0;
+					Visible = 0;
 				}
 			}
 
@@ -86,46 +86,46 @@ namespace RestService
 
 
 
-				if (imageData.Section.ToString() == "0" && !imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				if (imageData.Section.ToString() == "0" && !imageData.Section.Contains("::") && !imageData.ClassID.Contains("::"))
 				{
 					DataTable dtSectionWise = FetchWithParameters("SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
 										" Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = @SchoolId) AND (Student.MCSID = @ClassID)", QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@ClassID", imageData.ClassID));
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
-						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, Visible, UserId, Password, Version, PhoneNo, UserAgent);
 
 						j = j + 1;
 					}
 
 				}
-				else if (imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				else if (imageData.Section.Contains("::") && !imageData.ClassID.Contains("::"))
 				{
-					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
+					string[] SectionList = imageData.Section.Replace("::", ":").Split(':');
 					for (int RS = 0; RS < SectionList.Length; RS++)
 					{
-						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[RS].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[RS], imageData.Subject, Visible, UserId, Password, Version, PhoneNo, UserAgent);
 
 					}
 
 				}
-				else if (imageData.ClassID.ToString().Contains("::"))
+				else if (imageData.ClassID.Contains("::"))
 				{
 					string[] ClassList = imageData.ClassID.Replace("::", ",").Split(',');
 					for (int RS = 0; RS < ClassList.Length; RS++)
 					{
 						if (RS == 0)
-							imageData.ClassID = "'" + ClassList[RS].ToString() + "'";
+							imageData.ClassID = "'" + ClassList[RS] + "'";
 						else
-							imageData.ClassID = imageData.ClassID + ",'" + ClassList[RS].ToString() + "'";
+							imageData.ClassID = imageData.ClassID + ",'" + ClassList[RS] + "'";
 					}
 					string[] SectionList = imageData.Section.Replace("::", ",").Split(',');
 					for (int RS = 0; RS < SectionList.Length; RS++)
 					{
 						if (RS == 0)
-							imageData.Section = SectionList[RS].ToString();
+							imageData.Section = SectionList[RS];
 						else
-							imageData.Section = imageData.Section + "," + SectionList[RS].ToString();
+							imageData.Section = imageData.Section + "," + SectionList[RS];
 					}
 
 					List<SqlParameter> classParameters = new List<SqlParameter> { QueryParameter("@SchoolId", imageData.SchoolId), QueryParameter("@Subject", imageData.Subject) };
@@ -147,13 +147,13 @@ namespace RestService
 
 					for (int RS = 0; RS < dtMCSID.Rows.Count; RS++)
 					{
-						i = InsertHomeworkSection(imageData, dtMCSID.Rows[RS]["MCSID"].ToString(), dtMCSID.Rows[RS]["SectionID"].ToString(), dtMCSID.Rows[RS]["SubjectId"].ToString(), FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, dtMCSID.Rows[RS]["MCSID"].ToString(), dtMCSID.Rows[RS]["SectionID"].ToString(), dtMCSID.Rows[RS]["SubjectId"].ToString(), Visible, UserId, Password, Version, PhoneNo, UserAgent);
 
 					}
 				}
 				else
 				{
-					i = InsertHomeworkSection(imageData, imageData.ClassID, imageData.Section, imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+					i = InsertHomeworkSection(imageData, imageData.ClassID, imageData.Section, imageData.Subject, Visible, UserId, Password, Version, PhoneNo, UserAgent);
 				}
 
 				if (i != 0)
@@ -187,7 +187,7 @@ namespace RestService
 			catch (Exception e)
 			{
 				a.Status = "Faild";
-				a.Message = e.Message.ToString();
+				a.Message = e.Message;
 				a.Id = "";
 			}
 
@@ -202,7 +202,7 @@ namespace RestService
 		/// <summary>
 		/// One homework row of imageData for one class, section and subject.
 		/// </summary>
-		private int InsertHomeworkSection(PictureData imageData, string ClassID, string Section, string Subject, int FleyBit, string UserId, string Password, string Version, string PhoneNo, string UserAgent)
+		private int InsertHomeworkSection(PictureData imageData, string ClassID, string Section, string Subject, int Visible, string UserId, string Password, string Version, string PhoneNo, string UserAgent)
 		{
 			return ExecuteWithParameters("INSERT INTO HomeWork_Class_DateWise (SchoolId, ClassID, Section, Subject, Type, Text, LinkUrl, BaseImage, HWDate, USER_ID, PASSWORD, VERSION, PHONE_NO, User_Agent, Visible) " +
 				"VALUES (@SchoolId, @ClassID, @Section, @Subject, @Type, @Text, @LinkUrl, @BaseImage, @HWDate, @USER_ID, @PASSWORD, @VERSION, @PHONE_NO, @User_Agent, @Visible)",
@@ -210,7 +210,7 @@ namespace RestService
 				QueryParameter("@Subject", Subject), QueryParameter("@Type", imageData.Type), QueryParameter("@Text", imageData.Text.Replace("'", "@123")),
 				QueryParameter("@LinkUrl", imageData.Hyperlink), QueryParameter("@BaseImage", imageData.Base64), QueryParameter("@HWDate", imageData.HWDate),
 				QueryParameter("@USER_ID", UserId), QueryParameter("@PASSWORD", Password), QueryParameter("@VERSION", Version),
-				QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", FleyBit));
+				QueryParameter("@PHONE_NO", PhoneNo), QueryParameter("@User_Agent", UserAgent), QueryParameter("@Visible", Visible));
 		}
 
 		[WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "SENDASSIGNMENTDATABYFORMDATA")]
@@ -231,18 +231,18 @@ namespace RestService
 			}
 
 
-			int FleyBit = 0;
-			DataTable dtFleyBit = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
+			int Visible = 0;
+			DataTable dtHWByPass = FetchWithParameters("SELECT MobileByHomeWork.HWByPass, tbl_college.Clg_Code FROM MobileByHomeWork INNER JOIN " +
 				 " tbl_college ON MobileByHomeWork.ClgId = tbl_college.ClgId WHERE  (tbl_college.Clg_Code = @SchoolId)", QueryParameter("@SchoolId", imageData.SchoolId));
-			if (dtFleyBit.Rows.Count > 0)
+			if (dtHWByPass.Rows.Count > 0)
 			{
-				if (dtFleyBit.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
+				if (dtHWByPass.Rows[0]["HWByPass"].ToString().ToUpper() == "TRUE")
 				{
-					FleyBit = 1;
+					Visible = 1;
 				}
 				else
 				{
-					FleyBit = 0;
+					Visible = 0;
 				}
 			}
 
@@ -290,18 +290,18 @@ namespace RestService
 					int j = 0;
 					while (j < dtSectionWise.Rows.Count)
 					{
-						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, dtSectionWise.Rows[j]["SectionID"].ToString(), imageData.Subject, Visible, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
 				}
-				else if (imageData.Section.ToString().Contains("::") && !imageData.ClassID.ToString().Contains("::"))
+				else if (imageData.Section.Contains("::") && !imageData.ClassID.Contains("::"))
 				{
-					string[] SectionList = imageData.Section.ToString().Replace("::", ":").Split(':');
+					string[] SectionList = imageData.Section.Replace("::", ":").Split(':');
 					int j = 0;
 					while (j < SectionList.Length)
 					{
-						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[j], imageData.Subject, FleyBit, UserId, Password, Version, PhoneNo, UserAgent);
+						i = InsertHomeworkSection(imageData, imageData.ClassID, SectionList[j], imageData.Subject, Visible, UserId, Password, Version, PhoneNo, UserAgent);
 						j = j + 1;
 					}
 
@@ -340,7 +340,7 @@ namespace RestService
 			catch (Exception e)
 			{
 				a.Status = "Faild";
-				a.Message = e.Message.ToString();
+				a.Message = e.Message;
 				a.Id = "";
 			}
 
@@ -357,32 +357,32 @@ namespace RestService
 			String B64 = "";
 
 			IUD.Query = @"SELECT H_W_ID FROM HomeWork_Class_DateWise Where (HFleg = 0) Order By H_W_ID DESC";
-			DataTable Rows = IUD.FetchToDataBase();
-			for (int i = 0; i < Rows.Rows.Count; i++)
+			DataTable dtPending = IUD.FetchToDataBase();
+			for (int i = 0; i < dtPending.Rows.Count; i++)
 			{
 				try
 				{
-					IUD.Query = @"SELECT BaseImage, H_W_ID FROM HomeWork_Class_DateWise Where (H_W_ID=" + Rows.Rows[i]["H_W_ID"].ToString() + ") ";
-					DataTable DRows = IUD.FetchToDataBase();
+					IUD.Query = @"SELECT BaseImage, H_W_ID FROM HomeWork_Class_DateWise Where (H_W_ID=" + dtPending.Rows[i]["H_W_ID"].ToString() + ") ";
+					DataTable dtImage = IUD.FetchToDataBase();
 
-					B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+					B64 = dtImage.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
 
-					if (!String.IsNullOrEmpty(B64) && DRows.Rows.Count>0 && DRows.Rows[0]["BaseImage"].ToString() != "True")
+					if (!String.IsNullOrEmpty(B64) && dtImage.Rows.Count>0 && dtImage.Rows[0]["BaseImage"].ToString() != "True")
 	                {
 					
 						if (!String.IsNullOrEmpty(B64))
 						{
 							byte[] bytes = Convert.FromBase64String(B64);
-							string filePath = @"C:\WebSites\SchoolHubPortal\Homework/" + Rows.Rows[i]["H_W_ID"].ToString() + ".jpg";
+							string filePath = @"C:\WebSites\SchoolHubPortal\Homework/" + dtPending.Rows[i]["H_W_ID"].ToString() + ".jpg";
 							File.WriteAllBytes(filePath, bytes);
 						}
-						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET BaseImage = 'True', HFleg = '2' WHERE (H_W_ID = " + dtPending.Rows[i]["H_W_ID"].ToString() + ")";
 						IUD.Update();
 					
 					}
 					else
 					{
-						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET HFleg = '1' WHERE (H_W_ID = " + Rows.Rows[i]["H_W_ID"].ToString() + ")";
+						IUD.Query = @"UPDATE HomeWork_Class_DateWise SET HFleg = '1' WHERE (H_W_ID = " + dtPending.Rows[i]["H_W_ID"].ToString() + ")";
 						IUD.Update();
 					}
 
@@ -501,7 +501,7 @@ namespace RestService
 			catch (Exception e)
 			{
 				a.Status = "Faild";
-				a.Message = e.Message.ToString();
+				a.Message = e.Message;
 				a.Id = "";
 			}
 
@@ -519,36 +519,36 @@ namespace RestService
 		{
 			String B64 = null;
 			String TB64 = null;
-			int UpDate = 1;
+			int HFleg = 1;
 
 			IUD.Query = @"SELECT StuRet_H_W_ID FROM HomeWorkSbmitStudentsWise Where (HFleg = 0) Order By StuRet_H_W_ID DESC";
-			DataTable Rows = IUD.FetchToDataBase();
-			for (int i = 0; i < Rows.Rows.Count; i++)
+			DataTable dtPending = IUD.FetchToDataBase();
+			for (int i = 0; i < dtPending.Rows.Count; i++)
 			{
 				try{
 
-					IUD.Query = @"SELECT BaseImage,Tech_BaseImage, StuRet_H_W_ID FROM HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID=" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ") ";
-					DataTable DRows = IUD.FetchToDataBase();
+					IUD.Query = @"SELECT BaseImage,Tech_BaseImage, StuRet_H_W_ID FROM HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID=" + dtPending.Rows[i]["StuRet_H_W_ID"].ToString() + ") ";
+					DataTable dtImage = IUD.FetchToDataBase();
 
-					B64 = DRows.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
-					TB64 = DRows.Rows[0]["Tech_BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+					B64 = dtImage.Rows[0]["BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
+					TB64 = dtImage.Rows[0]["Tech_BaseImage"].ToString().Replace('-', '+').Replace('_', '/');
 					if (!String.IsNullOrEmpty(B64))
 					{
 						byte[] bytes = Convert.FromBase64String(B64);
-						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ".jpg";
+						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + dtPending.Rows[i]["StuRet_H_W_ID"].ToString() + ".jpg";
 						File.WriteAllBytes(filePath, bytes);
 						B64 = "True";
-						UpDate = 1;
+						HFleg = 1;
 					}
 					if (!String.IsNullOrEmpty(TB64))
 					{
 						byte[] bytes = Convert.FromBase64String(TB64);
-						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + "_R.jpg";
+						string filePath = @"C:\WebSites\SchoolHubPortal\HomeworkCheckStudents/" + dtPending.Rows[i]["StuRet_H_W_ID"].ToString() + "_R.jpg";
 						File.WriteAllBytes(filePath, bytes);
 						TB64 = "True";
-						UpDate = 2;
+						HFleg = 2;
 					}
-					IUD.Query = @"UPDATE HomeWorkSbmitStudentsWise SET BaseImage = '" + B64 + "', Tech_BaseImage='"+ TB64 + "', HFleg=" + UpDate.ToString() + " WHERE (StuRet_H_W_ID = " + Rows.Rows[i]["StuRet_H_W_ID"].ToString() + ")";
+					IUD.Query = @"UPDATE HomeWorkSbmitStudentsWise SET BaseImage = '" + B64 + "', Tech_BaseImage='"+ TB64 + "', HFleg=" + HFleg.ToString() + " WHERE (StuRet_H_W_ID = " + dtPending.Rows[i]["StuRet_H_W_ID"].ToString() + ")";
 					IUD.Update();
 
 				}
