@@ -30,7 +30,7 @@ namespace RestService
         public A_StudentFee[] StudentFeeDeposit(string SchoolId, string LoginId, string LoginRole, string ClassID, string Section, string Mobile, string VillId, string ScholarNo, string GroupCode, string IsPhotoUpload, string order_by)
         {
             _Database _db = new _Database();
-            List<A_StudentFee> vwORlist = new List<A_StudentFee>();
+            List<A_StudentFee> stuFeeList = new List<A_StudentFee>();
             IUD.Query = "SELECT DISTINCT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No,0 as TotalFee,\r\n                          0 AS BalFee,ISNULL(Student.Photo_url,'/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                          Student.Mother_Name,Student.DOB,Student.AdharNo,Student.DateOfAdmission,Student.Admission_No,\r\n                          Student.DeActivate,Student.Gender,Student.BloodGroup,Student.height,Student.weight,Student.Address,\r\n                          Student.Mobile as Mobile_no_2,\r\n                          SD.student_tc,\r\n                            SD.student_admission_form,\r\n                            SD.student_board_registration_form,\r\n\t\t\t              SD.student_result,\r\n\t\t\t              SD.student_birth_certificate,\r\n\t\t\t              SD.student_aadhar_front,\r\n\t\t\t              SD.student_aadhar_back,\r\n\t\t\t              SD.father_photo,\r\n\t\t\t              SD.father_aadhar_front,\r\n\t\t\t              SD.father_aadhar_back,\r\n\t\t\t              SD.mother_photo,\r\n\t\t\t              SD.mother_aadhar_front,\r\n\t\t\t              SD.mother_aadhar_back,\r\n\t\t\t              SD.guardian_photo,\r\n\t\t\t              SD.guardian_aadhar_front,\r\n\t\t\t              SD.guardian_aadhar_back\r\n                          FROM   Student(NOLOCK)\r\n                          LEFT OUTER JOIN StudentGroupMaster(NOLOCK) ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college(NOLOCK) ON Student.ClgId = tbl_college.ClgId LEFT OUTER JOIN MyVillage(NOLOCK) ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN sectionmaster(NOLOCK) as Section ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentDocuments(NOLOCK) SD ON Student.StudentId=SD.StudentId and Student.ClgId=SD.SchoolId\r\n                          WHERE Student.DeActivate!='D' AND tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + EscapeSqlText(LoginRole) + "' ";
 
             if (GroupCode.Trim() != "0" && GroupCode.Trim() != "")
@@ -147,10 +147,10 @@ namespace RestService
                 stuFee.guardian_aadhar_front = dt.Rows[i]["guardian_aadhar_front"] == null ? "" : dt.Rows[i]["guardian_aadhar_front"].ToString().Trim();
                 stuFee.guardian_aadhar_back = dt.Rows[i]["guardian_aadhar_back"] == null ? "" : dt.Rows[i]["guardian_aadhar_back"].ToString().Trim();
 
-                vwORlist.Add(stuFee);
+                stuFeeList.Add(stuFee);
             }
 
-            return vwORlist.ToArray();
+            return stuFeeList.ToArray();
         }
         #endregion
 
@@ -162,7 +162,7 @@ namespace RestService
         "ClassID={ClassID},Section={Section},Mobile={Mobile},VillId={VillId},ScholarNo={ScholarNo},GroupCode={GroupCode},IsPhotoUpload={IsPhotoUpload},order_by={order_by}")]
         public A_StudentFee[] StudentFeeDepositPTA(string SchoolId, string LoginId, string LoginRole, string ClassID, string Section, string Mobile, string VillId, string ScholarNo, string GroupCode, string IsPhotoUpload, string order_by)
         {
-            List<A_StudentFee> vwORlist = new List<A_StudentFee>();
+            List<A_StudentFee> stuFeeList = new List<A_StudentFee>();
             IUD.Query = "SELECT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No, \r\n                          SUM(ISNULL(StudentPTAFeeDeposit.PTA_Fee,0)) AS TotalFee, 0 AS BalFee,ISNULL(Student.Photo_url, '/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                            Student.DeActivate\r\n                          FROM   Student \r\n                          LEFT OUTER JOIN StudentGroupMaster ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId \r\n                          LEFT OUTER JOIN MyVillage ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN Section(NOLOCK) ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentPTAFeeDeposit(NOLOCK) ON Student.ClgId = StudentPTAFeeDeposit.ClgId AND StudentPTAFeeDeposit.StudentId=Student.StudentId\r\n                          WHERE tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + EscapeSqlText(LoginRole) + "' ";
 
             if (GroupCode.Trim() != "0" && GroupCode.Trim() != "")
@@ -240,10 +240,10 @@ namespace RestService
                 if (GroupCode.Trim() != "0" && GroupCode.Trim() != "") stuFee.GroupItemClicked = 1;
 
                 stuFee.DeActivate = dt.Rows[i]["DeActivate"].ToString().Trim();
-                vwORlist.Add(stuFee);
+                stuFeeList.Add(stuFee);
             }
 
-            return vwORlist.ToArray();
+            return stuFeeList.ToArray();
         }
         #endregion
 
@@ -269,7 +269,7 @@ namespace RestService
                 if (updateStatus == 1)
                 {
                     DataTable dt = new DataTable();
-                    string sSQL = @"SELECT TOP 1
+                    IUD.Query = @"SELECT TOP 1
                         tbl_college.ClgId as ClgId,
                         tbl_college.clg_name as SchoolName,
                         tbl_college.clg_address as SchoolAddress,
@@ -296,7 +296,6 @@ namespace RestService
                         INNER JOIN NEW_FeeDepositReceipts(NOLOCK) ON Student.StudentId=NEW_FeeDepositReceipts.StudentId
                         WHERE (Student.StudentId = " + ToSqlNumber(FeeDepositMob.StudentId) + ") ORDER BY NEW_FeeDepositReceipts.FDRID desc";
 
-                    IUD.Query = sSQL;
                     DataTable dtCom = IUD.FetchToDataBase();
                     if (dtCom.Rows.Count > 0)
                     {

@@ -16,9 +16,9 @@ namespace RestService
         public Sucessfully FeeDepositByMobPTA(A_StudentFeeMaster FeeDepositMob)
         {
             System.ServiceModel.Channels.MessageProperties prop = OperationContext.Current.IncomingMessageProperties;
-            System.ServiceModel.Channels.HttpRequestMessageProperty endpointLoadBalancing = prop[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] as System.ServiceModel.Channels.HttpRequestMessageProperty;
-            int count = endpointLoadBalancing.Headers.Count;
-            int contentLenth = Convert.ToInt32(endpointLoadBalancing.Headers["Content-Length"]);
+            System.ServiceModel.Channels.HttpRequestMessageProperty httpRequest = prop[System.ServiceModel.Channels.HttpRequestMessageProperty.Name] as System.ServiceModel.Channels.HttpRequestMessageProperty;
+            int count = httpRequest.Headers.Count;
+            int contentLenth = Convert.ToInt32(httpRequest.Headers["Content-Length"]);
             Sucessfully suc = new Sucessfully();
             try
             {
@@ -42,12 +42,12 @@ namespace RestService
                     IUD.Query = @"INSERT INTO StudentPTAFeeDeposit(RecieptNo,clgId,StudentId,PTA_Fee,deposit_remark,deposit_type,deposit_date,deposit_by,deposit_by_roll)
                               VALUES(" + RecieptNo + "," + clgIdValue + "," + studentIdValue + "," + depAmtValue + ",N'" + (FeeDepositMob.Remark + "").Replace("'", "''") + "','CASH',GETDATE()," + depositByValue + ",'" + (FeeDepositMob.deposit_by_roll + "").Replace("'", "''") + "')";
 
-                    int q = IUD.Insert();
+                    int result = IUD.Insert();
 
-                    if (q == 1)
+                    if (result == 1)
                     {
                         DataTable Notitab = new DataTable();
-                        string sql = @"SELECT TOP 1 
+                        IUD.Query = @"SELECT TOP 1 
                             tbl_college.ClgId as ClgId,
                             tbl_college.shortname as shortname,
                             tbl_college.clg_name as SchoolName,
@@ -69,7 +69,6 @@ namespace RestService
                             INNER JOIN Student ON PTA.StudentId = Student.StudentId 						 
                             INNER JOIN tbl_college(NOLOCK) ON Student.ClgId=tbl_college.ClgId
                             WHERE (Student.StudentId = " + studentIdValue + ") ORDER BY PTA.id desc";
-                        IUD.Query = sql;
                         DataTable dt = IUD.FetchToDataBase();
                         if (dt.Rows.Count > 0)
                         {
@@ -83,7 +82,7 @@ namespace RestService
                             string TotalPending = "0";
                             string mcsid = dt.Rows[0]["MCSID"].ToString().Trim();
                             string msg = "आपका धन्यवाद, आपके बच्चे की जमा धनराशी रु० " + DepositAmount + " शेष धनराशी रु० " + TotalPending + ", " + StudentName + ", ADD- " + address + ", . ESCHOOL Regard.-" + shortname;
-                            string sms = "http://amazesms.in/api/pushsms?user=demo_user&authkey=YOUR_AUTH_KEY&sender=SENDER&mobile=" + mobile + "&text=" + msg + "&entityid=YOUR_ENTITY_ID&templateid=YOUR_TEMPLATE_ID&rpt=1&type=1";
+                            string smsUrl = "http://amazesms.in/api/pushsms?user=demo_user&authkey=YOUR_AUTH_KEY&sender=SENDER&mobile=" + mobile + "&text=" + msg + "&entityid=YOUR_ENTITY_ID&templateid=YOUR_TEMPLATE_ID&rpt=1&type=1";
                             if (FeeDepositMob.send_sms == 1)
                             {
                                 try
@@ -96,8 +95,8 @@ namespace RestService
                                         {                                            
                                             if (!UpdateNotification(clgid, mcsid, FeeDepositMob.StudentId, mobile, msg)) //send sms if notification not saved
                                             {
-                                                SMS objsms = new SMS(sms.Replace("&text=" + msg + "&", "&text=" + Uri.EscapeDataString(msg) + "&"));
-                                                IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + sms.Replace("'", "''") + "','Send','" + clgid + "')";                                                
+                                                SMS objsms = new SMS(smsUrl.Replace("&text=" + msg + "&", "&text=" + Uri.EscapeDataString(msg) + "&"));
+                                                IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + smsUrl.Replace("'", "''") + "','Send','" + clgid + "')";                                                
                                                 IUD.Insert();
                                             }
                                         }
@@ -111,7 +110,7 @@ namespace RestService
                             {
                                 try
                                 {
-                                    IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + sms.Replace("'", "''") + "','Spam','" + clgid + "')";
+                                    IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + mobile + "',N'" + smsUrl.Replace("'", "''") + "','Spam','" + clgid + "')";
                                     IUD.Insert();
                                 }
                                 catch (Exception) { }
@@ -160,7 +159,7 @@ namespace RestService
 
 
                     IUD.Query = "SELECT FeeDetailsOrder.* FROM FeeDetailsOrder ORDER BY FeeRank";
-                    DataTable dttt = IUD.FetchToDataBase();
+                    DataTable dtFeeOrder = IUD.FetchToDataBase();
                     IUD.Query = "SELECT Student.ScholarNo, Student.ClgId,Student.StudentId,FEE_STUDENT_MASTER.MCSID, CAST(isnull(Student.openingbalance,0) as int) as openbal, Student.Student_name, Student.Roll_No, Student.Fathers_Name, Student.Mother_Name,FEE_DETAILS_STUDENTS.FDID,FEE_STUDENT_MASTER.SWFID, FEE_STUDENT_MASTER.FEE_TOTAL, FEE_DETAILS_STUDENTS.Fee, FEE_DETAILS_STUDENTS.FTime, FEE_DETAILS_STUDENTS.FTotal, FEE_DETAILS_STUDENTS.FREC_AMT, FEE_DETAILS_STUDENTS.F_ADJ, FEE_DETAILS_STUDENTS.FBAL_AMT, Class_Wise_Fee_Structure.FeeCode, Class_Wise_Fee_Structure.FeeType, Class_Wise_Fee_Structure.Rank FROM FEE_DETAILS_STUDENTS INNER JOIN FEE_STUDENT_MASTER ON FEE_DETAILS_STUDENTS.SWFID = FEE_STUDENT_MASTER.SWFID INNER JOIN Student ON FEE_STUDENT_MASTER.StudentId = Student.StudentId INNER JOIN Class_Wise_Fee_Structure ON FEE_DETAILS_STUDENTS.FeeStrAutoId = Class_Wise_Fee_Structure.FeeStrAutoId  WHERE (FEE_STUDENT_MASTER.StudentId = " + SqlNumber(StudentId) + ") AND (FEE_STUDENT_MASTER.MCSID = '" + (CID + "").Replace("'", "''") + "')  ORDER BY CAST(Class_Wise_Fee_Structure.Rank AS int)";
                     DataTable dt = IUD.FetchToDataBase();
 
@@ -171,7 +170,7 @@ namespace RestService
 
                         for (int k = 0; k < Convert.ToInt32(dt.Rows[i]["FTime"].ToString()); k++)
                         {
-                            DateTime dtMaxDate = Convert.ToDateTime("01-Apr-1900");
+                            DateTime SessionStart = Convert.ToDateTime("01-Apr-1900");
                             DataRow dr = ds.studentfee.NewRow();
 
 
@@ -195,16 +194,16 @@ namespace RestService
                                     DataTable dtb = IUD.FetchToDataBase();
                                     if (dtb.Rows.Count > 0)
                                     {
-                                        DateTime ff = Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString());
-                                        ff = ff.AddMonths(k);
-                                        if (ff.Month == 6) iAdd = 1;
+                                        DateTime FeeMonth = Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString());
+                                        FeeMonth = FeeMonth.AddMonths(k);
+                                        if (FeeMonth.Month == 6) iAdd = 1;
                                         dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString()).AddMonths(k + iAdd).ToString("MMM");
                                     }
-                                    else dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + dtMaxDate.AddMonths(k).ToString("MMM");
+                                    else dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + SessionStart.AddMonths(k).ToString("MMM");
                                 }
                                 else if (dt.Rows[i]["FeeCode"].ToString() == "Fee_03")
                                 {
-                                    dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + dtMaxDate.AddMonths(k).ToString("MMM");
+                                    dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + SessionStart.AddMonths(k).ToString("MMM");
                                 }
                                 else
                                 {
@@ -245,11 +244,11 @@ namespace RestService
                             }
 
                             IUD.Query = @"Select Isnull(Sum(convert(numeric(10,3), RecivedAmt)),0) AS Ramt,Isnull(Sum(convert(numeric(10,2), AdjAmt)),0) AS Aamt From Fee_DepositDetails  Where (FDID = " + dt.Rows[i]["FDID"].ToString() + ") AND(SWFID = " + dt.Rows[i]["SWFID"].ToString() + ") And FeeType='" + dr["FeeType"].ToString() + "'";
-                            DataTable ddt = IUD.FetchToDataBase();
-                            if (ddt.Rows.Count > 0)
+                            DataTable dtDeposit = IUD.FetchToDataBase();
+                            if (dtDeposit.Rows.Count > 0)
                             {
-                                dr["Rec"] = Convert.ToDouble(ddt.Rows[0]["Ramt"].ToString()).ToString("0");
-                                dr["Adj"] = Convert.ToDouble(ddt.Rows[0]["Aamt"].ToString()).ToString("0");
+                                dr["Rec"] = Convert.ToDouble(dtDeposit.Rows[0]["Ramt"].ToString()).ToString("0");
+                                dr["Adj"] = Convert.ToDouble(dtDeposit.Rows[0]["Aamt"].ToString()).ToString("0");
 
                             }
                             else
@@ -271,11 +270,11 @@ namespace RestService
                                 dr["Status"] = "0";
                                 dr["BTotal"] = iBTotal.ToString("0");
                             }
-                            for (int j = 0; j < dttt.Rows.Count; j++)
+                            for (int j = 0; j < dtFeeOrder.Rows.Count; j++)
                             {
-                                if (dr["FeeCode"].ToString() == dttt.Rows[j]["FeeCode"].ToString() && dr["FeeType"].ToString() == dttt.Rows[j]["FeeType"].ToString())
+                                if (dr["FeeCode"].ToString() == dtFeeOrder.Rows[j]["FeeCode"].ToString() && dr["FeeType"].ToString() == dtFeeOrder.Rows[j]["FeeType"].ToString())
                                 {
-                                    dr["Rank"] = dttt.Rows[j]["FeeRank"].ToString();
+                                    dr["Rank"] = dtFeeOrder.Rows[j]["FeeRank"].ToString();
                                     break;
                                 }
                             }
@@ -313,16 +312,16 @@ namespace RestService
             try
             {
                 IUD.Query = "SELECT FeeDetailsOrder.* FROM FeeDetailsOrder ORDER BY FeeRank";
-                DataTable dttt = IUD.FetchToDataBase();
+                DataTable dtFeeOrder = IUD.FetchToDataBase();
 
-                IUD.Query = "SELECT Student.ScholarNo,Student.StudentId, CAST(Student.openingbalance as int) as openbal, Student.Student_name, Student.Roll_No, Student.Fathers_Name, Student.Mother_Name,FEE_DETAILS_STUDENTS.FDID,FEE_STUDENT_MASTER.SWFID, FEE_STUDENT_MASTER.FEE_TOTAL, FEE_DETAILS_STUDENTS.Fee, FEE_DETAILS_STUDENTS.FTime, FEE_DETAILS_STUDENTS.FTotal, FEE_DETAILS_STUDENTS.FREC_AMT, FEE_DETAILS_STUDENTS.F_ADJ, FEE_DETAILS_STUDENTS.FBAL_AMT, Class_Wise_Fee_Structure.FeeCode, Class_Wise_Fee_Structure.FeeType, Class_Wise_Fee_Structure.Rank,Student.OB_Remark FROM FEE_DETAILS_STUDENTS INNER JOIN FEE_STUDENT_MASTER ON FEE_DETAILS_STUDENTS.SWFID = FEE_STUDENT_MASTER.SWFID INNER JOIN Student ON FEE_STUDENT_MASTER.StudentId = Student.StudentId INNER JOIN Class_Wise_Fee_Structure ON FEE_DETAILS_STUDENTS.FeeStrAutoId = Class_Wise_Fee_Structure.FeeStrAutoId  WHERE (FEE_STUDENT_MASTER.StudentId = " + SqlNumber(studentid.ToString()) + ") AND (FEE_STUDENT_MASTER.MCSID = '" + MCSID.ToString().Replace("'", "''") + "')  ORDER BY CAST(Class_Wise_Fee_Structure.Rank AS int)";
+                IUD.Query = "SELECT Student.ScholarNo,Student.StudentId, CAST(Student.openingbalance as int) as openbal, Student.Student_name, Student.Roll_No, Student.Fathers_Name, Student.Mother_Name,FEE_DETAILS_STUDENTS.FDID,FEE_STUDENT_MASTER.SWFID, FEE_STUDENT_MASTER.FEE_TOTAL, FEE_DETAILS_STUDENTS.Fee, FEE_DETAILS_STUDENTS.FTime, FEE_DETAILS_STUDENTS.FTotal, FEE_DETAILS_STUDENTS.FREC_AMT, FEE_DETAILS_STUDENTS.F_ADJ, FEE_DETAILS_STUDENTS.FBAL_AMT, Class_Wise_Fee_Structure.FeeCode, Class_Wise_Fee_Structure.FeeType, Class_Wise_Fee_Structure.Rank,Student.OB_Remark FROM FEE_DETAILS_STUDENTS INNER JOIN FEE_STUDENT_MASTER ON FEE_DETAILS_STUDENTS.SWFID = FEE_STUDENT_MASTER.SWFID INNER JOIN Student ON FEE_STUDENT_MASTER.StudentId = Student.StudentId INNER JOIN Class_Wise_Fee_Structure ON FEE_DETAILS_STUDENTS.FeeStrAutoId = Class_Wise_Fee_Structure.FeeStrAutoId  WHERE (FEE_STUDENT_MASTER.StudentId = " + SqlNumber(studentid.ToString()) + ") AND (FEE_STUDENT_MASTER.MCSID = '" + MCSID.Replace("'", "''") + "')  ORDER BY CAST(Class_Wise_Fee_Structure.Rank AS int)";
                 DataTable dt = IUD.FetchToDataBase();
 
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     for (int k = 0; k < Convert.ToInt32(dt.Rows[i]["FTime"].ToString()); k++)
                     {
-                        DateTime dtMaxDate = Convert.ToDateTime("01-Apr-1900");
+                        DateTime SessionStart = Convert.ToDateTime("01-Apr-1900");
                         DataRow dr = ds2.studentfee.NewRow();
                         dr["SWFID"] = dt.Rows[i]["SWFID"].ToString();
                         dr["FDID"] = dt.Rows[i]["FDID"].ToString();
@@ -336,13 +335,13 @@ namespace RestService
                         {
                             if (dt.Rows[i]["FeeCode"].ToString() == "Fee_18")
                             {
-                                IUD.Query = "SELECT BusHolders.MCSID, BusHolders.SourceLocation, BusHolders.StartingDate, Transportation.BusCharges FROM BusHolders INNER JOIN Transportation ON BusHolders.ClgId = Transportation.ClgId AND BusHolders.SourceLocation = Transportation.RouteID WHERE (BusHolders.StudentId = " + dt.Rows[i]["StudentId"].ToString() + ") AND (BusHolders.MCSID = '" + MCSID.ToString().Replace("'", "''") + "') AND (BusHolders.Status = 1)";
+                                IUD.Query = "SELECT BusHolders.MCSID, BusHolders.SourceLocation, BusHolders.StartingDate, Transportation.BusCharges FROM BusHolders INNER JOIN Transportation ON BusHolders.ClgId = Transportation.ClgId AND BusHolders.SourceLocation = Transportation.RouteID WHERE (BusHolders.StudentId = " + dt.Rows[i]["StudentId"].ToString() + ") AND (BusHolders.MCSID = '" + MCSID.Replace("'", "''") + "') AND (BusHolders.Status = 1)";
                                 DataTable dtb = IUD.FetchToDataBase();
                                 if (dtb.Rows.Count > 0)
                                 {
-                                    DateTime ff = Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString());
-                                    ff = ff.AddMonths(k);
-                                    if (ff.Month >= 6 || ff.Year != Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString()).Year)
+                                    DateTime FeeMonth = Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString());
+                                    FeeMonth = FeeMonth.AddMonths(k);
+                                    if (FeeMonth.Month >= 6 || FeeMonth.Year != Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString()).Year)
                                     {
                                         dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString()).AddMonths(k + 1).ToString("MMM");
                                     }
@@ -351,11 +350,11 @@ namespace RestService
                                         dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + Convert.ToDateTime(dtb.Rows[0]["StartingDate"].ToString()).AddMonths(k).ToString("MMM");
                                     }
                                 }
-                                else dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + dtMaxDate.AddMonths(k).ToString("MMM");
+                                else dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + SessionStart.AddMonths(k).ToString("MMM");
                             }
                             else if (dt.Rows[i]["FeeCode"].ToString() == "Fee_03")
                             {
-                                dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + dtMaxDate.AddMonths(k).ToString("MMM");
+                                dr["FeeType"] = dt.Rows[i]["FeeType"].ToString() + "-" + SessionStart.AddMonths(k).ToString("MMM");
                             }
                             else
                             {
@@ -396,11 +395,11 @@ namespace RestService
                         }
 
                         IUD.Query = @"Select Isnull(Sum(convert(numeric(10,3), RecivedAmt)),0) AS Ramt,Isnull(Sum(convert(numeric(10,2), AdjAmt)),0) AS Aamt From Fee_DepositDetails  Where (FDID = " + dt.Rows[i]["FDID"].ToString() + ") AND (SWFID = " + dt.Rows[i]["SWFID"].ToString() + ") And FeeType='" + dr["FeeType"].ToString() + "'";
-                        DataTable ddt = IUD.FetchToDataBase();
-                        if (ddt.Rows.Count > 0)
+                        DataTable dtDeposit = IUD.FetchToDataBase();
+                        if (dtDeposit.Rows.Count > 0)
                         {
-                            dr["Rec"] = ddt.Rows[0]["Ramt"].ToString();
-                            dr["Adj"] = ddt.Rows[0]["Aamt"].ToString();
+                            dr["Rec"] = dtDeposit.Rows[0]["Ramt"].ToString();
+                            dr["Adj"] = dtDeposit.Rows[0]["Aamt"].ToString();
 
                         }
                         else
@@ -415,11 +414,11 @@ namespace RestService
                         else
                             dr["Status"] = "0";
 
-                        for (int j = 0; j < dttt.Rows.Count; j++)
+                        for (int j = 0; j < dtFeeOrder.Rows.Count; j++)
                         {
-                            if (dr["FeeCode"].ToString() == dttt.Rows[j]["FeeCode"].ToString() && dr["FeeType"].ToString() == dttt.Rows[j]["FeeType"].ToString())
+                            if (dr["FeeCode"].ToString() == dtFeeOrder.Rows[j]["FeeCode"].ToString() && dr["FeeType"].ToString() == dtFeeOrder.Rows[j]["FeeType"].ToString())
                             {
-                                dr["Rank"] = dttt.Rows[j]["FeeRank"].ToString();
+                                dr["Rank"] = dtFeeOrder.Rows[j]["FeeRank"].ToString();
                                 break;
                             }
                         }

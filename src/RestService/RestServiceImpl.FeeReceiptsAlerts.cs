@@ -282,7 +282,7 @@ public A_Alerts[] Alerts(string UserID)
 {
     DataTable dt = new DataTable();
 
-    List<A_Alerts> B = new List<A_Alerts>();
+    List<A_Alerts> AlertList = new List<A_Alerts>();
     string sql = "SELECT * FROM Alerts Where AssignedTo = @UserID Order By AutoId";
 
     SqlDataAdapter da = new SqlDataAdapter(sql, con);
@@ -311,11 +311,11 @@ public A_Alerts[] Alerts(string UserID)
         A.Title = dt.Rows[i]["Title"].ToString().Trim();
         A.Description = dt.Rows[i]["Description"].ToString().Trim();
 
-        B.Add(A);
+        AlertList.Add(A);
 
     }
 
-    return B.ToArray();
+    return AlertList.ToArray();
 }
 
 

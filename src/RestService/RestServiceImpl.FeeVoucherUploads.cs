@@ -16,7 +16,7 @@ namespace RestService
 
             if (dtfee.Rows.Count > 0)
             {
-                string Temp, AmtInWord;
+                string TotalBal, AmtInWord;
                 for (int i = 0; i < dtfee.Rows.Count; i++)
                 {
                     if (dtfee.Rows[i]["Status"].ToString() == "1")
@@ -36,7 +36,7 @@ namespace RestService
                     }
                 }
 
-                Temp = TotalAmt.ToString("0");
+                TotalBal = TotalAmt.ToString("0");
                 AmtInWord = "";
 
 
@@ -74,7 +74,7 @@ namespace RestService
                                     if ((ChkVal + ((Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["Bal"].ToString()).ToString("0"))) - Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["DepAdj"].ToString()).ToString("0")))) <= TotalAmt)
                                     {
                                         ChkVal = ChkVal + ((Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["Bal"].ToString()).ToString("0"))) - Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["DepAdj"].ToString()).ToString("0")));
-                                        ChkAmt2 = ChkAmt2 - (Convert.ToDouble(dtfee.Rows[i]["Bal"].ToString().ToString()) - Convert.ToDouble(dtfee.Rows[i]["DepAdj"].ToString()));
+                                        ChkAmt2 = ChkAmt2 - (Convert.ToDouble(dtfee.Rows[i]["Bal"].ToString()) - Convert.ToDouble(dtfee.Rows[i]["DepAdj"].ToString()));
                                         dtfee.Rows[i]["DepFee"] = "" + ((Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["Bal"].ToString()).ToString("0"))) - Convert.ToDouble("" + Convert.ToDouble(dtfee.Rows[i]["DepAdj"].ToString()).ToString("0")));
                                     }
                                     else
@@ -120,7 +120,7 @@ namespace RestService
                     {
                         DA = DepAmt;
                         DAdj = DepAdjAmt;
-                        TAmt = (Convert.ToDouble(Temp) - Convert.ToDouble(DepAmt) - Convert.ToDouble(DepAdjAmt)).ToString("0");
+                        TAmt = (Convert.ToDouble(TotalBal) - Convert.ToDouble(DepAmt) - Convert.ToDouble(DepAdjAmt)).ToString("0");
                     }
                     catch (Exception)
                     {
@@ -181,16 +181,16 @@ namespace RestService
                                     if (dtchk.Rows.Count > 0)
                                     {
                                         double BAmt = 0.0;
-                                        BAmt = Convert.ToDouble(Temp.Replace("Balance Fee = ", "").ToString().Trim()) - Convert.ToDouble(DepAmt.Trim()) - Convert.ToDouble(DepAdjAmt.Trim());
+                                        BAmt = Convert.ToDouble(TotalBal.Replace("Balance Fee = ", "").Trim()) - Convert.ToDouble(DepAmt.Trim()) - Convert.ToDouble(DepAdjAmt.Trim());
                                         IUD.Query = "INSERT INTO FEE_DEPOSITMASTER (RECIPTNO,STUDENTID,SWFID,FEEAMOUNT,PAYAMOUNT,AMTINWORD,DATE,RECTIMESTAMP ,CLGID,BALAMOUNT,Remark,Adjment,PaymentType) " +
-                                                                        "  VALUES('" + RecNo + "'," + dtfee.Rows[0]["StudentId"].ToString() + "," + dtfee.Rows[0]["SWFID"].ToString() + "," + Temp.Replace("Balance Fee = ", "").ToString().Trim() +
+                                                                        "  VALUES('" + RecNo + "'," + dtfee.Rows[0]["StudentId"].ToString() + "," + dtfee.Rows[0]["SWFID"].ToString() + "," + TotalBal.Replace("Balance Fee = ", "").Trim() +
                                                                         "," + DA + ",'" + AmtInWord + "','" + DateTime.Now.ToString("dd-MMM-yyyy") + "',GETDATE(),'" + SqlText(ClgId) + "'," + BAmt.ToString() + ",'" + SqlText(Remark) + "','" + SqlText(DAdj) + "','" + SqlText(PaymentType) + "')";
                                         IUD.Insert();
 
-                                        DataTable maxrecno = FetchWithParameters("SELECT SWFID FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = @ClgId", QueryParameter("@ClgId", ClgId));
+                                        DataTable dtdeposit = FetchWithParameters("SELECT SWFID FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = @ClgId", QueryParameter("@ClgId", ClgId));
 
 
-                                        if (maxrecno.Rows.Count <= 0)
+                                        if (dtdeposit.Rows.Count <= 0)
                                         {
                                             ExecuteWithParameters("DELETE FROM FEE_DEPOSITMASTER WHERE RECIPTNO=" + RecNo + " And ClgID = @ClgId", QueryParameter("@ClgId", ClgId));
                                         }
@@ -295,14 +295,14 @@ namespace RestService
             }
         }
 
-        private String Get_MaxVoucher_Number(string loginid)
+        private String Get_MaxVoucher_Number(string clgid)
         {
             try
             {
                 using (SqlCommand cmd = new SqlCommand("SP_E_LedgerTrans_MaxVouchNum_ByClgIDSession", con))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.Parameters.AddWithValue("@clgid", Convert.ToInt32(loginid));
+                    cmd.Parameters.AddWithValue("@clgid", Convert.ToInt32(clgid));
                     SqlDataAdapter adp = new SqlDataAdapter(cmd);
                     DataTable dt = new DataTable();
                     adp.Fill(dt);
@@ -313,7 +313,7 @@ namespace RestService
                     }
                     else
                     {
-                        return maxnum.ToString();
+                        return maxnum;
                     }
                 }
             }
@@ -323,7 +323,7 @@ namespace RestService
             }
         }
 
-        private String Get_DepositMaster_AutoID(string DepAutRecNo, string loginid)
+        private String Get_DepositMaster_AutoID(string DepAutRecNo, string clgid)
         {
             using (SqlCommand cmd = new SqlCommand("SP_Fee_DepositMaster_GetAutoIDByClgIDSessionReciptNo", con))
             {
@@ -331,7 +331,7 @@ namespace RestService
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.Parameters.AddWithValue("@Action", "SelectAutoID");
                 string DARecNo = DepAutRecNo;
-                cmd.Parameters.AddWithValue("@clgid", Convert.ToInt32(loginid));
+                cmd.Parameters.AddWithValue("@clgid", Convert.ToInt32(clgid));
                 cmd.Parameters.AddWithValue("@reciptno", DepAutRecNo);
 
                 SqlDataAdapter adp = new SqlDataAdapter(cmd);
@@ -407,11 +407,11 @@ namespace RestService
                 ResponseFormat = WebMessageFormat.Json)]
         public UploadedFile Upload(Stream Uploading)
         {
-            UploadedFile esf = new UploadedFile();
-            esf.FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            UploadedFile uploadedFile = new UploadedFile();
+            uploadedFile.FilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             int length = 0;
             var buffer = new byte[650000];
-            using (FileStream writer = new FileStream(esf.FilePath, FileMode.Create))
+            using (FileStream writer = new FileStream(uploadedFile.FilePath, FileMode.Create))
             {
                 int readCount;
                 while ((readCount = Uploading.Read(buffer, 0, buffer.Length)) != 0)
@@ -421,15 +421,15 @@ namespace RestService
                 }
             }
 
-            esf.FileLength = length.ToString();
+            uploadedFile.FileLength = length.ToString();
 
-            string path = @"C:/FinalFile/WellaToService/UploadFile/img_" + DateTime.Now.ToString("ddMMMyyyyHHmmss") + "_" + Guid.NewGuid().ToString() + "." + esf.Ext;
+            string path = @"C:/FinalFile/WellaToService/UploadFile/img_" + DateTime.Now.ToString("ddMMMyyyyHHmmss") + "_" + Guid.NewGuid().ToString() + "." + uploadedFile.Ext;
 
-            File.Copy(esf.FilePath, path, true);
+            File.Copy(uploadedFile.FilePath, path, true);
 
-            esf.FilePath = path;
-            esf.Status = "Success";
-            return esf;
+            uploadedFile.FilePath = path;
+            uploadedFile.Status = "Success";
+            return uploadedFile;
         }
 
 
@@ -520,12 +520,12 @@ namespace RestService
                 string PathOriginalFileName = pathpermanent + SchoolId + "_" + guid + FileExtension;
                 FileName = SchoolId + "_" + guid + FileExtension;
 
-                string StudentImageNameWithExtn = "False"; //   Visibility False for Bypass
+                string Visibility = "False"; //   Visibility False for Bypass
                 IUD.Query = "SELECT VHWByPass FROM MobileByHomeWork WHERE (ClgId = " + GetSchoolID(SchoolId).ToString() + ") And (VHWByPass ='True')";
                 DataTable dtbypass = IUD.FetchToDataBase();
                 if (dtbypass.Rows.Count > 0)
-                    StudentImageNameWithExtn = "True";
-                if (Section.ToString() == "0" && !Section.ToString().Contains("::") && !ClassID.ToString().Contains("::"))
+                    Visibility = "True";
+                if (Section.ToString() == "0" && !Section.Contains("::") && !ClassID.Contains("::"))
                 {
                     IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM  tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN  Section ON Student.MCSID = Section.MCSID AND Student.Section = Section.SectionID WHERE (tbl_college.Clg_Code = '" + SqlText(SchoolId) + "') AND (Student.MCSID = '" + SqlText(ClassID) + "')";
                     DataTable dtFor = IUD.FetchToDataBase();
@@ -537,42 +537,42 @@ namespace RestService
                                             "Hyperlink, FileName, FileEXT, VERSION, USER_ID, PHONE_NO, PASSWORD, User_Agent,Visibility) " +
                                             "VALUES ('" + SqlText(SchoolId) + "','" + SqlText(ClassID) + "'," + dtFor.Rows[i]["SectionID"].ToString() + ",'" + SqlText(Subject) + "','" +
                                             Convert.ToDateTime(VHWDate).ToString("dd-MMM-yyyy") + "','" + SqlText(Title) + "','" + SqlText(Hyperlink) + "','" + SqlText(FileName) + "','" + SqlText(FileEXT) + "','" + SqlText(VERSION) + "'," +
-                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + StudentImageNameWithExtn + "')";
+                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + Visibility + "')";
                         IUD.Insert();
                     }
                 }
-                else if (Section.ToString().Contains("::") && !ClassID.ToString().Contains("::")) /// Added for Delevert to All Selected Section on 22-May-2017, Second Point
+                else if (Section.Contains("::") && !ClassID.Contains("::")) /// Added for Delevert to All Selected Section on 22-May-2017, Second Point
                 {
-                    String[] Arr = Section.ToString().Replace("::", ":").Split(':');
+                    String[] Arr = Section.Replace("::", ":").Split(':');
 
                     for (int i = 0; i < Arr.Length; i++)
                     {
                         IUD.Query = "INSERT INTO UploadVideoByApp " +
                                            "(SchoolId, ClassID, Section, Subject, VHWDate, Title," +
                                            "Hyperlink, FileName, FileEXT, VERSION, USER_ID, PHONE_NO, PASSWORD, User_Agent,Visibility) " +
-                                           "VALUES ('" + SqlText(SchoolId) + "','" + SqlText(ClassID) + "'," + SqlNumber(Arr[i].ToString()) + ",'" + SqlText(Subject) + "','" +
+                                           "VALUES ('" + SqlText(SchoolId) + "','" + SqlText(ClassID) + "'," + SqlNumber(Arr[i]) + ",'" + SqlText(Subject) + "','" +
                                            Convert.ToDateTime(VHWDate).ToString("dd-MMM-yyyy") + "','" + SqlText(Title) + "','" + SqlText(Hyperlink) + "','" + SqlText(FileName) + "','" + SqlText(FileEXT) + "','" + SqlText(VERSION) + "'," +
-                                           "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + StudentImageNameWithExtn + "')";
+                                           "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + Visibility + "')";
                         IUD.Insert();
                     }
                 }
-                else if (ClassID.ToString().Contains("::")) /// Added for Delevert to All Selected Section on 29-May-2017, Second Point   ClassID Multiple
+                else if (ClassID.Contains("::")) /// Added for Delevert to All Selected Section on 29-May-2017, Second Point   ClassID Multiple
                 {
                     String[] Arrclass = ClassID.Replace("::", ",").Split(',');
                     for (int s = 0; s < Arrclass.Length; s++)
                     {
                         if (s == 0)
-                            ClassID = "'" + SqlText(Arrclass[s].ToString()) + "'";
+                            ClassID = "'" + SqlText(Arrclass[s]) + "'";
                         else
-                            ClassID = ClassID + ",'" + SqlText(Arrclass[s].ToString()) + "'";
+                            ClassID = ClassID + ",'" + SqlText(Arrclass[s]) + "'";
                     }
                     String[] ArrSection = Section.Replace("::", ",").Split(',');
                     for (int s = 0; s < ArrSection.Length; s++)
                     {
                         if (s == 0)
-                            Section = SqlNumber(ArrSection[s].ToString());
+                            Section = SqlNumber(ArrSection[s]);
                         else
-                            Section = Section + "," + SqlNumber(ArrSection[s].ToString());
+                            Section = Section + "," + SqlNumber(ArrSection[s]);
                     }
 
 
@@ -599,7 +599,7 @@ namespace RestService
                                             "Hyperlink, FileName, FileEXT, VERSION, USER_ID, PHONE_NO, PASSWORD, User_Agent,Visibility) " +
                                             "VALUES ('" + SqlText(SchoolId) + "','" + dtForsec.Rows[i]["MCSID"].ToString() + "'," + dtForsec.Rows[i]["SectionID"].ToString() + ",'" + dtForsec.Rows[i]["SubjectId"].ToString() + "','" +
                                             Convert.ToDateTime(VHWDate).ToString("dd-MMM-yyyy") + "','" + SqlText(Title) + "','" + SqlText(Hyperlink) + "','" + SqlText(FileName) + "','" + SqlText(FileEXT) + "','" + SqlText(VERSION) + "'," +
-                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + StudentImageNameWithExtn + "')";
+                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + Visibility + "')";
                         IUD.Insert();
                     }
                 }
@@ -610,7 +610,7 @@ namespace RestService
                                             "Hyperlink, FileName, FileEXT, VERSION, USER_ID, PHONE_NO, PASSWORD, User_Agent,Visibility) " +
                                             "VALUES ('" + SqlText(SchoolId) + "','" + SqlText(ClassID) + "'," + SqlNumber(Section) + ",'" + SqlText(Subject) + "','" +
                                             Convert.ToDateTime(VHWDate).ToString("dd-MMM-yyyy") + "','" + SqlText(Title) + "','" + SqlText(Hyperlink) + "','" + SqlText(FileName) + "','" + SqlText(FileEXT) + "','" + SqlText(VERSION) + "'," +
-                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + StudentImageNameWithExtn + "')";
+                                            "'" + SqlText(USER_ID) + "','" + SqlText(PHONE_NO) + "','" + SqlText(PASSWORD) + "','" + SqlText(User_Agent) + "','" + Visibility + "')";
                     IUD.Insert();
 
                 }
