@@ -49,7 +49,7 @@ namespace RestService
 
             string subname = "";
             int i = 1;
-            DataTable dtmag = FetchWithParameters("SELECT '1' AS Date, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise WHERE (SchoolId = @SchoolId) ORDER BY HWDate) AS FD, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise AS HomeWork_Class_DateWise_1 WHERE (SchoolId = @SchoolId) ORDER BY HWDate DESC) AS LD, (SELECT TOP (1) AttendanceID FROM  Attendance WHERE (StudentId = @StudentId) AND (Date = '" + DateTime.Now.ToString("dd-MMM-yyyy") + "')) AS S_Att", QueryParameter("@SchoolId", SchoolId), QueryParameter("@StudentId", StudentId));
+            DataTable dtDates = FetchWithParameters("SELECT '1' AS Date, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise WHERE (SchoolId = @SchoolId) ORDER BY HWDate) AS FD, (SELECT TOP (1) HWDate FROM HomeWork_Class_DateWise AS HomeWork_Class_DateWise_1 WHERE (SchoolId = @SchoolId) ORDER BY HWDate DESC) AS LD, (SELECT TOP (1) AttendanceID FROM  Attendance WHERE (StudentId = @StudentId) AND (Date = '" + DateTime.Now.ToString("dd-MMM-yyyy") + "')) AS S_Att", QueryParameter("@SchoolId", SchoolId), QueryParameter("@StudentId", StudentId));
 
             string sqlQuery = "";
             List<SqlParameter> remarkParameters = new List<SqlParameter>();
@@ -198,7 +198,7 @@ namespace RestService
             List<SqlParameter> studentParameters = new List<SqlParameter> { QueryParameter("@SchoolId", SchoolId), QueryParameter("@LoginId", LoginId), QueryParameter("@LoginRole", LoginRole) };
 
 
-            if (ClassID.ToString() != "" && ClassID.ToString() != "0")
+            if (ClassID != "" && ClassID != "0")
             {
                 if (strQuery.Contains("where"))
                 {
@@ -210,7 +210,7 @@ namespace RestService
                 }
             }
 
-            if (Section.ToString() != "" && Section.ToString() != "0")
+            if (Section != "" && Section != "0")
             {
                 if (strQuery.Contains("where"))
                 {
@@ -379,27 +379,27 @@ namespace RestService
                         {
                             try
                             {
-                                string Attendances = "";
+                                string Status = "";
                                 bool success = false;
                                 bool flg_Absent_Present = false;
                                 bool IsHindi = false;
 
-                                if (Attendance.SMSLanguage.ToString().ToUpper()=="HINDI")
+                                if (Attendance.SMSLanguage.ToUpper()=="HINDI")
                                 {
                                     IsHindi = true;
                                 }
 
 
-                                Attendances = Attendance.AttendanceData[i].Type;
+                                Status = Attendance.AttendanceData[i].Type;
                                 
                                 if (Attendance.AttendanceData[i].IsPresent.ToString().ToUpper() == "TRUE") // Present
                                 {
-                                    Attendances = "P";
+                                    Status = "P";
                                     flg_Absent_Present = true;
                                 }
                                 else                                                           // Absent
                                 {
-                                    Attendances = Attendance.AttendanceData[i].Type;
+                                    Status = Attendance.AttendanceData[i].Type;
                                     flg_Absent_Present = false;
                                 }
 
@@ -411,11 +411,11 @@ namespace RestService
                                 if (dtattendance.Rows.Count > 0)
                                 {
                                     success = true;
-                                    result = IUD.attandance_Update(Attendance.AttendanceData[i].ClassId, DateTime.Now.Date.ToString(), Attendance.AttendanceDate, Attendance.AttendanceData[i].StudentId, Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt"), dtsh.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.Type, Attendances);
+                                    result = IUD.attandance_Update(Attendance.AttendanceData[i].ClassId, DateTime.Now.Date.ToString(), Attendance.AttendanceDate, Attendance.AttendanceData[i].StudentId, Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt"), dtsh.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.Type, Status);
                                 }
                                 else
                                 {
-                                    result = IUD.attandance_Insert(Attendance.AttendanceData[i].ClassId, Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt"), DateTime.Now.Date.ToString(), Attendance.AttendanceDate, Attendance.AttendanceData[i].StudentId, dtsh.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.Type, Attendances);
+                                    result = IUD.attandance_Insert(Attendance.AttendanceData[i].ClassId, Convert.ToDateTime(Attendance.AttendanceDate).ToString("hh:mm tt"), DateTime.Now.Date.ToString(), Attendance.AttendanceDate, Attendance.AttendanceData[i].StudentId, dtsh.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.Type, Status);
                                     success = true;
                                 }
                                 saved = saved && result == "1";
@@ -459,9 +459,9 @@ namespace RestService
                                                 DataTable dt1 = FetchWithParameters("SELECT SMSCODE, Status FROM SMSSendActive(NOLOCK) WHERE (SMSCODE = '102') And (clgid=@ClgId)", QueryParameter("@ClgId", dtsh.Rows[0]["ClgId"].ToString()));
                                                 if ((dt1.Rows.Count > 0 || (Attendance.NotificationTo.ToUpper() == "ABSENT" || Attendance.NotificationTo.ToUpper() == "PRESENT")) || Attendance.NotificationTo.ToUpper() == "BOTH")
                                                 {
-                                                    bool sendsms = UpdateNotification(dtsh.Rows[0]["ClgId"].ToString(), Attendance.AttendanceData[i].ClassId, Attendance.AttendanceData[i].StudentId, Attendance.AttendanceData[i].Mobile.ToString(), NotificationBody);
+                                                    bool notified = UpdateNotification(dtsh.Rows[0]["ClgId"].ToString(), Attendance.AttendanceData[i].ClassId, Attendance.AttendanceData[i].StudentId, Attendance.AttendanceData[i].Mobile, NotificationBody);
 
-                                                    if (!sendsms)
+                                                    if (!notified)
                                                     {
                                                         string smsQuery = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS',@MobileNo,@Message,'Send',@ClgId)";
 
@@ -481,7 +481,7 @@ namespace RestService
 
                                                             }
                                                             ExecuteWithParameters(smsQuery,
-                                                                QueryParameter("@MobileNo", Attendance.AttendanceData[i].Mobile.ToString()),
+                                                                QueryParameter("@MobileNo", Attendance.AttendanceData[i].Mobile),
                                                                 QueryParameter("@Message", NotificationBody),
                                                                 QueryParameter("@ClgId", dtsh.Rows[0]["ClgId"].ToString()));
                                                         }
@@ -504,7 +504,7 @@ namespace RestService
                             {
                                 saved = false;
                                 atSucessfully.Status = "Faild";
-                                atSucessfully.Message = ex.Message.ToString();
+                                atSucessfully.Message = ex.Message;
                             }
                         }
                         finally
@@ -525,7 +525,7 @@ namespace RestService
                 catch (Exception ex)
                 {
                     atSucessfully.Status = "Faild";
-                    atSucessfully.Message = ex.Message.ToString();
+                    atSucessfully.Message = ex.Message;
                     atSucessfully.Id = "";
                     return atSucessfully;
                 }
@@ -539,23 +539,23 @@ namespace RestService
         public A_AllDepartment[] GETALLDepartmentSchoolWise(string SchoolId)
         {
             DataTable dt = new System.Data.DataTable();
-            string detail = "SELECT DISTINCT DepartmentId,DepartmentName FROM department WHERE ClgId=@SchoolId";
-            SqlDataAdapter da = new SqlDataAdapter(detail, con);
+            string query = "SELECT DISTINCT DepartmentId,DepartmentName FROM department WHERE ClgId=@SchoolId";
+            SqlDataAdapter da = new SqlDataAdapter(query, con);
             da.SelectCommand.Parameters.AddWithValue("@SchoolId", SchoolId);
-            List<A_AllDepartment> Student = new List<A_AllDepartment>();
+            List<A_AllDepartment> departments = new List<A_AllDepartment>();
             con.Open();
             da.Fill(dt);
             con.Close();
        
             for (int i = 0; i < dt.Rows.Count; i++)
             {
-                A_AllDepartment classsubject = new A_AllDepartment();
-                classsubject.DepartmentID = dt.Rows[i]["DepartmentId"].ToString();
-                classsubject.DepartmentName = dt.Rows[i]["DepartmentName"].ToString().Replace("-None", "");
+                A_AllDepartment department = new A_AllDepartment();
+                department.DepartmentID = dt.Rows[i]["DepartmentId"].ToString();
+                department.DepartmentName = dt.Rows[i]["DepartmentName"].ToString().Replace("-None", "");
                
-                Student.Add(classsubject);
+                departments.Add(department);
             }
-            return Student.ToArray();
+            return departments.ToArray();
 
         }
 

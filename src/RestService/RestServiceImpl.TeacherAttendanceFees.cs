@@ -91,13 +91,13 @@ namespace RestService
             DataTable dtAttendance = new DataTable();
             if (DepartmentID != "0")
             {
-                string[] Array = DepartmentID.Split(',');
+                string[] words = DepartmentID.Split(',');
                 DepartmentID = "";
 
-                for (int i = 0; i < Array.Length; i++)
+                for (int i = 0; i < words.Length; i++)
                 {
-                    if (Array[i].Trim() != "")
-                        DepartmentID += (DepartmentID == "" ? "" : ",") + "'" + EscapeSqlText(Array[i].Trim()) + "'";
+                    if (words[i].Trim() != "")
+                        DepartmentID += (DepartmentID == "" ? "" : ",") + "'" + EscapeSqlText(words[i].Trim()) + "'";
                 }
             }
 
@@ -111,7 +111,7 @@ namespace RestService
                             INNER JOIN tbl_college ON employee.ClgId = tbl_college.ClgId 
                             INNER JOIN department ON employee.Department=Department.DepartmentID
                             where tbl_college.ClgId = " + ToSqlNumber(SchoolId);
-            if (DepartmentID.ToString() != "" && DepartmentID.ToString() != "0")
+            if (DepartmentID != "" && DepartmentID != "0")
             {
                 if (Query.Contains("where"))
                 {
@@ -258,15 +258,15 @@ namespace RestService
                     {
                         try
                         {
-                            string Type = "";
-                            Type = Attendance.AttendanceData[i].Type;
+                            string Status = "";
+                            Status = Attendance.AttendanceData[i].Type;
                             if (Attendance.AttendanceData[i].IsPresent.ToString().ToUpper() == "TRUE")
                             {
-                                Type = "P";
+                                Status = "P";
                             }
                             else
                             {
-                                Type = Attendance.AttendanceData[i].Type;
+                                Status = Attendance.AttendanceData[i].Type;
                             }
 
 
@@ -274,15 +274,15 @@ namespace RestService
                             DataTable dtEmpAttendance = IUD.FetchToDataBase();
                             if (dtEmpAttendance.Rows.Count > 0)
                             {
-                                result = IUD.teacher_attandance_Update(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Type);
+                                result = IUD.teacher_attandance_Update(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Status);
                             }
                             else
                             {
-                                result = IUD.teacher_attandance_Insert(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Type);
+                                result = IUD.teacher_attandance_Insert(Attendance.AttendanceData[i].DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.AttendanceData[i].TeacherId, dtColleg.Rows[0]["ClgId"].ToString(), Attendance.SchoolId, "SCHOOL", Attendance.AttendanceData[i].Type, Status);
                                 saved = saved && result == "1";
                             }
                         }
-                        catch (Exception ex) { saved = false; objSucessfully.Status = "Faild"; objSucessfully.Message = ex.Message.ToString(); }
+                        catch (Exception ex) { saved = false; objSucessfully.Status = "Faild"; objSucessfully.Message = ex.Message; }
                         finally { }
                     }
                     if (result == "1" && saved)
@@ -297,7 +297,7 @@ namespace RestService
             catch (Exception ex)
             {
                 objSucessfully.Status = "Faild";
-                objSucessfully.Message = ex.Message.ToString();
+                objSucessfully.Message = ex.Message;
                 objSucessfully.Id = "";
             }
             return objSucessfully;
@@ -324,9 +324,9 @@ namespace RestService
                 objSuccess.Status = "FAILED";
                 objSuccess.Message = Ex.Message;
             }
-            List<Success> ListAppversion = new List<Success>();
-            ListAppversion.Add(objSuccess);
-            return ListAppversion.ToArray();
+            List<Success> ListSuccess = new List<Success>();
+            ListSuccess.Add(objSuccess);
+            return ListSuccess.ToArray();
         }
 
         [WebInvoke(Method = "GET",

@@ -79,7 +79,7 @@ FROM            HomeWorkSbmitStudentsWise INNER JOIN
 
 
             string OldSubject = "";
-            int PointA = 1;
+            int PartNo = 1;
             for (int i = 0; i < dataTable.Rows.Count; i++)
             {
                 A_GetAllUploadVideo_Pdf_Audio objA_GetAllUploadVideo_Pdf_Audio = new A_GetAllUploadVideo_Pdf_Audio();
@@ -109,18 +109,18 @@ FROM            HomeWorkSbmitStudentsWise INNER JOIN
                     objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-"+ dataTable.Rows[i]["SectionName"].ToString().Trim();
                 else
                 {
-                    if (((OldSubject == dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim())))
+                    if (OldSubject == dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim())
                     {
-                        if (PointA == 1)
+                        if (PartNo == 1)
                         {
-                            objGetAllUploadVideo_Pdf_Audio[i - 1].SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + " PART-" + PointA.ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
+                            objGetAllUploadVideo_Pdf_Audio[i - 1].SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + " PART-" + PartNo.ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
                         }
-                        objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + "  PART-" + (PointA + 1).ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
-                        PointA = PointA + 1;
+                        objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + "  PART-" + (PartNo + 1).ToString()+ ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
+                        PartNo = PartNo + 1;
                     }
                     else
                     {
-                        PointA = 1;
+                        PartNo = 1;
                         objA_GetAllUploadVideo_Pdf_Audio.SubjectName = dataTable.Rows[i]["SubjectName"].ToString().Trim() + ", Sec-" + dataTable.Rows[i]["SectionName"].ToString().Trim();
 
                     }
@@ -210,8 +210,8 @@ FROM            MasterClass INNER JOIN
         {
             Success success = new Success();
 
-            var incomingMessageHeaders = WebOperationContext.Current.IncomingRequest;
-            WebHeaderCollection headerCollection = incomingMessageHeaders.Headers;
+            var incomingRequest = WebOperationContext.Current.IncomingRequest;
+            WebHeaderCollection headerCollection = incomingRequest.Headers;
 
             string VERSION = "";
             string USER_ID = "";
@@ -259,7 +259,7 @@ FROM            MasterClass INNER JOIN
                         { "@PASSWORD", PASSWORD },
                         { "@User_Agent", User_Agent }
                     };
-                    if (StudentWiseLiveStream.Section.ToString() == "0" && !(StudentWiseLiveStream.Section.ToString().Contains(@"::")) && !(StudentWiseLiveStream.ClassID.ToString().Contains(@"::")))
+                    if (StudentWiseLiveStream.Section.ToString() == "0" && !(StudentWiseLiveStream.Section.Contains(@"::")) && !(StudentWiseLiveStream.ClassID.Contains(@"::")))
                     {
 
                         IUD.Query = "SELECT DISTINCT Section.SectionName, Section.SectionID FROM tbl_college INNER JOIN Student ON tbl_college.ClgId = Student.ClgId INNER JOIN " +
@@ -279,15 +279,15 @@ FROM            MasterClass INNER JOIN
 
                         }
                     }
-                    else if (StudentWiseLiveStream.Section.ToString().Contains(@"::")  && !(StudentWiseLiveStream.ClassID.ToString().Contains(@"::")))
+                    else if (StudentWiseLiveStream.Section.Contains(@"::")  && !(StudentWiseLiveStream.ClassID.Contains(@"::")))
                     {
-                        string[] strSection = StudentWiseLiveStream.Section.ToString().Replace("::", ":").Split(':');
+                        string[] strSection = StudentWiseLiveStream.Section.Replace("::", ":").Split(':');
                         for (int i = 0; i < strSection.Length ; i++)
                         {
                             IUD.Query = "INSERT INTO OnlineLiveStream (SchoolId, ClassID, Section, Subject, Live_Class_Date, Title, Stram_Url, StaffID, StartTime, EndTime,VERSION,USER_ID,PHONE_NO,PASSWORD,User_Agent) VALUES " +
                              "(@SchoolId, @ClassID, @Section, @Subject, @LiveDate, @Title, @StreamUrl, @StaffID, @StartTime, @EndTime, @VERSION, @USER_ID, @PHONE_NO, @PASSWORD, @User_Agent)";
                             streamValues["@ClassID"] = StudentWiseLiveStream.ClassID;
-                            streamValues["@Section"] = strSection[i].ToString();
+                            streamValues["@Section"] = strSection[i];
                             streamValues["@Subject"] = StudentWiseLiveStream.Subject;
                             streamValues["@LiveDate"] = Convert.ToDateTime(StudentWiseLiveStream.HWDate).ToString("dd-MMM-yyyy");
                             ExecuteWithParameters(IUD.Query, streamValues);
@@ -295,7 +295,7 @@ FROM            MasterClass INNER JOIN
 
                         
                     }
-                    else if (StudentWiseLiveStream.ClassID.ToString().Contains(@"::"))
+                    else if (StudentWiseLiveStream.ClassID.Contains(@"::"))
                     {
                         Dictionary<string, object> filterValues = new Dictionary<string, object>
                         {
@@ -307,11 +307,11 @@ FROM            MasterClass INNER JOIN
                         for (int i = 0; i < strClass.Length; i++)
                         {
                             classParameters.Add("@ClassID" + i);
-                            filterValues.Add("@ClassID" + i, strClass[i].ToString());
+                            filterValues.Add("@ClassID" + i, strClass[i]);
                             if (i == 0)
-                                StudentWiseLiveStream.ClassID = "'" + strClass[i].ToString() + "'";
+                                StudentWiseLiveStream.ClassID = "'" + strClass[i] + "'";
                             else
-                                StudentWiseLiveStream.ClassID = StudentWiseLiveStream.ClassID + ",'" + strClass[i].ToString() + "'";
+                                StudentWiseLiveStream.ClassID = StudentWiseLiveStream.ClassID + ",'" + strClass[i] + "'";
 
                         }
                         List<string> sectionParameters = new List<string>();
@@ -319,11 +319,11 @@ FROM            MasterClass INNER JOIN
                         for (int i = 0; i < strSection.Length; i++)
                         {
                             sectionParameters.Add("@Section" + i);
-                            filterValues.Add("@Section" + i, strSection[i].ToString());
+                            filterValues.Add("@Section" + i, strSection[i]);
                             if (i == 0)
-                                StudentWiseLiveStream.Section = strSection[i].ToString();
+                                StudentWiseLiveStream.Section = strSection[i];
                             else
-                                StudentWiseLiveStream.Section = StudentWiseLiveStream.Section + "," + strSection[i].ToString();
+                                StudentWiseLiveStream.Section = StudentWiseLiveStream.Section + "," + strSection[i];
 
                         }
 
@@ -375,7 +375,7 @@ FROM            MasterClass INNER JOIN
                 catch (Exception ex)
                 {
                     success.Status = "Faild";
-                    success.Message = ex.Message.ToString();
+                    success.Message = ex.Message;
                     return success;
                 }
                 finally
@@ -386,7 +386,7 @@ FROM            MasterClass INNER JOIN
             catch (Exception ex)
             {
                 success.Status = "Faild";
-                success.Message = ex.Message.ToString();
+                success.Message = ex.Message;
                 return success;
             }
             finally
@@ -530,49 +530,49 @@ FROM            Student INNER JOIN
         public A_Term[] GetAllTerm()
         {
             DataTable dataTable = new DataTable();
-            List<A_Term> objSModel = new List<A_Term>();
+            List<A_Term> objTermList = new List<A_Term>();
            A_Term objA_Term = new A_Term();
             objA_Term.TermID = "1";
             objA_Term.TermText = "I Term";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "2";
             objA_Term.TermText = "II Term";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "3";
             objA_Term.TermText = "III Term";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
             objA_Term = new A_Term();
             objA_Term.TermID = "4";
             objA_Term.TermText = "IV Term";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "5";
             objA_Term.TermText = "Class Test Ist";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "6";
             objA_Term.TermText = "Class Test IInd";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "7";
             objA_Term.TermText = "Unit Test Ist";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
              objA_Term = new A_Term();
             objA_Term.TermID = "8";
             objA_Term.TermText = "Unit Test IInd";
-            objSModel.Add(objA_Term);
+            objTermList.Add(objA_Term);
 
 
-            return objSModel.ToArray();
+            return objTermList.ToArray();
         }
         protected int GetSchoolID(string SchoolCode)
         {
