@@ -56,7 +56,7 @@ public class InsertUpdateDelete
 
     public int Update()
     {
-        int BatchUpdateResult;
+        int UpdateResult;
         try
         {
             SqlCommand cmd = new SqlCommand(Query, con);
@@ -66,19 +66,19 @@ public class InsertUpdateDelete
             con.Open();
             cmd.ExecuteNonQuery();
             con.Close();
-            BatchUpdateResult = 1;
+            UpdateResult = 1;
         }
         catch (Exception ex)
         {
             con.Close();
-            BatchUpdateResult = 0;
+            UpdateResult = 0;
         }
-        return BatchUpdateResult;
+        return UpdateResult;
     }
 
     public int UpdateStudentPhoto(string studenId, byte[] imageBytes, string path)
     {
-        int BatchUpdateResult;
+        int UpdateResult;
         try
         {
             // This using block disposes the shared connection field. After this call the instance
@@ -95,14 +95,14 @@ public class InsertUpdateDelete
                 }
             }
             con.Close();
-            BatchUpdateResult = 1;
+            UpdateResult = 1;
         }
         catch (Exception ex)
         {
             con.Close();
-            BatchUpdateResult = 0;
+            UpdateResult = 0;
         }
-        return BatchUpdateResult;
+        return UpdateResult;
     }
 
     public void Delete()

@@ -42,7 +42,7 @@ public class SMS
             else
                 URL = "http://login.yourbulksms.net/api/sendhttp.php?authkey=YOUR_AUTH_KEY&mobiles=" + toNum + "&message=" + message + "ABCXYZ&sender=SENDRB&route=4&unicode=1&country=91&DLT_TE_ID=YOUR_DLT_TEMPLATE_ID";
 
-            request = WebRequest.Create((URL));
+            request = WebRequest.Create(URL);
             response = (HttpWebResponse)request.GetResponse();
             Stream stream = response.GetResponseStream();
             Encoding ec = System.Text.Encoding.GetEncoding("utf-8");
@@ -78,9 +78,8 @@ public class SMS
             {
                 string num = "";
                 // The caller's URL is used as given except that spaces become %20.
-                string message=URL.Replace(" ", "%20");
+                string uri=URL.Replace(" ", "%20");
                 
-                var uri = message;
                 request = WebRequest.Create(uri);
                 response = (HttpWebResponse)request.GetResponse();
                 Stream stream = response.GetResponseStream();

@@ -447,14 +447,14 @@ namespace RestService
                 dbCon = new SqlConnection();
                 dbCon.ConnectionString = connectionString;
                 dbCon.Open();
-                DataSet dt = new DataSet();
+                DataSet ds = new DataSet();
                 dbCom.Connection = dbCon;
                 dbda = new SqlDataAdapter(dbCom);
-                dbda.Fill(dt);
+                dbda.Fill(ds);
                 dbda.Dispose();
                 dbCon.Close();
                 dbCon.Dispose();
-                return dt;
+                return ds;
             }
             catch (Exception Ex)
             {
@@ -705,11 +705,11 @@ namespace RestService
                 dbCom.CommandText = "SELECT GETDATE()";
                 // 24-hour hours and minutes. For example, 09:05 gives "0905" and 14:30 gives
                 // "1430". Seconds are dropped.
-                string currDate = Convert.ToDateTime(dbCom.ExecuteScalar()).ToString("HHmm");
+                string currTime = Convert.ToDateTime(dbCom.ExecuteScalar()).ToString("HHmm");
                 dbCon.Close();
                 dbCon.Dispose();
                 dbCom.Dispose();
-                return currDate;
+                return currTime;
             }
             catch (Exception Ex)
             {
