@@ -325,7 +325,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + ".jpg", (string)details["Check_Url"]);
         Assert.Equal(Convert.ToBase64String(new byte[] { 9, 8, 7 }), (string)details["Check_BaseImage"]);
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/NoDoc.png", (string)details["Tech_Url"]);
-        Assert.Equal(ServiceFixture.Placeholder("NoDoc.png"), (string)HOMEWORK(sub)["Check_BaseImage"]);
+        Assert.Equal(ServiceFixture.Placeholder("NoDoc.png"), (string)HomeworkResponse(sub)["Check_BaseImage"]);
 
         JToken answer = ServiceFixture.Post("StudentHomeworkChecked", new { Stu_HW_Id = sub.ToString(), Check_Text = "Well done", Check_BaseImage = Png });
         Assert.Equal("Success", (string)answer["Status"]);
@@ -336,7 +336,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Equal(DateTime.Today, (DateTime)row["Tech_HWDate"]);
         Assert.Equal(Convert.FromBase64String(Png), File.ReadAllBytes(Site(Portal + "HomeworkCheckStudents/" + sub + "_R.jpg")));
 
-        JToken response = HOMEWORK(sub);
+        JToken response = HomeworkResponse(sub);
         Assert.Equal("Well done", (string)response["Check_Text"]);
         Assert.Equal(DateTime.Today.ToString("dd-MMM-yyyy"), (string)response["Check_Date"]);
         Assert.Equal("http://portal.schoolhub.example/HomeworkCheckStudents/" + sub + "_R.jpg", (string)response["Check_Url"]);
@@ -350,7 +350,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Null((string)ServiceFixture.Get("StudentCheckHomeworkDetails/Stu_HW_Id=999999")["Stu_HW_Id"]);
     }
 
-    static JToken HOMEWORK(int sub) { return ServiceFixture.Get("HOMEWORK_RESPONSE/Stu_HW_Id=" + sub); }
+    static JToken HomeworkResponse(int sub) { return ServiceFixture.Get("HOMEWORK_RESPONSE/Stu_HW_Id=" + sub); }
 
     // ---- Job 9: assignments ----
 
