@@ -31,11 +31,11 @@ namespace RestService
         {
             _Database _db = new _Database();
             List<A_StudentFee> stuFeeList = new List<A_StudentFee>();
-            IUD.Query = "SELECT DISTINCT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No,0 as TotalFee,\r\n                          0 AS BalFee,ISNULL(Student.Photo_url,'/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                          Student.Mother_Name,Student.DOB,Student.AdharNo,Student.DateOfAdmission,Student.Admission_No,\r\n                          Student.DeActivate,Student.Gender,Student.BloodGroup,Student.height,Student.weight,Student.Address,\r\n                          Student.Mobile as Mobile_no_2,\r\n                          SD.student_tc,\r\n                            SD.student_admission_form,\r\n                            SD.student_board_registration_form,\r\n\t\t\t              SD.student_result,\r\n\t\t\t              SD.student_birth_certificate,\r\n\t\t\t              SD.student_aadhar_front,\r\n\t\t\t              SD.student_aadhar_back,\r\n\t\t\t              SD.father_photo,\r\n\t\t\t              SD.father_aadhar_front,\r\n\t\t\t              SD.father_aadhar_back,\r\n\t\t\t              SD.mother_photo,\r\n\t\t\t              SD.mother_aadhar_front,\r\n\t\t\t              SD.mother_aadhar_back,\r\n\t\t\t              SD.guardian_photo,\r\n\t\t\t              SD.guardian_aadhar_front,\r\n\t\t\t              SD.guardian_aadhar_back\r\n                          FROM   Student(NOLOCK)\r\n                          LEFT OUTER JOIN StudentGroupMaster(NOLOCK) ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college(NOLOCK) ON Student.ClgId = tbl_college.ClgId LEFT OUTER JOIN MyVillage(NOLOCK) ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN sectionmaster(NOLOCK) as Section ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentDocuments(NOLOCK) SD ON Student.StudentId=SD.StudentId and Student.ClgId=SD.SchoolId\r\n                          WHERE Student.DeActivate!='D' AND tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + EscapeSqlText(LoginRole) + "' ";
+            IUD.Query = "SELECT DISTINCT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No,0 as TotalFee,\r\n                          0 AS BalFee,ISNULL(Student.Photo_url,'/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                          Student.Mother_Name,Student.DOB,Student.AdharNo,Student.DateOfAdmission,Student.Admission_No,\r\n                          Student.DeActivate,Student.Gender,Student.BloodGroup,Student.height,Student.weight,Student.Address,\r\n                          Student.Mobile as Mobile_no_2,\r\n                          SD.student_tc,\r\n                            SD.student_admission_form,\r\n                            SD.student_board_registration_form,\r\n\t\t\t              SD.student_result,\r\n\t\t\t              SD.student_birth_certificate,\r\n\t\t\t              SD.student_aadhar_front,\r\n\t\t\t              SD.student_aadhar_back,\r\n\t\t\t              SD.father_photo,\r\n\t\t\t              SD.father_aadhar_front,\r\n\t\t\t              SD.father_aadhar_back,\r\n\t\t\t              SD.mother_photo,\r\n\t\t\t              SD.mother_aadhar_front,\r\n\t\t\t              SD.mother_aadhar_back,\r\n\t\t\t              SD.guardian_photo,\r\n\t\t\t              SD.guardian_aadhar_front,\r\n\t\t\t              SD.guardian_aadhar_back\r\n                          FROM   Student(NOLOCK)\r\n                          LEFT OUTER JOIN StudentGroupMaster(NOLOCK) ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college(NOLOCK) ON Student.ClgId = tbl_college.ClgId LEFT OUTER JOIN MyVillage(NOLOCK) ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN sectionmaster(NOLOCK) as Section ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentDocuments(NOLOCK) SD ON Student.StudentId=SD.StudentId and Student.ClgId=SD.SchoolId\r\n                          WHERE Student.DeActivate!='D' AND tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + SqlText(LoginRole) + "' ";
 
             if (GroupCode.Trim() != "0" && GroupCode.Trim() != "")
             {
-                IUD.Query += " AND (StudentGroupMaster.GroupCode = '" + EscapeSqlText(GroupCode) + "') ";
+                IUD.Query += " AND (StudentGroupMaster.GroupCode = '" + SqlText(GroupCode) + "') ";
             }
 
             if (ClassID != "0")
@@ -45,7 +45,7 @@ namespace RestService
                 for (int i = 0; i < sClassId.Length; i++)
                 {
                     if (sClassId[i].Trim() != "")
-                        ClassID += (ClassID == "" ? "" : ",") + "'" + EscapeSqlText(sClassId[i].Trim()) + "'";
+                        ClassID += (ClassID == "" ? "" : ",") + "'" + SqlText(sClassId[i].Trim()) + "'";
                 }
                 IUD.Query += " AND (Student.MCSID in(" + ClassID + "))";
             }
@@ -56,21 +56,21 @@ namespace RestService
                 for (int i = 0; i < sSectionId.Length; i++)
                 {
                     if (sSectionId[i].Trim() != "")
-                        Section += (Section == "" ? "" : ",") + "'" + EscapeSqlText(sSectionId[i].Trim()) + "'";
+                        Section += (Section == "" ? "" : ",") + "'" + SqlText(sSectionId[i].Trim()) + "'";
                 }
                 IUD.Query += " AND (Student.Section in(" + Section + "))";
             }
             if (VillId != "0")
             {
-                IUD.Query += " AND (Student.VillAutoID = '" + EscapeSqlText(VillId) + "') ";
+                IUD.Query += " AND (Student.VillAutoID = '" + SqlText(VillId) + "') ";
             }
             if (Mobile != "0")
             {
-                IUD.Query += " AND (Student.Contact_No = '" + EscapeSqlText(Mobile) + "') ";
+                IUD.Query += " AND (Student.Contact_No = '" + SqlText(Mobile) + "') ";
             }
             if (ScholarNo.Trim() != "0" && ScholarNo.Trim() != "")
             {
-                IUD.Query += " AND (Student.ScholarNo = '" + EscapeSqlText(ScholarNo) + "') ";
+                IUD.Query += " AND (Student.ScholarNo = '" + SqlText(ScholarNo) + "') ";
             }
 
             if (order_by == "Name")
@@ -163,11 +163,11 @@ namespace RestService
         public A_StudentFee[] StudentFeeDepositPTA(string SchoolId, string LoginId, string LoginRole, string ClassID, string Section, string Mobile, string VillId, string ScholarNo, string GroupCode, string IsPhotoUpload, string order_by)
         {
             List<A_StudentFee> stuFeeList = new List<A_StudentFee>();
-            IUD.Query = "SELECT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No, \r\n                          SUM(ISNULL(StudentPTAFeeDeposit.PTA_Fee,0)) AS TotalFee, 0 AS BalFee,ISNULL(Student.Photo_url, '/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                            Student.DeActivate\r\n                          FROM   Student \r\n                          LEFT OUTER JOIN StudentGroupMaster ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId \r\n                          LEFT OUTER JOIN MyVillage ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN Section(NOLOCK) ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentPTAFeeDeposit(NOLOCK) ON Student.ClgId = StudentPTAFeeDeposit.ClgId AND StudentPTAFeeDeposit.StudentId=Student.StudentId\r\n                          WHERE tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + EscapeSqlText(LoginRole) + "' ";
+            IUD.Query = "SELECT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No, \r\n                          SUM(ISNULL(StudentPTAFeeDeposit.PTA_Fee,0)) AS TotalFee, 0 AS BalFee,ISNULL(Student.Photo_url, '/StudentPhoto/no-image.png') as StudentImage,MyVillage.VillName as Village,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName,\r\n                            Student.DeActivate\r\n                          FROM   Student \r\n                          LEFT OUTER JOIN StudentGroupMaster ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId \r\n                          LEFT OUTER JOIN MyVillage ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN Section(NOLOCK) ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          INNER JOIN dbo.MOBILE_APP_CLASS_SECTION_PERMISSION(NOLOCK) as P ON Student.MCSID = P.MCSID AND Student.ClgId=P.ClgId AND Student.Section=P.SectionID\r\n                          LEFT OUTER JOIN StudentPTAFeeDeposit(NOLOCK) ON Student.ClgId = StudentPTAFeeDeposit.ClgId AND StudentPTAFeeDeposit.StudentId=Student.StudentId\r\n                          WHERE tbl_college.ClgId = " + ToSqlNumber(SchoolId) + " AND P.LoginId = " + ToSqlNumber(LoginId) + " AND P.LoginRole = '" + SqlText(LoginRole) + "' ";
 
             if (GroupCode.Trim() != "0" && GroupCode.Trim() != "")
             {
-                IUD.Query += " AND (StudentGroupMaster.GroupCode = '" + EscapeSqlText(GroupCode) + "') ";
+                IUD.Query += " AND (StudentGroupMaster.GroupCode = '" + SqlText(GroupCode) + "') ";
             }
 
             if (ClassID != "0")
@@ -177,7 +177,7 @@ namespace RestService
                 for (int i = 0; i < sClassId.Length; i++)
                 {
                     if (sClassId[i].Trim() != "")
-                        ClassID += (ClassID == "" ? "" : ",") + "'" + EscapeSqlText(sClassId[i].Trim()) + "'";
+                        ClassID += (ClassID == "" ? "" : ",") + "'" + SqlText(sClassId[i].Trim()) + "'";
                 }
                 IUD.Query += " AND (Student.MCSID in(" + ClassID + "))";
             }
@@ -188,21 +188,21 @@ namespace RestService
                 for (int i = 0; i < sSectionId.Length; i++)
                 {
                     if (sSectionId[i].Trim() != "")
-                        Section += (Section == "" ? "" : ",") + "'" + EscapeSqlText(sSectionId[i].Trim()) + "'";
+                        Section += (Section == "" ? "" : ",") + "'" + SqlText(sSectionId[i].Trim()) + "'";
                 }
                 IUD.Query += " AND (Student.Section in(" + Section + "))";
             }
             if (VillId != "0")
             {
-                IUD.Query += " AND (Student.VillAutoID = '" + EscapeSqlText(VillId) + "') ";
+                IUD.Query += " AND (Student.VillAutoID = '" + SqlText(VillId) + "') ";
             }
             if (Mobile != "0")
             {
-                IUD.Query += " AND (Student.Contact_No = '" + EscapeSqlText(Mobile) + "') ";
+                IUD.Query += " AND (Student.Contact_No = '" + SqlText(Mobile) + "') ";
             }
             if (ScholarNo.Trim() != "0" && ScholarNo.Trim() != "")
             {
-                IUD.Query += " AND (Student.ScholarNo = '" + EscapeSqlText(ScholarNo) + "') ";
+                IUD.Query += " AND (Student.ScholarNo = '" + SqlText(ScholarNo) + "') ";
             }
             IUD.Query += " GROUP BY Student.DeActivate,StudentGroupMaster.GroupCode,ISNULL(Student.Photo_url,'/StudentPhoto/no-image.png'),Student.StudentId,Student.ScholarNo,";
             IUD.Query += " Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No,MyVillage.VillName,(MasterClass.Class_Name + '-' + MasterStream.Stre_Name),Section.SectionName ";
@@ -340,7 +340,7 @@ namespace RestService
                                         {
                                             SMS sms = new SMS(URLSms.Replace("&text=" + message + "&", "&text=" + Uri.EscapeDataString(message) + "&"));
                                             //Insert SMS Record
-                                            IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + EscapeSqlText(Contact_No) + "',N'" + EscapeSqlText(URLSms) + "','Send','" + ClgId + "')";
+                                            IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + SqlText(Contact_No) + "',N'" + SqlText(URLSms) + "','Send','" + ClgId + "')";
                                             IUD.Insert();
                                         }
                                     }
@@ -354,7 +354,7 @@ namespace RestService
                         {
                             try
                             {
-                                IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + EscapeSqlText(Contact_No) + "',N'" + EscapeSqlText(URLSms) + "','Spam','" + ClgId + "')";
+                                IUD.Query = "INSERT INTO SmsSend (Type, MobileNo, Message, Status, clgid) VALUES ('AttendanceSendSMS','" + SqlText(Contact_No) + "',N'" + SqlText(URLSms) + "','Spam','" + ClgId + "')";
                                 IUD.Insert();
 
                             }

@@ -25,7 +25,7 @@ namespace RestService
         {
             DataTable dt = new DataTable();
             A_StudentFeeMaster FD = new A_StudentFeeMaster();
-            string sql = "SELECT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No, \r\n                          SUM(ISNULL(StudentPTAFeeDeposit.PTA_Fee,0)) AS FEE_TOTAL, 0 AS BalFee,\r\n                          cast(Student.Photo as Varbinary(MAX)) as StudentImage,MyVillage.VillName as Village,\r\n                          Student.MCSID,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName\r\n                          FROM   Student \r\n                          LEFT OUTER JOIN StudentGroupMaster ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId \r\n                          LEFT OUTER JOIN MyVillage ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN Section(NOLOCK) ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          LEFT OUTER JOIN StudentPTAFeeDeposit(NOLOCK) ON Student.ClgId = StudentPTAFeeDeposit.ClgId AND StudentPTAFeeDeposit.StudentId=Student.StudentId                          \r\n                          WHERE (Student.StudentId = '" + EscapeSqlText(StudentId) + "')";
+            string sql = "SELECT ISNULL(StudentGroupMaster.GroupCode,'0') GroupCode,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No, \r\n                          SUM(ISNULL(StudentPTAFeeDeposit.PTA_Fee,0)) AS FEE_TOTAL, 0 AS BalFee,\r\n                          cast(Student.Photo as Varbinary(MAX)) as StudentImage,MyVillage.VillName as Village,\r\n                          Student.MCSID,\r\n                          MasterClass.Class_Name + '-' + MasterStream.Stre_Name as ClassName,Section.SectionName as SectionName\r\n                          FROM   Student \r\n                          LEFT OUTER JOIN StudentGroupMaster ON Student.StudentId=StudentGroupMaster.stuid AND Student.MCSID=StudentGroupMaster.MCSID\r\n                          INNER JOIN tbl_college ON Student.ClgId = tbl_college.ClgId \r\n                          LEFT OUTER JOIN MyVillage ON Student.VillAutoID= MyVillage.VillAutoID\r\n                          INNER JOIN Master_Class_Stream(NOLOCK) ON Student.MCSID = Master_Class_Stream.Class_Stre_Code \r\n                          INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code \r\n                          INNER JOIN Section(NOLOCK) ON Student.Section=Section.SectionID\r\n                          INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code\r\n                          LEFT OUTER JOIN StudentPTAFeeDeposit(NOLOCK) ON Student.ClgId = StudentPTAFeeDeposit.ClgId AND StudentPTAFeeDeposit.StudentId=Student.StudentId                          \r\n                          WHERE (Student.StudentId = '" + SqlText(StudentId) + "')";
 
             sql += @" GROUP BY StudentGroupMaster.GroupCode,Student.MCSID,Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name, Student.Contact_No, Student.Roll_No,MyVillage.VillName,(MasterClass.Class_Name + '-' + MasterStream.Stre_Name),Section.SectionName,cast(Student.Photo as Varbinary(MAX)) ORDER BY Student.Student_name";
 
@@ -47,7 +47,7 @@ namespace RestService
                 FD.FeeDepositHistory = new List<A_FeeDepositHistory>();
                 IUD.Query = @"select id,RecieptNo,clgId,StudentId,PTA_Fee,deposit_remark,deposit_type,deposit_date,deposit_by,deposit_by_roll
                               from StudentPTAFeeDeposit(NOLOCK) 
-                              where studentid = '" + EscapeSqlText(StudentId) + "' ORDER by id DESC";
+                              where studentid = '" + SqlText(StudentId) + "' ORDER by id DESC";
                 DataTable dt3 = IUD.FetchToDataBase();
 
                 if (dt3.Rows.Count > 0)
@@ -146,7 +146,7 @@ namespace RestService
                             FROM StudentPTAFeeDeposit as PTA 
                             INNER JOIN Student ON PTA.StudentId = Student.StudentId 						 
                             INNER JOIN tbl_college(NOLOCK) ON Student.ClgId=tbl_college.ClgId
-                            WHERE (Student.StudentId= '" + EscapeSqlText(StudentId) + "') ORDER BY PTA.id desc";
+                            WHERE (Student.StudentId= '" + SqlText(StudentId) + "') ORDER BY PTA.id desc";
 
 
             IUD.Query = sql;
@@ -237,11 +237,11 @@ namespace RestService
 
             try
             {
-                IUD.Query = "select * from tblLogin Where UserName='" + EscapeSqlText(UFCM.UserName) + "'";
+                IUD.Query = "select * from tblLogin Where UserName='" + SqlText(UFCM.UserName) + "'";
                 DataTable dtLoginName = IUD.FetchToDataBase();
                 if (dtLoginName.Rows.Count > 0)
                 {
-                    IUD.Query = "Update tblLogin Set FcmKey='" + EscapeSqlText(UFCM.Fcm_Key) + "' Where UserName='" + EscapeSqlText(UFCM.UserName) + "'";
+                    IUD.Query = "Update tblLogin Set FcmKey='" + SqlText(UFCM.Fcm_Key) + "' Where UserName='" + SqlText(UFCM.UserName) + "'";
                     int result = IUD.Update();
                     if (result == 1)
                     {
@@ -339,7 +339,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
 
     try
     {                  
-                IUD.Query = "Update Alerts Set ReadStatus=~ReadStatus Where Id='" + EscapeSqlText(UAlerts.Id) + "'";
+                IUD.Query = "Update Alerts Set ReadStatus=~ReadStatus Where Id='" + SqlText(UAlerts.Id) + "'";
                 int result = IUD.Update();
                 if (result == 1)
                 {
@@ -377,7 +377,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
         {
             if (SchoolId.Length == 10)
             {
-                IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + EscapeSqlText(SchoolId) + "')";
+                IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + SqlText(SchoolId) + "')";
                 DataTable VA = IUD.FetchToDataBase();
                 if (VA.Rows.Count > 0)
                 {
@@ -386,7 +386,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
             }
 
             List<A_Village> A = new List<A_Village>();
-            IUD.Query = "SELECT  m.VillAutoID, m.VillName FROM MyVillage AS m INNER JOIN Vill_Clg_Wise AS v ON m.VillAutoID = v.VillAutoID INNER JOIN tbl_college ON v.ClgId = tbl_college.ClgId WHERE (tbl_college.Clg_Code = '" + EscapeSqlText(SchoolId) + "') ORDER BY m.VillName";
+            IUD.Query = "SELECT  m.VillAutoID, m.VillName FROM MyVillage AS m INNER JOIN Vill_Clg_Wise AS v ON m.VillAutoID = v.VillAutoID INNER JOIN tbl_college ON v.ClgId = tbl_college.ClgId WHERE (tbl_college.Clg_Code = '" + SqlText(SchoolId) + "') ORDER BY m.VillName";
             DataTable VA1 = IUD.FetchToDataBase();
             for (int i = 0; i < VA1.Rows.Count; i++)
             {
@@ -412,7 +412,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
                             inner join Notification_Sent(NOLOCK) NS ON NS.notification_id=N.id
                             inner join tbl_college(NOLOCK) C ON C.ClgId=N.ClgId
                             inner join Student(NOLOCK) S ON S.ClgId=N.ClgId AND S.StudentId=NS.StudentId
-                            where N.ClgId='" + EscapeSqlText(SchoolId) + "' and S.Contact_No='" + EscapeSqlText(Mobile) + "'";
+                            where N.ClgId='" + SqlText(SchoolId) + "' and S.Contact_No='" + SqlText(Mobile) + "'";
 
             IUD.Query = IUD.Query + " ORDER BY NS.sent_date desc";
             DataTable dt1 = IUD.FetchToDataBase();
@@ -452,7 +452,7 @@ public Sucessfully PostAlerts(A_Alerts UAlerts)
                           INNER JOIN MasterClass(NOLOCK) ON Master_Class_Stream.Class_Code = MasterClass.Class_Code 
                           INNER JOIN Sectionmaster(NOLOCK) as Section ON Student.Section=Section.SectionID
                           INNER JOIN MasterStream(NOLOCK) ON Master_Class_Stream.Stre_Code = MasterStream.Stre_Code                          
-                          WHERE tbl_college.ClgId = '" + EscapeSqlText(SchoolId) + "' AND(Student.Contact_No = '" + EscapeSqlText(Mobile) + "') ";
+                          WHERE tbl_college.ClgId = '" + SqlText(SchoolId) + "' AND(Student.Contact_No = '" + SqlText(Mobile) + "') ";
 
             IUD.Query = IUD.Query + " GROUP BY StudentGroupMaster.GroupCode,ISNULL(Student.Photo_url, '/StudentPhoto/no-image.png'),Student.StudentId,Student.ScholarNo, Student.Student_name, Student.Fathers_Name,Student.Mother_Name, Student.Contact_No, Student.Roll_No,MyVillage.VillName,(MasterClass.Class_Name + '-' + MasterStream.Stre_Name),Section.SectionName,Student.DateOfAdmission,Student.DOB,Student.Mobile,Student.AdharNo,Student.Admission_No,Student.DeActivate,Student.Gender,Student.BloodGroup,Student.height,Student.weight,Student.Address ORDER BY Student.Student_name";
             DataTable dt1 = IUD.FetchToDataBase();

@@ -16,11 +16,6 @@ namespace RestService
 {
     public partial class RestServiceImpl : IRestServiceImpl
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         private static string ResolveFileInFolder(string folder, string fileName)
         {
             string baseDir = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
@@ -45,7 +40,7 @@ namespace RestService
 
             if (Chk_Hw[0].SchoolId.Length == 10)
             {
-                IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "')";
+                IUD.Query = "SELECT tbl_college.Clg_Code FROM Employee INNER JOIN tbl_college ON Employee.ClgId = tbl_college.ClgId WHERE (Employee.UserName = '" + SqlText(Chk_Hw[0].SchoolId) + "')";
                 DataTable dtQc = IUD.FetchToDataBase();
                 if (dtQc.Rows.Count > 0) { Chk_Hw[0].SchoolId = dtQc.Rows[0]["Clg_Code"].ToString(); }
             }
@@ -60,20 +55,20 @@ namespace RestService
                  "\r\n                         SubjectInfo ON HomeWorkSbmitStudentsWise.Subject = SubjectInfo.SubjectId AND HomeWorkSbmitStudentsWise.ClassID = SubjectInfo.MCSID AND tbl_college.ClgId = SubjectInfo.ClgId INNER JOIN" +
                  "\r\n                         Student ON HomeWorkSbmitStudentsWise.StudentId = Student.StudentId INNER JOIN" +
                  "\r\n                         HomeWork_Class_DateWise ON HomeWorkSbmitStudentsWise.H_W_ID = HomeWork_Class_DateWise.H_W_ID " +
-                 "Where ((tbl_college.ClgId='" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "') OR (tbl_college.Clg_Code='" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "')) ";
+                 "Where ((tbl_college.ClgId='" + SqlText(Chk_Hw[0].SchoolId) + "') OR (tbl_college.Clg_Code='" + SqlText(Chk_Hw[0].SchoolId) + "')) ";
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Section) && Chk_Hw[0].Section != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.Section='" + SqlText(Chk_Hw[0].Section) + "' ";
                 }
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].ClassID) && Chk_Hw[0].ClassID != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.ClassID='" + SqlText(Chk_Hw[0].ClassID) + "' ";
                 }
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Subject) && Chk_Hw[0].Subject != "0")
                 {
-                    IUD.Query += "And HomeWorkSbmitStudentsWise.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject) + "' ";
+                    IUD.Query += "And HomeWorkSbmitStudentsWise.Subject='" + SqlText(Chk_Hw[0].Subject) + "' ";
                 }
 
                 if (Chk_Hw[0].HCheck.ToUpper() == "FALSE")
@@ -99,20 +94,20 @@ namespace RestService
                 "\r\n                         SubjectInfo ON UploadVideoByAppSubmitByStudents.Subject = SubjectInfo.SubjectId AND UploadVideoByAppSubmitByStudents.ClassID = SubjectInfo.MCSID AND tbl_college.ClgId = SubjectInfo.ClgId INNER JOIN" +
                 "\r\n                         Student ON UploadVideoByAppSubmitByStudents.StudentId = Student.StudentId INNER JOIN" +
                 "\r\n                         UploadVideoByApp ON UploadVideoByAppSubmitByStudents.VH_W_ID = UploadVideoByApp.VH_W_ID " +
-                "Where ((tbl_college.ClgId='" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "') OR (tbl_college.Clg_Code='" + EscapeSqlLiteral(Chk_Hw[0].SchoolId) + "')) ";
+                "Where ((tbl_college.ClgId='" + SqlText(Chk_Hw[0].SchoolId) + "') OR (tbl_college.Clg_Code='" + SqlText(Chk_Hw[0].SchoolId) + "')) ";
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Section) && Chk_Hw[0].Section != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Section='" + EscapeSqlLiteral(Chk_Hw[0].Section) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Section='" + SqlText(Chk_Hw[0].Section) + "' ";
                 }
 
                 if (!string.IsNullOrEmpty(Chk_Hw[0].ClassID) && Chk_Hw[0].ClassID != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.ClassID='" + EscapeSqlLiteral(Chk_Hw[0].ClassID) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.ClassID='" + SqlText(Chk_Hw[0].ClassID) + "' ";
                 }
                 if (!string.IsNullOrEmpty(Chk_Hw[0].Subject) && Chk_Hw[0].Subject != "0")
                 {
-                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Subject='" + EscapeSqlLiteral(Chk_Hw[0].Subject) + "' ";
+                    IUD.Query += "And UploadVideoByAppSubmitByStudents.Subject='" + SqlText(Chk_Hw[0].Subject) + "' ";
                 }
 
                 if (Chk_Hw[0].HCheck.ToUpper() == "FALSE")
@@ -130,7 +125,7 @@ namespace RestService
                 }
                 if (StaffId.Length == 10)
                 {
-                    IUD.Query += "And (UploadVideoByApp.USER_ID ='" + EscapeSqlLiteral(StaffId) + "') ";
+                    IUD.Query += "And (UploadVideoByApp.USER_ID ='" + SqlText(StaffId) + "') ";
                 }
 
                 DataTable Dt = IUD.FetchToDataBase();
@@ -174,9 +169,9 @@ namespace RestService
         {
             P_StuHomeWork PStu_HW = new P_StuHomeWork();
             if (Stu_HW_Id.Contains("V"))
-                IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From UploadVideoByAppSubmitByStudents Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id.Replace("V", "")) + "')";
+                IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From UploadVideoByAppSubmitByStudents Where (StuRet_H_W_ID='" + SqlText(Stu_HW_Id.Replace("V", "")) + "')";
             else
-                IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id) + "')";
+                IUD.Query = "SELECT StuRet_H_W_ID, Text, BaseImage, HWDate, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + SqlText(Stu_HW_Id) + "')";
             DataTable Dt = IUD.FetchToDataBase();
 
             for (int I = 0; I < Dt.Rows.Count; I++)
@@ -276,7 +271,7 @@ namespace RestService
                     PStu_HW.Check_BaseImage = "True";
                 }
 
-                IUD.Query = "UPDATE HomeWorkSbmitStudentsWise SET HFleg=" + FLeg.ToString() + ", Tech_Text =N'" + EscapeSqlLiteral(PStu_HW.Check_Text) + "', Tech_BaseImage ='" + EscapeSqlLiteral(PStu_HW.Check_BaseImage) + "', Tech_HWDate ='" + DateTime.Now.ToString("dd-MMM-yyyy") + "' WHERE (StuRet_H_W_ID = '" + EscapeSqlLiteral(PStu_HW.Stu_HW_Id) + "') ";
+                IUD.Query = "UPDATE HomeWorkSbmitStudentsWise SET HFleg=" + FLeg.ToString() + ", Tech_Text =N'" + SqlText(PStu_HW.Check_Text) + "', Tech_BaseImage ='" + SqlText(PStu_HW.Check_BaseImage) + "', Tech_HWDate ='" + DateTime.Now.ToString("dd-MMM-yyyy") + "' WHERE (StuRet_H_W_ID = '" + SqlText(PStu_HW.Stu_HW_Id) + "') ";
 
                 n = IUD.Update();
                 if (n > 0)
@@ -305,7 +300,7 @@ namespace RestService
         public P_StuHomeWork HOMEWORK_RESPONSE(string Stu_HW_Id)
         {
             P_StuHomeWork PStu_HW = new P_StuHomeWork();
-            IUD.Query = "SELECT StuRet_H_W_ID, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + EscapeSqlLiteral(Stu_HW_Id) + "')";
+            IUD.Query = "SELECT StuRet_H_W_ID, Tech_Text, Tech_BaseImage, Tech_HWDate,HFleg From HomeWorkSbmitStudentsWise Where (StuRet_H_W_ID='" + SqlText(Stu_HW_Id) + "')";
             DataTable Dt = IUD.FetchToDataBase();
 
             for (int I = 0; I < Dt.Rows.Count; I++)

@@ -97,7 +97,7 @@ namespace RestService
                 for (int i = 0; i < words.Length; i++)
                 {
                     if (words[i].Trim() != "")
-                        DepartmentID += (DepartmentID == "" ? "" : ",") + "'" + EscapeSqlText(words[i].Trim()) + "'";
+                        DepartmentID += (DepartmentID == "" ? "" : ",") + "'" + SqlText(words[i].Trim()) + "'";
                 }
             }
 
@@ -140,7 +140,7 @@ namespace RestService
                                 FROM EmpAttandance as Attendance 
                                 INNER JOIN tbl_college ON Attendance.ClgId = tbl_college.ClgId 
                                 INNER JOIN employee ON Attendance.Staffid = employee.StaffID 
-                                WHERE tbl_college.ClgId = "+ ToSqlNumber(SchoolId) + " AND Cast(Attendance.AtDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and  ((tbl_college.ClgId = N'" + EscapeSqlText(SchoolId) + "') OR (tbl_college.Clg_Code = N'" + EscapeSqlText(SchoolId) + "'))" + (DepartmentID != "" && DepartmentID != "0" ? " And employee.Department in(" + DepartmentID + ")" : "");
+                                WHERE tbl_college.ClgId = "+ ToSqlNumber(SchoolId) + " AND Cast(Attendance.AtDate as date)='" + Convert.ToDateTime(AttendanceDate).ToString("dd-MMM-yyyy") + "' and  ((tbl_college.ClgId = N'" + SqlText(SchoolId) + "') OR (tbl_college.Clg_Code = N'" + SqlText(SchoolId) + "'))" + (DepartmentID != "" && DepartmentID != "0" ? " And employee.Department in(" + DepartmentID + ")" : "");
 
 
                     DataTable dtEmployeeAttendanceCheck = IUD.FetchToDataBase();
@@ -246,7 +246,7 @@ namespace RestService
             try
             {
                 
-                    IUD.Query = "SELECT ClgId,Clg_Code,shortname From tbl_college Where ClgId='" + EscapeSqlText(Attendance.SchoolId) + "'";
+                    IUD.Query = "SELECT ClgId,Clg_Code,shortname From tbl_college Where ClgId='" + SqlText(Attendance.SchoolId) + "'";
                     DataTable dtColleg = IUD.FetchToDataBase();
                     if (dtColleg.Rows.Count > 0)
                     {
@@ -270,7 +270,7 @@ namespace RestService
                             }
 
 
-                            IUD.Query = "SELECT Attendance.Status,tbl_college.ClgId, tbl_college.Clg_Code FROM EmpAttandance as Attendance INNER JOIN tbl_college ON Attendance.ClgId = tbl_college.ClgId where Attendance.StaffId = '" + EscapeSqlText(Attendance.AttendanceData[i].TeacherId) + "' and Cast(Attendance.AtDate as date)= '" + Convert.ToDateTime(Attendance.AttendanceDate).ToString("dd-MMM-yyyy") + "' and(tbl_college.Clg_Code = N'" + EscapeSqlText(Attendance.SchoolId) + "') ";
+                            IUD.Query = "SELECT Attendance.Status,tbl_college.ClgId, tbl_college.Clg_Code FROM EmpAttandance as Attendance INNER JOIN tbl_college ON Attendance.ClgId = tbl_college.ClgId where Attendance.StaffId = '" + SqlText(Attendance.AttendanceData[i].TeacherId) + "' and Cast(Attendance.AtDate as date)= '" + Convert.ToDateTime(Attendance.AttendanceDate).ToString("dd-MMM-yyyy") + "' and(tbl_college.Clg_Code = N'" + SqlText(Attendance.SchoolId) + "') ";
                             DataTable dtEmpAttendance = IUD.FetchToDataBase();
                             if (dtEmpAttendance.Rows.Count > 0)
                             {
@@ -408,12 +408,6 @@ namespace RestService
             }
             return ObjFee;
         }
-
-        private static string EscapeSqlText(string value)
-        {
-            return value == null ? value : value.Replace("'", "''");
-        }
-
         private static string ToSqlNumber(string value)
         {
             long number;
