@@ -17,9 +17,9 @@ namespace RestService
         /// spelling or casing, breaks clients that are already deployed.
         /// </summary>
         [OperationContract]
-        RestServiceImpl.R_ShowSubject[] StudentSubjectShow(RestServiceImpl.I_StudentSubject Chk_Hw);
+        RestServiceImpl.R_ShowSubject[] StudentSubjectShow(RestServiceImpl.I_StudentSubject StudentSubject);
         [OperationContract]
-        RestServiceImpl.ShowQuestions[] StudentTestQuestions(RestServiceImpl.DisplayQuestions Chk_Hw);
+        RestServiceImpl.ShowQuestions[] StudentTestQuestions(RestServiceImpl.DisplayQuestions Exam);
         [OperationContract]
         RestServiceImpl.Success QuestionAnsSaved(RestServiceImpl.P_QuestionAnsSaved PQuestAns);
         /// <summary>
@@ -209,7 +209,7 @@ namespace RestService
         /// is A_AttendanceData.
         /// </summary>
         [OperationContract]
-        RestServiceImpl.Success PostTeacherAttendanceSelf(RestServiceImpl.A_AttendanceData Photo);
+        RestServiceImpl.Success PostTeacherAttendanceSelf(RestServiceImpl.A_AttendanceData Attendance);
         [OperationContract]
         RestServiceImpl.Success PostSchoolLocation(RestServiceImpl.A_SchoolLocationData data);
         /// <summary>

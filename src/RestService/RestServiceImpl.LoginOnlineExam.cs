@@ -131,14 +131,14 @@ namespace RestService
         /// The term's online exams of the student's class, with how many questions each holds.
         /// </summary>
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "StudentSubjectShow")]
-        public R_ShowSubject[] StudentSubjectShow(I_StudentSubject Chk_Hw)
+        public R_ShowSubject[] StudentSubjectShow(I_StudentSubject StudentSubject)
         {
             DataTable Dt = FetchWithParameters(@"SELECT OnlineExam.ExamDate, SubjectInfo.SubjectName, OnlineExam.StartTime, OnlineExam.EndTime, OnlineExam.TotalMarks,
                             (SELECT COUNT(1) FROM OnlineExamQuestion Q WHERE Q.ClgId = OnlineExam.ClgId AND Q.SubjectId = OnlineExam.SubjectId AND Q.Term = OnlineExam.Term) AS TotalQuestions
                             FROM OnlineExam INNER JOIN Student ON Student.ClgId = OnlineExam.ClgId AND Student.MCSID = OnlineExam.MCSID
                             INNER JOIN SubjectInfo ON SubjectInfo.SubjectId = OnlineExam.SubjectId
                             WHERE Student.StudentId = @StudentId AND OnlineExam.ClgId = @ClgId AND OnlineExam.Term = @Term ORDER BY OnlineExam.ExamDate, OnlineExam.StartTime",
-                QueryParameter("@StudentId", Chk_Hw.StudentId), QueryParameter("@ClgId", Chk_Hw.ClgId), QueryParameter("@Term", Chk_Hw.Term));
+                QueryParameter("@StudentId", StudentSubject.StudentId), QueryParameter("@ClgId", StudentSubject.ClgId), QueryParameter("@Term", StudentSubject.Term));
             List<R_ShowSubject> Subjects = new List<R_ShowSubject>();
             foreach (DataRow Row in Dt.Rows)
                 Subjects.Add(new R_ShowSubject { ExamDate = Convert.ToDateTime(Row["ExamDate"]).ToString("dd/MM/yyyy"), Subject = Row["SubjectName"].ToString(), StartTime = Row["StartTime"].ToString(), EndTime = Row["EndTime"].ToString(), TotalMarks = Row["TotalMarks"].ToString(), TotalQuestions = Row["TotalQuestions"].ToString() });
@@ -149,10 +149,10 @@ namespace RestService
         /// The questions of one subject's exam in question order, without their answers.
         /// </summary>
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "StudentTestQuestions")]
-        public ShowQuestions[] StudentTestQuestions(DisplayQuestions Chk_Hw)
+        public ShowQuestions[] StudentTestQuestions(DisplayQuestions Exam)
         {
             DataTable Dt = FetchWithParameters("SELECT Question, OptA, OptB, OptC, OptD, Marks FROM OnlineExamQuestion WHERE ClgId=@ClgId AND SubjectId=@SubjectId AND Term=@Term ORDER BY QuestionId",
-                QueryParameter("@ClgId", Chk_Hw.ClgId), QueryParameter("@SubjectId", Chk_Hw.SubjectId), QueryParameter("@Term", Chk_Hw.Term));
+                QueryParameter("@ClgId", Exam.ClgId), QueryParameter("@SubjectId", Exam.SubjectId), QueryParameter("@Term", Exam.Term));
             List<ShowQuestions> Questions = new List<ShowQuestions>();
             foreach (DataRow Row in Dt.Rows)
                 Questions.Add(new ShowQuestions { Question = Row["Question"].ToString(), OptA = Row["OptA"].ToString(), OptB = Row["OptB"].ToString(), OptC = Row["OptC"].ToString(), OptD = Row["OptD"].ToString(), Marks = Row["Marks"].ToString() });

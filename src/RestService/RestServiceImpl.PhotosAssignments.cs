@@ -67,7 +67,7 @@ namespace RestService
         }
 
         [WebInvoke(Method = "POST", BodyStyle = WebMessageBodyStyle.Bare, ResponseFormat = WebMessageFormat.Json, RequestFormat = WebMessageFormat.Json, UriTemplate = "PostTeacherAttendanceSelf")]
-        public Success PostTeacherAttendanceSelf(A_AttendanceData Photo)
+        public Success PostTeacherAttendanceSelf(A_AttendanceData Attendance)
         {
             var sucessmsg = new Success();
             string isSuccess = "0";
@@ -76,7 +76,7 @@ namespace RestService
                 if (true)
                 {
                     IUD.Query = "SELECT Attendance.Status  FROM EmpAttandance as Attendance " +
-                                "WHERE Attendance.StaffId = '" + SqlValue(Photo.TeacherId) + "' and clgid='" + SqlValue(Photo.SchoolId) + "' and Cast(Attendance.AtDate as date)= cast('" + DateTime.Now.ToString("yyyy-MM-dd") + "' as date)";
+                                "WHERE Attendance.StaffId = '" + SqlValue(Attendance.TeacherId) + "' and clgid='" + SqlValue(Attendance.SchoolId) + "' and Cast(Attendance.AtDate as date)= cast('" + DateTime.Now.ToString("yyyy-MM-dd") + "' as date)";
                     DataTable dr = IUD.FetchToDataBase();
                     if(dr.Rows.Count > 0)
                     {
@@ -85,9 +85,9 @@ namespace RestService
                         return sucessmsg;
 
                     }
-                    byte[] b = new byte[Photo.photo_url.Length];
-                    b = Convert.FromBase64String(Photo.photo_url);
-                    string image_url = "/TeacherAttendancePhoto/" + FileNamePart(Photo.TeacherId) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss")+ ".jpg";
+                    byte[] b = new byte[Attendance.photo_url.Length];
+                    b = Convert.FromBase64String(Attendance.photo_url);
+                    string image_url = "/TeacherAttendancePhoto/" + FileNamePart(Attendance.TeacherId) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss")+ ".jpg";
                     string fileName = System.Web.Hosting.HostingEnvironment.MapPath("~" + image_url);
                     if (File.Exists(fileName))
                     {
@@ -101,25 +101,25 @@ namespace RestService
                             newImg.Save(fileName, System.Drawing.Imaging.ImageFormat.Jpeg);
                         }
                     }
-                    Photo.photo_url = image_url;
-                    IUD.Query = "select top 1 Department from Employee where StaffID='" + SqlValue(Photo.TeacherId) + "' and ClgId='" + SqlValue(Photo.SchoolId) + "'";
+                    Attendance.photo_url = image_url;
+                    IUD.Query = "select top 1 Department from Employee where StaffID='" + SqlValue(Attendance.TeacherId) + "' and ClgId='" + SqlValue(Attendance.SchoolId) + "'";
                     DataTable dr2 = IUD.FetchToDataBase();
-                    Photo.DepartmentId = dr2.Rows[0]["Department"].ToString();
-                    Photo.latitude  = (Photo.latitude  == null) ? "" : Photo.latitude;
-                    Photo.longitude = (Photo.longitude == null) ? "" : Photo.longitude;
-                    Photo.distance  = (Photo.distance== null) ? "" : Photo.distance;
+                    Attendance.DepartmentId = dr2.Rows[0]["Department"].ToString();
+                    Attendance.latitude  = (Attendance.latitude  == null) ? "" : Attendance.latitude;
+                    Attendance.longitude = (Attendance.longitude == null) ? "" : Attendance.longitude;
+                    Attendance.distance  = (Attendance.distance== null) ? "" : Attendance.distance;
                     IUD.Query = "SELECT Attendance.Status  FROM EmpAttandance as Attendance " +
-                               "WHERE Attendance.StaffId = '" + SqlValue(Photo.TeacherId) + "' and clgid='" + SqlValue(Photo.SchoolId) + "' and Cast(Attendance.AtDate as date)= cast('" + DateTime.Now.ToString("yyyy-MM-dd") + "' as date)";
+                               "WHERE Attendance.StaffId = '" + SqlValue(Attendance.TeacherId) + "' and clgid='" + SqlValue(Attendance.SchoolId) + "' and Cast(Attendance.AtDate as date)= cast('" + DateTime.Now.ToString("yyyy-MM-dd") + "' as date)";
                     DataTable dr3 = IUD.FetchToDataBase();
                     if (dr3.Rows.Count > 0)
                     {
-                        isSuccess = IUD.teacher_attandance_Update(Photo.photo_url, Photo.DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Photo.AttendanceDate, Photo.TeacherId,
-                        Photo.SchoolId, Photo.TeacherId, "TEACHER", "P", "P",Photo.latitude, Photo.longitude, Photo.distance);
+                        isSuccess = IUD.teacher_attandance_Update(Attendance.photo_url, Attendance.DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.TeacherId,
+                        Attendance.SchoolId, Attendance.TeacherId, "TEACHER", "P", "P",Attendance.latitude, Attendance.longitude, Attendance.distance);
                     }
                     else
                     {
-                        isSuccess = IUD.teacher_attandance_Insert(Photo.photo_url, Photo.DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Photo.AttendanceDate, Photo.TeacherId,
-                    Photo.SchoolId, Photo.TeacherId, "TEACHER", "P", "P", Photo.latitude, Photo.longitude, Photo.distance);
+                        isSuccess = IUD.teacher_attandance_Insert(Attendance.photo_url, Attendance.DepartmentId, DateTime.Now.Date.ToString("yyyy-MM-dd"), Attendance.AttendanceDate, Attendance.TeacherId,
+                    Attendance.SchoolId, Attendance.TeacherId, "TEACHER", "P", "P", Attendance.latitude, Attendance.longitude, Attendance.distance);
                     }
                     
                 }
