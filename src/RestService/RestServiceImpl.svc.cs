@@ -159,7 +159,7 @@ namespace RestService
 				if (i != 0)
 				{
 
-					ImageResize();
+					SaveHomeworkImages();
 
 					String sql = "SELECT TOP (1) H_W_ID, SchoolId, ClassID, Subject, Type, Text, BaseImage, HWDate, RectimeStam FROM HomeWork_Class_DateWise ORDER BY H_W_ID DESC";
 					SqlDataAdapter da = new SqlDataAdapter(sql, con);
@@ -311,7 +311,7 @@ namespace RestService
 				if (i != 0)
 				{
 
-					ImageResize();
+					SaveHomeworkImages();
 
 					String sql = "SELECT TOP (1) H_W_ID, SchoolId, ClassID, Subject, Type, Text, BaseImage, HWDate, RectimeStam FROM HomeWork_Class_DateWise ORDER BY H_W_ID DESC";
 					SqlDataAdapter da = new SqlDataAdapter(sql, con);
@@ -352,7 +352,7 @@ namespace RestService
 
 		}
 
-		protected void ImageResize()
+		protected void SaveHomeworkImages()
 		{
 			String B64 = "";
 
@@ -463,7 +463,7 @@ namespace RestService
 					if (i > 0)
 					{
 
-						ImageResizeStudents();
+						SaveStudentHomeworkImages();
 
 						String sql = "SELECT TOP (1) StuRet_H_W_ID,H_W_ID, SchoolId, ClassID, Subject,  Text, BaseImage, HWDate, RectimeStam FROM HomeWorkSbmitStudentsWise ORDER BY StuRet_H_W_ID DESC";
 						if (imageData.H_W_ID.Contains("V"))
@@ -515,7 +515,7 @@ namespace RestService
 		}
 
 
-		protected void ImageResizeStudents()
+		protected void SaveStudentHomeworkImages()
 		{
 			String B64 = null;
 			String TB64 = null;
