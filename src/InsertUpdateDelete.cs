@@ -12,7 +12,7 @@ public class InsertUpdateDelete
     DataSet ds = new DataSet();
     SqlDataAdapter da;
     DataTable dt;
-    int a;
+    int rowsAffected;
     SqlTransaction trans;
     public string Query
     {
@@ -182,7 +182,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@StuId", StuId);
             cmd.Parameters.AddWithValue("@CLGID", CLGID);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -193,7 +193,7 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
@@ -201,7 +201,7 @@ public class InsertUpdateDelete
 
         // The return value is the affected-row count as text, for example "1" on a single insert
         // or update. Callers compare this string rather than catching exceptions.
-        return a.ToString();
+        return rowsAffected.ToString();
     }
 
     public string result_Update(string CLASSID, string MAXORAL, string OBTORAL, string ACTIVITYMARKS, string OBTAINACTIVITY, string SCHOLARNO, string ROLLNO, string SUBCODE, string SUBNAME, string MAXMARKS, string OBTANMARKS, string PRACICALMARKS, string OBTAINPRACTICAL, string GRADE, string RESULT, string RTYPE, string RMONTH, string CLGID, string StuId, string Absent, string StatusObt, string StatusPra, string StatusAct, string StatusOral)
@@ -248,7 +248,7 @@ public class InsertUpdateDelete
             cmd1.Parameters.AddWithValue("@StuId", StuId);
             cmd1.Parameters.AddWithValue("@CLGID", CLGID);
             cmd1.Transaction = trans;
-            a = cmd1.ExecuteNonQuery();
+            rowsAffected = cmd1.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -257,13 +257,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
 
     /// <summary>
@@ -370,7 +370,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@LogType", LogType);
             cmd.Parameters.AddWithValue("@type", type);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -379,13 +379,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     public string teacher_attandance_Insert(string Department, string Date, string AttendanceDate, string TeacherId, string ClgId, string LogBy, string LogType, string type, string Status)
     {
@@ -414,7 +414,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@LogType", LogType);
             cmd.Parameters.AddWithValue("@type", type);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -423,13 +423,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     public string teacher_attandance_Insert(string photo_url, string Department, string Date, string AttendanceDate, string TeacherId, string ClgId, string LogBy, string LogType, string type, string Status, string latitude, string longitude, string distance)
     {
@@ -458,7 +458,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@longitude", longitude);
             cmd.Parameters.AddWithValue("@distance", distance);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -467,13 +467,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     public string attandance_Update(string Class, string Date, string AttendanceDate, string StudentId, string time, string ClgId, string LogBy, string LogType, string type, string Status)
     {
@@ -500,7 +500,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@LogType", LogType);
             cmd.Parameters.AddWithValue("@types", type);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -509,13 +509,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     public string teacher_attandance_Update(string Department, string Date, string AttendanceDate, string TeacherId, string ClgId, string LogBy, string LogType, string type, string Status)
     {
@@ -541,7 +541,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@LogType", LogType);
             cmd.Parameters.AddWithValue("@types", type);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -550,13 +550,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
 
     public string teacher_attandance_Update(string photo_url, string Department, string Date, string AttendanceDate, string TeacherId, string ClgId, string LogBy, string LogType, string type, string Status, string latitude, string longitude, string distance)
@@ -586,7 +586,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@longitude", longitude);
             cmd.Parameters.AddWithValue("@distance", distance);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -595,13 +595,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     public string attandance_Delete(string Course, string AttendanceDate, string StudentId, string ClgId, string type)
     {
@@ -622,7 +622,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@ClgId", ClgId);
             cmd.Parameters.AddWithValue("@types", type);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -631,13 +631,13 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
     /// <summary>
     /// Every call inserts a new row, even if one already exists for this ClgId.
@@ -659,7 +659,7 @@ public class InsertUpdateDelete
             cmd.Parameters.AddWithValue("@latitude", latitude);
             cmd.Parameters.AddWithValue("@longitude", longitude);
             cmd.Transaction = trans;
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
             trans.Commit();
             con.Close();
         }
@@ -668,12 +668,12 @@ public class InsertUpdateDelete
             if (trans != null && trans.Connection != null)
                 trans.Rollback();
             con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
         finally
         {
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
 }

@@ -21,7 +21,7 @@ public class LedgerVoucher
     DataTable dt;
     string qry = "";
     SqlTransaction trans;
-    int a;
+    int rowsAffected;
 
     public LedgerVoucher()
     {
@@ -99,7 +99,7 @@ public class LedgerVoucher
 
             cmd.Transaction = trans;
 
-            a = cmd.ExecuteNonQuery();
+            rowsAffected = cmd.ExecuteNonQuery();
 
             trans.Commit();
 
@@ -113,9 +113,9 @@ public class LedgerVoucher
                 trans.Rollback();
             if (con != null)
                 con.Close();
-            a = 0;
+            rowsAffected = 0;
         }
 
-        return a.ToString();
+        return rowsAffected.ToString();
     }
 }
