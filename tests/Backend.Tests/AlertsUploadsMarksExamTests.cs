@@ -8,8 +8,8 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 12-15: alerts and messages, uploads and live classes, marks, online exams. Ids 600-699,
-/// mobile numbers 98600000xx.
+/// Alerts and messages, uploads and live classes, marks, online exams. Ids 600-699, mobile
+/// numbers 98600000xx.
 /// </summary>
 [Collection("Service")]
 public class AlertsUploadsMarksExamTests
@@ -27,7 +27,7 @@ public class AlertsUploadsMarksExamTests
                 students[i], clgId, mcsid, clgId + i % 2, "SC" + (students.Length - i), (i + 1).ToString(), "Student " + (char)('Z' - i), "98600000" + (students[i] % 100).ToString("00"));
     }
 
-    // Job 12: alerts and messages
+    // Alerts and messages
 
     [Fact]
     public void AlertsListsTheUsersAlertsAndPostAlertsTogglesReadStatus()
@@ -73,7 +73,7 @@ public class AlertsUploadsMarksExamTests
         Assert.Empty(ServiceFixture.Get("GetMessageList/SchoolId=600,Mobile=9860000099"));
     }
 
-    // Job 13: uploads and live classes
+    // Uploads and live classes
 
     [Fact]
     public void UploadCopiesTheBodyIntoTheUploadFolder()
@@ -218,7 +218,7 @@ public class AlertsUploadsMarksExamTests
         Assert.Empty(ServiceFixture.Get("GetStudentWiseLiveStream/SchoolId=621,StudentId=699,Date=2026-03-05"));
     }
 
-    // Job 14: marks
+    // Marks
 
     static JObject Mark(JToken student, int obt, int pra, int act, int orl)
     {
@@ -305,7 +305,7 @@ public class AlertsUploadsMarksExamTests
         Assert.Empty(sheet["SubjectWiseStudentList"]);
     }
 
-    // Job 15: online exam
+    // Online exam
 
     [Fact]
     public void OnlineExamShowsSubjectsAndQuestionsAndSavesAnswersUntilFinalSave()

@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 6 (student attendance) and 7 (teacher attendance) through the running service. Each test
+/// Student attendance and teacher attendance through the running service. Each test
 /// uses its own school (ClgId 300-313), whose id is also its class, section and department;
 /// students are 320-333, staff 360-363.
 /// </summary>
@@ -32,7 +32,7 @@ public class AttendanceTests
         ServiceFixture.Sql("INSERT INTO Employee (StaffID, ClgId, StaffName, FatherName, MobileNo, Department) VALUES (@p0, @p1, @p2, 'Father', '9830000099', @p1)", staffId, clg, name);
     }
 
-    // ---- Job 6: student attendance ----
+    // ---- Student attendance ----
 
     [Fact]
     public void StudentMonthListsEveryDayWithItsStatusOrH()
@@ -236,7 +236,7 @@ public class AttendanceTests
         Assert.StartsWith("Failed to convert parameter value", bad);
     }
 
-    // ---- Job 7: teacher attendance ----
+    // ---- Teacher attendance ----
 
     [Fact]
     public void SchoolPostsTeacherAttendanceAndReadsItBack()

@@ -7,7 +7,7 @@ using Xunit;
 
 /// <summary>
 /// The data classes as the service and other callers use them, against the SQL Server stand-in
-/// through the connection strings of App.config. Job 16 (numbering) is Common.UpdateInitilation.
+/// through the connection strings of App.config. Numbering is Common.UpdateInitilation.
 /// </summary>
 [Collection("Service")]
 public class DataClassTests

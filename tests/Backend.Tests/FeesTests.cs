@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Job 11, fees: the fee card (GetFeeDetails, GetFeeDetailsPTA), the fee lists of a teacher's
+/// Fees: the fee card (GetFeeDetails, GetFeeDetailsPTA), the fee lists of a teacher's
 /// students (StudentFeeDeposit, StudentFeeDepositPTA), deposits from the app with their receipt and
 /// SMS (FeeDepositByMob, FeeDepositByMobPTA) and the receipts (GetFeeDepositDetailsForReceipt,
 /// GetPtaFeeDepositDetailsForReceipt, GetFeeDepositDetailsForReceiptGroup), through the running

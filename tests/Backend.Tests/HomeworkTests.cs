@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 8 (homework), 9 (assignments) and 10 (diary) through the running service. School 400
+/// Homework, assignments and diary through the running service. School 400
 /// (code "400", homework visible at once) and school 401 (code "401", no by-pass row); classes
 /// "401" (sections 411, 412) and "402" (section 413); subject code M400 (ids 421 in 401, 422 in
 /// 402) and E400 (423 in 401); students 441 (401/411), 442 (401/412), 443 (402/413).
@@ -55,7 +55,7 @@ INSERT INTO Student (StudentId, ClgId, MCSID, Section, ScholarNo, Roll_No, Stude
         return new { SchoolId = school, ClassID = cls, Section = section, Subject = subject, Type = "Image", Text = text, Hyperlink = link, Base64 = image, HWDate = date };
     }
 
-    // ---- Job 8: homework ----
+    // ---- Homework ----
 
     [Fact]
     public void SendAssignmentDataFansOutOverSectionsAndWritesTheImages()
@@ -352,7 +352,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
 
     static JToken HomeworkResponse(int sub) { return ServiceFixture.Get("HOMEWORK_RESPONSE/Stu_HW_Id=" + sub); }
 
-    // ---- Job 9: assignments ----
+    // ---- Assignments ----
 
     static JToken Assignment(string id, string sections, string dates, string image = Png, string title = "Fractions")
     {
@@ -452,7 +452,7 @@ VALUES (@p0, 443, '400', '402', 413, 422, 'seen', '2026-02-04'); SELECT MAX(StuR
         Assert.Empty((JArray)ServiceFixture.Get("GetAssignmentDataForSchool/SchoolId=499,ClassID=0,Section=0,SubjectId=0,AssignmentDate=0,UserId=400"));
     }
 
-    // ---- Job 10: diary ----
+    // ---- Diary ----
 
     static JToken Diary(string id, string section, string date)
     {

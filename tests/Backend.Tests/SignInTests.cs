@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-3: sign in (LOGIN, SchoolLogin, PostLogin), passwords (ChangePasswordU,
+/// Sign in (LOGIN, SchoolLogin, PostLogin), passwords (ChangePasswordU,
 /// ChangePasswordSchoolU, ForgetPassword with its SMS) and sign-up and profile (SignUpUserDetails,
 /// PostSignUpUser, PostUserEditProfile, PostUpdateFcmKey, MobileAutoUpdate), through the running
 /// service. Schools, staff ids 100-199, mobile numbers 98100000xx.
@@ -39,7 +39,7 @@ public class SignInTests
         return ServiceFixture.Sql("SELECT AutoUpdate FROM MobAutoUpdate").Rows[0][0].ToString();
     }
 
-    // Job 1 -----------------------------------------------------------------------------------------
+    // Sign in ---------------------------------------------------------------------------------------
 
     [Fact]
     public void LoginAnswersOncePerActiveSchoolOfTheParent()
@@ -165,7 +165,7 @@ public class SignInTests
         }
     }
 
-    // Job 2 -----------------------------------------------------------------------------------------
+    // Passwords -------------------------------------------------------------------------------------
 
     [Fact]
     public void ChangePasswordUpdatesTheParentInEverySchool()
@@ -263,7 +263,7 @@ public class SignInTests
         Assert.Empty(ServiceFixture.Sql("SELECT 1 FROM SmsSend WHERE MobileNo IN ('9810000099', '9810000015')").Rows.Cast<DataRow>());
     }
 
-    // Job 3 -----------------------------------------------------------------------------------------
+    // Sign-up and profile ---------------------------------------------------------------------------
 
     static object SignUp(string mobile, string name, string pass = "su") => new
     {

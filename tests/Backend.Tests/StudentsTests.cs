@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 4 (school directory) and 5 (students) through the running service. Schools 201 (code 251)
+/// School directory and students through the running service. Schools 201 (code 251)
 /// and 202 (code 252), classes 201 (X-None) and 202 (IX-Science), sections 201-203, staff 201-204,
 /// students 201-204 of school 201 (those a test changes are put in school 202), mobiles 98200000xx.
 /// </summary>
@@ -65,7 +65,7 @@ public class StudentsTests
 
     static string Names(JToken list, string key) { return string.Join(",", Values(list, key).OrderBy(x => x)); }
 
-    // ---- Job 4: school directory ----
+    // ---- School directory ----
 
     [Fact]
     public void DirectoryListsSchoolsClassesSectionsSubjectsTeachersDepartmentsVillagesAndTerms()
@@ -144,7 +144,7 @@ public class StudentsTests
         Assert.Empty(ServiceFixture.Get("GETALLClassesSChoolWise/ClgId=201,LoginId=201,LoginRole=SCHOOL"));
     }
 
-    // ---- Job 5: students ----
+    // ---- Students ----
 
     [Fact]
     public void StudentsOfAMobileAndTheirInformation()
